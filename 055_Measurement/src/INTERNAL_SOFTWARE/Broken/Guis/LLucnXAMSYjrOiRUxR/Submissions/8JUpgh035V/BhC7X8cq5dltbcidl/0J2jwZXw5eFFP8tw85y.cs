@@ -1,0 +1,9 @@
+namespace Daltalix.Measurement.Gui
+{
+    public interface IChartRenderer
+    {
+        void DrawChart();
+
+        string YDataUnit { get; }
+    }
+}

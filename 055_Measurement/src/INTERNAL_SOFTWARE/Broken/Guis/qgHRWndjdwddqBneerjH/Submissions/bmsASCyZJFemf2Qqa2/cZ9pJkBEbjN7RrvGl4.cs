@@ -1,0 +1,16 @@
+namespace Daltalix.Measurement.Gui.Runtime
+{
+    class ModuleInitializer
+    {
+        static bool initialized = false;
+        internal static void Initialize()
+        {}
+
+        public ModuleInitializer()
+        {
+        }
+        static ModuleInitializer()
+        {
+        }
+    }
+}

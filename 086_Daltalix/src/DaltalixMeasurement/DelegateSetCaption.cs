@@ -1,0 +1,3 @@
+namespace Daltalix;
+
+public delegate void DelegateSetCaption(string caption);

@@ -1,0 +1,5 @@
+using Daltalix;
+
+namespace SingleInstance;
+
+public delegate void NewInstanceMessageEventHandler(object sender, object message);
