@@ -5,6 +5,12 @@ namespace Daltalix.Common
         DriverLoad,
         PluginLoad,
         SessionLoad,
+        Oscilloscope,
+        Glucose,
+        Plugins,
+        Device,
+        ApplicationStartup,
+        DevicesPool,
         Other
     }
 

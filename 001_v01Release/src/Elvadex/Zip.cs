@@ -47,6 +47,11 @@ namespace Daltalix.Common
             }
         }
 
+        public static void ZipFiles(String folder, String pattern, String outFile)
+        {
+            Encode(Directory.GetFiles(folder, pattern), outFile);
+        }
+
         public static void Encode_old(String inFile, String outFile)
         {
             System.IO.FileStream fileToZip = new System.IO.FileStream(inFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);

@@ -22,6 +22,11 @@ namespace Daltalix.Measurement.Common
             traceObjects = new List<TraceCopyObject>();
         }
 
+        public PositionCopyObject(string positionID) : this()
+        {
+            this.positionID = positionID;
+        }
+
         /// <summary>
         /// List of <see cref="TraceCopyObject"/>.
         /// </summary>

@@ -5,12 +5,6 @@ namespace Daltalix.Common
 	/// <summary>
 	/// Enum to identify the component the event is referring to
 	/// </summary>
-	public enum ProgressComponent
-	{
-		Oscilloscope = 0,
-		Glucose,
-		Other
-	}
 
 	public class ProgressEventArgs : EventArgs
 	{
