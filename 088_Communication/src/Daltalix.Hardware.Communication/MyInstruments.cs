@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Daltalix.Common.Communication;
 using System.Management;
 using System.Threading;
 

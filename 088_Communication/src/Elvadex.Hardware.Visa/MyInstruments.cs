@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using Daltalix.Common.Communication;
 using System.Management;
 
 namespace Elvadex.Hardware.Visa

@@ -5,6 +5,7 @@ using Daltalix.Measurement.Settings;
 
 namespace Daltalix.Hardware.Drivers.Transmitter.Demo
 {
+    [Driver]
     public class Demo_Transmitter : DeviceDriver
     {
         public Demo_Transmitter()

@@ -27,7 +27,7 @@ namespace Daltalix.Hardware.Common
             return comm;
         }
 
-        protected void MoveMast(int height, bool nowaitforstop)
+        protected void MoveMast(int height, bool nowaitforstop = false)
         {
             lock (locker)
             {

@@ -47,9 +47,15 @@ namespace Daltalix.Hardware.Communication
 
     public class DeviceErrorException : Exception
     {
+        public DeviceErrorException(string message) : base(message)
+        {
+        }
     }
 
     public class DeviceInfoException : Exception
     {
+        public DeviceInfoException(string message) : base(message)
+        {
+        }
     }
 }

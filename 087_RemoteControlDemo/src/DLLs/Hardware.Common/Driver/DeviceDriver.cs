@@ -47,13 +47,13 @@ namespace Daltalix.Hardware.Common
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		protected double StringToDouble(string val)
 		{
-			return Utility.StringToDouble(val);
+			return Daltalix.Common.Utility.StringToDouble(val);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		protected static string DoubleToString(double val)
 		{
-			return Utility.DoubleToString(val);
+			return Daltalix.Common.Utility.DoubleToString(val);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -180,7 +180,7 @@ namespace Daltalix.Hardware.Common
 			/* check if the actual device is
 			 * the same as the one specified in the settings */
 			if (!this.CheckDeviceCorrespondence(descWrapper, devIDNInfo)
-				&& !Messages.InfoYesNo(Utility.LocalizeString("infoIncorrectDeviceConnected", null)))
+				&& !Messages.InfoYesNo(Daltalix.Common.Utility.LocalizeString("infoIncorrectDeviceConnected", null)))
 			{
 				comm.CloseConnection();
 				throw new IncorrectDeviceConnectedException();
@@ -441,7 +441,7 @@ namespace Daltalix.Hardware.Common
 			{
 				AddressAccessList.Add(address, msmntID);
 			}
-			else if (AddressAccessList[address] != msmntID)
+			else if (!Equals(AddressAccessList[address], msmntID))
 			{
 				throw new Exception("errDeviceAccessDenied");
 			}
@@ -463,7 +463,7 @@ namespace Daltalix.Hardware.Common
 				return true;
 			}
 
-			if (InitAccessList[device] != id)
+			if (!Equals(InitAccessList[device], id))
 			{
 				InitAccessList[device] = id;
 				return false;

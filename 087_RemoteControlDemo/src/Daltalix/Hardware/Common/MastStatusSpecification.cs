@@ -37,5 +37,11 @@ namespace Daltalix.Hardware.Common
 			_data.AddParameter("Moving", false, typeof(bool));
 			_data.AddParameter("HeightScan", -1, typeof(int), "cm");
 		}
+
+		public MastStatusSpecification(int height, bool moving) : this()
+		{
+			MastHeight = height;
+			MastMoving = moving;
+		}
 	}
 }

@@ -1,4 +1,3 @@
-using Daltalix.Common.PropertyGridConfiguration;
 
 namespace Elvadex.Hardware.Visa
 {

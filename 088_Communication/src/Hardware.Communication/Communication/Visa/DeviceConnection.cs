@@ -57,6 +57,32 @@ namespace Elvadex.Hardware.Visa
       protected Daltalix.Hardware.Communication.Comunication.Interfaces Iface;
       protected string ServerAddress;
 
+      public DeviceConnection(string connectionString)
+         : this(Daltalix.Hardware.Communication.Comunication.Interfaces.None, null, null)
+      {
+         _connectionString = connectionString;
+         try
+         {
+            ParseConnectionString(connectionString, out Iface, out Address, out ServerAddress);
+         }
+         catch (ArgumentException)
+         {
+            // ASRL and other names: the connection string alone opens the resource
+         }
+      }
+
+      public DeviceConnection(Daltalix.Hardware.Communication.Comunication.Interfaces iface, string address, string serverAddress)
+      {
+         Iface = iface;
+         Address = address;
+         ServerAddress = serverAddress;
+         SRQTimeout = 10;
+         STBFilter = 188;
+         SRE = 188;
+         ESE = 253;
+         openTimeout = 2000;
+      }
+
       /// <summary>
       /// Closes the connection when the object is collected
       /// </summary>
@@ -241,7 +267,7 @@ namespace Elvadex.Hardware.Visa
             Console.WriteLine("Setting shared lock on connection: " + handle);
          }
          byte[] key = new byte[100];
-         HandleStatus(Visa32.ViNativeMethods.MoC5tsVmep(handle, 2, 2000u, Guid.ToString(), key));
+         HandleStatus(Visa32.ViNativeMethods.Lock(handle, 2, 2000u, Guid.ToString(), key));
          connLocked = true;
       }
 
@@ -277,7 +303,7 @@ namespace Elvadex.Hardware.Visa
          {
             Console.WriteLine("Setting exclusive lock on connection: " + handle);
          }
-         HandleStatus(Visa32.ViNativeMethods.MoC5tsVmep(handle, 1, 2000u, Guid.ToString(), null));
+         HandleStatus(Visa32.ViNativeMethods.Lock(handle, 1, 2000u, Guid.ToString(), null));
          connExclusiveLocked = true;
       }
 

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Daltalix.Hardware.Communication.Comunication;
+using static Daltalix.Hardware.Communication.Comunication;
 
 namespace Elvadex.Hardware.Visa
 {

@@ -26,6 +26,21 @@ namespace Daltalix.Hardware.Communication
 
         #region ICommunication Members
 
+        public ResourcesPool SearchForResources(string filter)
+        {
+            return _Device.SearchForResources(filter);
+        }
+
+        public bool OpenConnection(DeviceResource resource)
+        {
+            return _Device.OpenConnection(resource);
+        }
+
+        public object getSession()
+        {
+            return _visaDevice != null ? (object)_visaDevice : _Device.getSession();
+        }
+
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         /// <summary>
         /// Open

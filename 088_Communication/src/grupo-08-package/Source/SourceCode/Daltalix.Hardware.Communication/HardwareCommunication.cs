@@ -187,15 +187,15 @@ namespace FallbackDrivers
             else if (resourceAddress.ToUpper().StartsWith("TCPIP"))
             {
                 string address = resourceAddress.Replace("TCPIP::", "").ToUpper();
-                
-                resourceName = "TCPIP::" + (address.Contains(":") ? address.Replace("::", ":") + "::SOCKET" : address + "::INSTR");
+                if (address.EndsWith("::INSTR") || address.EndsWith("::SOCKET")) resourceName = resourceAddress; else
+                resourceName = "TCPIP::" + (address.Contains(":") ? address.Replace("::", ":").Replace(":", "::") + "::SOCKET" : address + "::INSTR");
             }
             else if (resourceAddress.ToUpper().StartsWith("GPIB"))
                 resourceName = resourceAddress;
             
             else if (resourceAddress.Contains(":"))
             {
-                string address = resourceAddress.Replace("::", ":");
+                string address = resourceAddress.Replace("::", ":").Replace(":", "::");
 
                 resourceName = "TCPIP::" + address + "::SOCKET";
             }
@@ -213,7 +213,8 @@ namespace FallbackDrivers
         {
             string resourceName;
 
-            if (devRsc.InterfaceType == (NationalInstruments.VisaNS.HardwareInterfaceType.Tcpip).ToString())
+            if (devRsc.InterfaceType == null) resourceName = devRsc.DeviceAddress; // a whole resource name
+            else if (devRsc.InterfaceType == (NationalInstruments.VisaNS.HardwareInterfaceType.Tcpip).ToString())
             {
                 resourceName = devRsc.InterfaceType + ((int)devRsc.InterfaceNumber).ToString() +
                     "::" + devRsc.DeviceAddress + "::" + devRsc.SessionType;
@@ -232,6 +233,7 @@ namespace FallbackDrivers
                 ((MessageBasedSession)_session).TerminationCharacterEnabled = TerminationCharacterEnabled;
                 ((MessageBasedSession)_session).TerminationCharacter = TerminationCharacter;
                 ((Session)_session).SynchronizeCallbacks = true;
+                _srqHandlerInstalled = true;
 
                 return true;
             }

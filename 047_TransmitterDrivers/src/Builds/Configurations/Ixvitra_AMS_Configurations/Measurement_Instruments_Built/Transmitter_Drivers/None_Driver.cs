@@ -7,6 +7,7 @@ using System.ComponentModel;
 
 namespace Daltalix.Hardware.Drivers.Transmitter.None
 {
+    [Driver]
     public class Driver : DeviceDriver
     {
         public Driver()

@@ -6,6 +6,7 @@ using Daltalix.Measurement.Settings;
 
 namespace Daltalix.Hardware.Drivers.Turntable.Demo
 {
+	[Driver]
 	public class Demo_Turntable : DeviceDriver
 	{
 		public Demo_Turntable()
