@@ -1,0 +1,52 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+
+namespace Daltalix.Tests
+{
+    /// <summary>Where the build put the program, simulated instruments, and answers to the program's modal boxes.</summary>
+    static class TestSupport
+    {
+        public static readonly string RepoBin = Path.GetFullPath(Path.Combine(
+            Path.GetDirectoryName(new Uri(typeof(TestSupport).Assembly.CodeBase).LocalPath), "..", "..", "..", "bin"));
+
+        public static string Drivers => Path.Combine(RepoBin, "drivers");
+
+        public static string NewDirectory()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "daltalix-test-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        /// <summary>Points the VISA stand-in at an instruments file with this text.</summary>
+        public static void Instruments(string text)
+        {
+            string file = Path.Combine(NewDirectory(), "instruments.txt");
+            File.WriteAllText(file, text);
+            Environment.SetEnvironmentVariable("DALTALIX_INSTRUMENTS", file);
+        }
+
+        /// <summary>Runs the action; every modal box it opens is answered as given. Returns the boxes' titles.</summary>
+        public static List<string> Answering(DialogResult answer, Action action)
+        {
+            List<string> seen = new List<string>();
+            using (Timer timer = new Timer { Interval = 100 })
+            {
+                timer.Tick += delegate
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                    {
+                        seen.Add(form.Text);
+                        form.DialogResult = answer;
+                    }
+                };
+                timer.Start();
+                action();
+            }
+            return seen;
+        }
+    }
+}
