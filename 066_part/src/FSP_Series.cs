@@ -224,7 +224,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.FSP_Series
         {
             this.devIDNInfo = devIDNInfo;
 
-            String[] options = HardwareWorker.ParseOPTString(QueryCommand("*OPT?"));
+            var options = HardwareWorker.ParseOPTString(QueryCommand("*OPT?"));
 
 
             foreach (String opt in options)

@@ -167,7 +167,7 @@ namespace Daltalix.Hardware.Drivers.Transmitter.HM8134
              if (parameters.GetParameter("SingleFrequency") != null)
             {
                 var formatter = CultureInfo.InvariantCulture.NumberFormat;                
-                var i = Utility.StringToDouble(Utils.ReadParameterValue(parameters, "Start")) * 1e+6;
+                var i = Daltalix.Measurement.Settings.Utility.StringToDouble(Utils.ReadParameterValue(parameters, "Start")) * 1e+6;
                 var sFreq = string.Format(formatter, "{0:E}", i);
                 WriteSafe(@":FREQ " + sFreq);
 

@@ -9,8 +9,11 @@ using Daltalix.Common;
 
 namespace Daltalix.Hardware.Drivers.Transmitter.RefRadX
 {
+    [Driver]
     public class RefRadX : DeviceDriver
     {
+        private ResourceManager resourceManager;
+        private bool refradIsOn;
 
         public RefRadX()
         {

@@ -24,7 +24,7 @@ namespace Daltalix.Hardware.Drivers.Transmitter.PSG_Series
 
             String freqRangeMax = "20GHz";
 
-            string[] parsedOptions = HardwareWorker.ParseOPTString(QueryCommand(":DIAG:INFO:OPT?"));
+            var parsedOptions = HardwareWorker.ParseOPTString(QueryCommand(":DIAG:INFO:OPT?"));
             foreach (string option in parsedOptions)
             {
                 if (option.Contains("540")) freqRangeMax = "40GHz";
@@ -66,9 +66,9 @@ namespace Daltalix.Hardware.Drivers.Transmitter.PSG_Series
             if (parameters.GetParameter("SingleFrequency") != null)
             {
 
-                String tmp = Utils.ReadParameterValue(parameters, "Start", true);
+                String tmp = Utils.ReadParameterValue(parameters, "Start", 0, true);
                 WriteSafe("FREQ:CW " + tmp + ";");
-                String powerLevel = Utils.ReadParameterValue(parameters, "PowerLevel", true);
+                String powerLevel = Utils.ReadParameterValue(parameters, "PowerLevel", 0, true);
                 WriteSafe("POWER " + powerLevel + ";");
             }
 

@@ -7,8 +7,11 @@ using Daltalix.Common;
 using Daltalix.Hardware.Common;
 namespace Daltalix.Hardware.Drivers.Transmitter.RefRad3000
 {
+    [Driver]
     public class RefRad3000 : DeviceDriver
     {
+        private System.Resources.ResourceManager resourceManager;
+        private bool refradIsOn;
         public RefRad3000()
             : base()
         {

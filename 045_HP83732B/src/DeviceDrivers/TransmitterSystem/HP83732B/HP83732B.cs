@@ -58,7 +58,7 @@ namespace Daltalix.Hardware.Drivers.Transmitter.HP83732B
                                           <Value>False</Value>
                                         </ForceInit>                                        
                                         <FrequencyMode editable='false'>
-                                            <Value>" + FrequencyMode.Single + @"</Value>
+                                            <Value>" + Constants.SINGLEVAL_XMLELEMENT + @"</Value>
                                         </FrequencyMode>
                                         <PowerLevel unit='dBm' type ='System.Double'>
                                           <Min>-20dBm</Min>
@@ -67,7 +67,7 @@ namespace Daltalix.Hardware.Drivers.Transmitter.HP83732B
                                             <Val>10dBm</Val>
                                             <Val>0dBm</Val>
                                             <Val>-10dBm</Val>
-                                            <Val>" + ParameterFile + @"</Val>
+                                            <Val>" + Constants.PARAMETERFILE_XMLVALUE + @"</Val>
                                           </Values>
                                           <Value>0dBm</Value>
                                         </PowerLevel>                                                                          
@@ -91,7 +91,7 @@ namespace Daltalix.Hardware.Drivers.Transmitter.HP83732B
                                           <Value>10MHz - 20GHz</Value>
                                         </FrequencyRange>
                                         <Interface editable='false'>  
-                                            <Value>" + InterfaceType.GPIB + @"</Value>
+                                            <Value>" + HardwareWorker.GPIB_INTERFACE + @"</Value>
                                         </Interface>
                                         <DriverChecked editable='false'>  
                                           <Value>checked</Value>

@@ -2,7 +2,6 @@ using System;
 using Daltalix.Hardware.Communication;
 using Daltalix.Hardware.Common;
 using Daltalix.Measurement.Settings;
-using Daltalix.Measurement.Settings.Util;
 
 namespace Daltalix.Hardware.Drivers.Transmitter.MA2025
 {
@@ -191,7 +190,7 @@ namespace Daltalix.Hardware.Drivers.Transmitter.MA2025
 
         protected override void StartMeasurement(DeviceDescriptionWrapper parameters)
         {
-            CustomParameter cparFreq = parameters.GetParameter("SingleFrequency");
+            SettingsParameterWrapper cparFreq = parameters.GetParameter("SingleFrequency");
 
             if (cparFreq != null)
             {

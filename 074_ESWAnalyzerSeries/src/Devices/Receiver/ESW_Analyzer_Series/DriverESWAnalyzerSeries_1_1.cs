@@ -245,7 +245,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.ESW_Analyzer_Series
                     Utils.SetFrequencyRange(descWrapper, "2Hz", "44GHz");                 
                 }
             }
-            DeviceParam p = descWrapper.GetParameter("Model");
+            SettingsParameterWrapper p = descWrapper.GetParameter("Model");
 
             p.Value = devIDNInfo.Model;
         }

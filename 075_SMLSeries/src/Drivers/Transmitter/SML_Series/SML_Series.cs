@@ -170,7 +170,7 @@ namespace Daltalix.Hardware.Drivers.Transmitter.SML_Series
             if(parameters == null)
                 return;
 
-            Parameter p = parameters.GetParameter("SingleFrequency");
+            SettingsParameterWrapper p = parameters.GetParameter("SingleFrequency");
             if (p != null)
             {
                 string singlefreq = Daltalix.Hardware.Common.Utils.ReadParameterValue(parameters, "Start", 0, true, 1d);

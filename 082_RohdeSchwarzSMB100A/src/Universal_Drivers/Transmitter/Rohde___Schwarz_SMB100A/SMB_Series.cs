@@ -2,7 +2,6 @@ using System;
 using Daltalix.Hardware.Common;
 using Daltalix.Measurement.Common;
 using Daltalix.Measurement.Settings;
-using Daltalix.Measurement.ValueArrays;
 
 namespace Daltalix.Hardware.Drivers.Transmitter.SMB_Series
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Daltalix.Measurement.Settings;
-using Daltalix.Hardware.Drivers.SMCommon;
 using Daltalix.Hardware.Common;
 using Daltalix.Hardware.Communication;
 
