@@ -35,14 +35,11 @@ namespace Daltalix.Tests
 
         static DeviceDriverPool pool;
 
-        // the pool over bin/drivers, made once. A driver derived from another (063, 078) resolves its base only when that
-        // is loaded already; the pool takes the folders in directory order, so the two bases are loaded first.
+        // the pool over bin/drivers, made once
         static DeviceDriverPool Pool()
         {
             if (pool == null)
             {
-                foreach (string name in new[] { "EXA_EMI_Receiver", "EXA_Spectrum_Analyzer" })
-                    Assembly.LoadFrom(Path.Combine(Drivers, "Receiver", name, "Daltalix.Hardware.Drivers.Receiver." + name + ".dll"));
                 using (Operator op = new Operator())
                 {
                     pool = new DeviceDriverPool(Drivers);

@@ -4,6 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 
+// the tests share the process-wide instruments file, so they run one at a time
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Daltalix.Tests
 {
     /// <summary>Where the build put the program, simulated instruments, and answers to the program's modal boxes.</summary>

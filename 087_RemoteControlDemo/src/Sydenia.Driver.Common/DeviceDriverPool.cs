@@ -120,6 +120,7 @@ namespace Daltalix.Hardware.Common
 				ncdone = 0;
 				// go recursively thru to find a driver classes for particular device type
 				driverDirs = Directory.GetDirectories(driverTypeDir);
+				Array.Sort(driverDirs, StringComparer.Ordinal); // a base driver loads before the drivers derived from it, as on Windows
 				foreach(String dirName in driverDirs)
 				{
 					string[] driverFiles = Directory.GetFiles(dirName);
