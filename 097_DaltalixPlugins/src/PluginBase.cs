@@ -12,6 +12,7 @@ using System.Runtime.CompilerServices;
 using System.ComponentModel;
 using System.Data;
 using CopyProtectorLib;
+using Messages = Daltalix.Common.Messages;
 using Daltalix.Hardware.Common;
 using log4net;
 using Daltalix.Measurement.Settings;
@@ -19,7 +20,7 @@ using Daltalix.Measurement.Settings;
 namespace Daltalix.Plugins
 {
     [Measurement]
-    public class PluginBase : UserControl, IMeasurement
+    public partial class PluginBase : UserControl, IMeasurement
     {
         /// <summary>
         /// Names of plugins that are in advanced mode

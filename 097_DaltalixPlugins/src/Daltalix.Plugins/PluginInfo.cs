@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Windows.Forms;
-using Daltalix.Common.Events;
-using Daltalix.Common.Forms;
 using CopyProtectorLib;
 
 namespace Daltalix.Plugins

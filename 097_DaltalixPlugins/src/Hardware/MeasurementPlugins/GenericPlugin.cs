@@ -7,10 +7,8 @@ using System.Text.RegularExpressions;
 using System.Data;
 
 using CopyProtectorLib;
-using Daltalix.Logging;
 using Daltalix.Common;
 using Daltalix.Hardware;
-using Daltalix.Calculations;
 using Daltalix.Hardware.Communication;
 using System.Xml.Schema;
 
@@ -25,7 +23,7 @@ namespace Daltalix.Plugins
 	/// 2) Supports loading/saving its settings to/from XML files via serialization.
 	/// </summary>
 	[Measurement]
-	public class GenericPlugin : IMeasurement
+	public partial class GenericPlugin : IMeasurement
 	{
 		#region Variables
 		///<summary>

@@ -21,7 +21,7 @@ namespace Daltalix.Plugins
     /// Attention! Pool could be serialized entirely at disk.
     /// </summary>
     [Serializable()]
-    public class PluginsPool
+    public partial class PluginsPool
     {
         //Non serialized field of PluginsPool class
         [NonSerialized()]
@@ -143,7 +143,7 @@ namespace Daltalix.Plugins
 
             if (plugin != null)
             {
-				version = Utility.GetPluginVersion(plugin.getMeasurementInfo());
+				version = Daltalix.Measurement.Settings.Utility.GetPluginVersion(plugin.getMeasurementInfo());
             }
             else
             {
