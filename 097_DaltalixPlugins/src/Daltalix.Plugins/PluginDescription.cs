@@ -9,7 +9,7 @@ namespace Daltalix.Plugins
     /// Description of the Plugin
     /// </summary>
     [Serializable()]
-    public class PluginDescription
+    public partial class PluginDescription
     {
         protected string name = "";
         protected string version = "";

@@ -3,7 +3,7 @@ using System;
 namespace Daltalix.Plugins
 {
 	[Serializable]
-	public class ApplicationVersion
+	public partial class ApplicationVersion
 	{
 		public string version = "0.0.0";
 		public string build = "0";

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace Daltalix.Plugins
 {
 	[Serializable]
-	public class BaseApplicationProperties
+	public partial class BaseApplicationProperties
 	{
 		private SortedList<DateTime, string> recentlyOpenedFiles;
 		private string certifier;
