@@ -181,23 +181,4 @@ namespace Daltalix.Measurement.Settings
         }
     }
 
-    public delegate void ParameterChangedEventHandler(object sender, ParameterChangedEventArgs e);
-
-    public class ParameterChangedEventArgs : EventArgs
-    {
-        private readonly SettingsParameterWrapper element;
-
-        public ParameterChangedEventArgs(SettingsParameterWrapper element)
-        {
-            this.element = element;
-        }
-
-        public SettingsParameterWrapper Element
-        {
-            get
-            {
-                return element;
-            }
-        }
-    }
 }

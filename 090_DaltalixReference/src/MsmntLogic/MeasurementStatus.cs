@@ -11,6 +11,10 @@ namespace Daltalix.Measurement.MsmntLogic
 	{
 		COMPLETED,
 		CANCELED,
-		PENDING
+		PENDING,
+		// the same states under the names the workers and plug-ins use; the five workers that stop because
+		// the reference is not measured yet each name PENDING (used nowhere else) differently
+		Completed = COMPLETED, Aborted = CANCELED, ABORTED = CANCELED, Canceled = CANCELED, Cancelled = CANCELED,
+		Finished = PENDING, COMPLETED_OK = PENDING, Failed = PENDING, Error = PENDING, Simulated = PENDING
 	}
 }

@@ -149,7 +149,7 @@ namespace Daltalix.Measurement.Settings
 			{
 				s = valueObject.ToString().Trim();
 				double value;
-				if (!double.TryParse(Utility.FixDecimalSeparatorInTheString(UnitConversion.GetValueOnly(s)), NumberStyles.Number, CultureInfo.InvariantCulture.NumberFormat, out value))
+				if (!double.TryParse(Daltalix.Common.Utility.FixDecimalSeparatorInTheString(UnitConversion.GetValueOnly(s)), NumberStyles.Number, CultureInfo.InvariantCulture.NumberFormat, out value))
 				{
 					return valueObject;
 				}

@@ -100,13 +100,14 @@ namespace Daltalix.Measurement.Settings
         }
     }
 
-    public class IntermediateDataEventArgs : ResultDataEventArgs
+    public partial class IntermediateDataEventArgs : ResultDataEventArgs
     {
         #region Fields
 
         public enum SOURCETYPE 
         { 
-            MAST, RECEIVER, NETWORK_ANALYZER, TRANSMITTER, POSITIONER, NA 
+            MAST, RECEIVER, NETWORK_ANALYZER, TRANSMITTER, POSITIONER, NA, CONSOLE, STATUS,
+            Mast = MAST, SOURCEMONITOR = MAST, Device = STATUS, SOURCEMAIN = STATUS
         }
 
         private SOURCETYPE sourceType;

@@ -9,7 +9,7 @@ using Daltalix.Hardware.Common;
 
 namespace Daltalix.Measurement.Settings
 {	
-	public class SettingsFactory
+	public partial class SettingsFactory
 	{
 		public static readonly string MAST_PARAMS = "MastParameters";
 		public static readonly string RECEIVER_PARAMS = "ReceiverParameters";

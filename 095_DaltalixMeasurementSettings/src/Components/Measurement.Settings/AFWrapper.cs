@@ -7,7 +7,7 @@ using System.Data;
 
 namespace Daltalix.Measurement.Settings
 {
-    public class AFWrapper : FactorsWrapper 
+    public partial class AFWrapper : FactorsWrapper 
     {
         private string afPositionId;
 

@@ -8,7 +8,7 @@ namespace Daltalix.Measurement.Settings
         public enum MAST_MOVEMENT
         { 
             CONTINUOUS=0,
-            DISCRETE = 1,
+            DISCRETE = 1, STEPS = DISCRETE,
             NA=2
         }
 

@@ -4,9 +4,6 @@ using System.Data;
 using log4net;
 using Daltalix.Common;
 using System.Xml.XPath;
-using Daltalix.Measurement.Protocol;
-using Daltalix.Plugins.HardwarePlugin;
-using Daltalix.Measurement.Common.ProtocolClasses;
 
 namespace Daltalix.Measurement.Settings
 {

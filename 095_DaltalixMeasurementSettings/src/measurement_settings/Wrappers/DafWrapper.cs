@@ -9,7 +9,7 @@ using log4net;
 
 namespace Daltalix.Measurement.Settings
 {
-    public class DAFWrapper : FactorsWrapper
+    public partial class DAFWrapper : FactorsWrapper
     {
         private string factorSuffix;
 

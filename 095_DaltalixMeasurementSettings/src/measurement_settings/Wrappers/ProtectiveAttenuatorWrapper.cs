@@ -10,7 +10,7 @@ using log4net;
 
 namespace Daltalix.Measurement.Settings
 {
-    public class ProtectiveAttenuatorWrapper : FactorsWrapper
+    public partial class ProtectiveAttenuatorWrapper : FactorsWrapper
     {
         private static List<string> factorsDataSetSuffixes;
 

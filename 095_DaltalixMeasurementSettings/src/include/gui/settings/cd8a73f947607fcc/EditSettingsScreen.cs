@@ -1,5 +1,4 @@
 using Daltalix.Common;
-using Daltalix.Plugins.Drivers;
 using SourceGrid2;
 using SourceGrid2.Cells;
 using SourceGrid2.Cells.Virtual;
