@@ -4,8 +4,6 @@ using System.Text;
 using Daltalix.Hardware.Common;
 using Daltalix.Hardware.Communication;
 using Daltalix.Measurement.Common;
-using Daltalix.Hardware.Common.Enum;
-using Daltalix.Hardware.Common.driver;
 using Daltalix.Measurement.Settings;
 
 namespace Daltalix.Hardware.Drivers.Mast.DeiselMast

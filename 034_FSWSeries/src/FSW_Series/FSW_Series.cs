@@ -249,7 +249,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.FSW_Series
 
     protected override void PreInit1(DeviceDescriptionWrapper descWrapper, DeviceInfo devIDNInfo)
     {
-      string[] options = HardwareWorker.ParseOPTString(QueryCommand("*OPT?"));
+      string[] options = HardwareWorker.ParseOPTString(QueryCommand("*OPT?")).ToArray();
 
       foreach (string o in options)
       {

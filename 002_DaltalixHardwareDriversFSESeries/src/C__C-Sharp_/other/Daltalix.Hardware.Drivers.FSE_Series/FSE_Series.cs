@@ -215,7 +215,7 @@ namespace Daltalix.Hardware.Drivers.FSE_Series
 
         protected override void PreInit1(Measurement.Settings.DeviceDescriptionWrapper descWrapper, Communication.DeviceInfo devIDNInfo)
         {
-            string[] opts = HardwareWorker.ParseOPTString(this.QueryCommand("*OPT?"));
+            string[] opts = HardwareWorker.ParseOPTString(this.QueryCommand("*OPT?")).ToArray();
             foreach (var opt in opts)
             {
                 if (opt.Contains("FSE-B8") || opt.Contains("FSE-B9"))

@@ -1,14 +1,14 @@
 using System;
 
-using Acme.Hardware.Common;
-using Acme.Hardware.Communication;
-using Acme.Measurement.Settings;
+using Daltalix.Hardware.Common;
+using Daltalix.Hardware.Communication;
+using Daltalix.Measurement.Settings;
 
 
-namespace Acme.Hardware.Drivers.Mast.EMControl
+namespace Daltalix.Hardware.Drivers.Mast.EMControl
 {
     [DriverAttribute]
-    public class EMControl : Acme.Hardware.Common.MastDriver
+    public class EMControl : Daltalix.Hardware.Common.MastDriver
     {
         
 

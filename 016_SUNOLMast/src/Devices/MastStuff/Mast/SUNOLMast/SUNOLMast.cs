@@ -2,9 +2,7 @@ using System;
 using System.Xml.XPath;
 using System.Threading;
 using Daltalix.Measurement.Settings;
-using Daltalix.Instruments.Scanner;
 using Daltalix.Hardware.Common;
-using Daltalix.Hardware.Common.Interfaces;
 using Daltalix.Hardware.Communication;
 
 namespace Daltalix.Hardware.Drivers.Mast.SUNOLMast

@@ -193,7 +193,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.ESI_EMI_Receiver_Series
 
         protected override void PreInit1(DeviceDescriptionWrapper descWrapper, DeviceInfo devIDNInfo)
         {
-            string[] opts = HardwareWorker.ParseOPTString(QueryCommand("*OPT?"));
+            string[] opts = HardwareWorker.ParseOPTString(QueryCommand("*OPT?")).ToArray();
 
             foreach (string s in opts)
                 if (s.Contains("B9"))

@@ -1,7 +1,5 @@
 using System;
-using Daltalix.Hardware.Common.Transmitter;
 using Daltalix.Hardware.Common;
-using Daltalix.Hardware.Communication.SCPI;
 using Daltalix.Hardware.Communication;
 using Daltalix.Measurement.Settings;
 

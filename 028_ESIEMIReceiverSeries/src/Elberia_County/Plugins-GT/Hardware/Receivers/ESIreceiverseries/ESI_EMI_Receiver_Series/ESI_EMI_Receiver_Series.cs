@@ -210,7 +210,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.ESI_EMI_Receiver_Series
 		protected override void PreInit1(Daltalix.Measurement.Settings.DeviceDescriptionWrapper descWrapper, Daltalix.Hardware.Communication.DeviceInfo devIDNInfo)
 		{
 			string options = QueryCommand("*OPT?");
-			string[] options_array = HardwareWorker.ParseOPTString(options);
+			string[] options_array = HardwareWorker.ParseOPTString(options).ToArray();
 			foreach (string opt in options_array)
 			{
 				if (opt.Contains("B10"))
