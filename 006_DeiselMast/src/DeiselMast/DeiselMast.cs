@@ -146,7 +146,7 @@ public class DeiselMast : MastDriver
                            Version = ""
                        };
         else
-            return null;
+            return new DeviceInfo() { IDNResponse = res };
 
     }
 

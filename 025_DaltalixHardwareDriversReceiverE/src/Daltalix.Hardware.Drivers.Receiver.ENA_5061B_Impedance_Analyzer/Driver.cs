@@ -301,7 +301,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.ENA_5061B_Impedance_Analyzer
                     String.Format(provider, "{0:E}", stopFreq) +","+
                     numberOfPoints + ",");
                 sb.Append(String.Format(provider, "{0:E}", rbw) + ",");
-                sb.Append(power + ",");
+                sb.Append(power.ToString(provider) + ",");
                 sb.Append(String.Format(provider, "{0:E}", sweepTime) ?? "");
                 i = segid+1;
             }

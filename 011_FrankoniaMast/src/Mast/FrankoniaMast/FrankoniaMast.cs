@@ -141,12 +141,12 @@ namespace Daltalix.Hardware.Drivers.Mast.FrankoniaMast
             string sLowerHeight = 
                 Utils.ReadParameterValue(parameters, "LowerHeight", 0, false,1.0);
             double dLowerHeight = Utility.StringToDouble(sLowerHeight) / 100;
-            sLowerHeight = dLowerHeight.ToString();
+            sLowerHeight = Utility.DoubleToString(dLowerHeight);
 
             string sUpperHeight =
                 Utils.ReadParameterValue(parameters, "UpperHeight", 0, false, 1.0);
             double dUpperHeight = Utility.StringToDouble(sUpperHeight) / 100;
-            sUpperHeight = dUpperHeight.ToString();
+            sUpperHeight = Utility.DoubleToString(dUpperHeight);
 
             string sSpeed =
                 Utils.ReadParameterValue(parameters, "Speed", 0, false, 1.0);

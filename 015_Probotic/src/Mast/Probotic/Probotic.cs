@@ -135,7 +135,7 @@ namespace Daltalix.Hardware.Drivers.Mast.Probotic
          **/
         public void SetMovementSpeed(double val)
         {
-            Send("V" + val);
+            Send("V" + val.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
 
         /**
@@ -243,7 +243,7 @@ namespace Daltalix.Hardware.Drivers.Mast.Probotic
         {
             try
             {
-                return Double.Parse(val);
+                return Double.Parse(val, System.Globalization.CultureInfo.InvariantCulture);
             }
             catch (FormatException)
             {

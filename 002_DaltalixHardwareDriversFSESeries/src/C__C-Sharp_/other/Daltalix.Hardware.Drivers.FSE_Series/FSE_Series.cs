@@ -301,7 +301,7 @@ namespace Daltalix.Hardware.Drivers.FSE_Series
                 }
 
                 val = Utils.ReadParameterValue(parameters, "Detector");
-                if (val == bool.TrueString)
+                if (val != "Auto" && val != "!N/A!")
                 {
                     this.WriteSafe("SENSE:DETECTOR " + val);
                 }

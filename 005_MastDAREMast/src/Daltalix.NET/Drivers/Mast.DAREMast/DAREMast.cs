@@ -150,7 +150,7 @@ namespace Daltalix.Hardware.Drivers.Mast.DAREMast
         protected override DeviceInfo QueryIDN(ICommunication card)
         {
             card.Write("*IDN?\n");
-            return parseIDNString(card.ReadString(false));
+            return parseIDNString(card.ReadString(false)) ?? new DeviceInfo();
         }
         
         public override void InitDevice(DeviceDescriptionWrapper parameters)
@@ -158,8 +158,8 @@ namespace Daltalix.Hardware.Drivers.Mast.DAREMast
             string lowerHeight = Utils.ReadParameterValue(parameters,"LowerHeight",0,false,1);
             string upperHeight = Utils.ReadParameterValue(parameters,"UpperHeight",0,false,1);
            
-            WriteSafe("MAX "+Convert.ToSingle(upperHeight) / 100 + "m\n");
-            WriteSafe("MIN " + Convert.ToSingle(lowerHeight) / 100 + "m\n");
+            WriteSafe("MAX "+(Convert.ToSingle(upperHeight) / 100).ToString(System.Globalization.CultureInfo.InvariantCulture) + "m\n");
+            WriteSafe("MIN " + (Convert.ToSingle(lowerHeight) / 100).ToString(System.Globalization.CultureInfo.InvariantCulture) + "m\n");
             base.MoveMast(Convert.ToInt16(lowerHeight),false);
         }
 
@@ -183,7 +183,7 @@ namespace Daltalix.Hardware.Drivers.Mast.DAREMast
         protected override void moveToHeight(int targetHeight,bool nowaitforstop)
         {
             float cmHeight = targetHeight / 100.0f;
-            WriteSafe("POSITION " + cmHeight + "m\n");
+            WriteSafe("POSITION " + cmHeight.ToString(System.Globalization.CultureInfo.InvariantCulture) + "m\n");
             mastMoving = true;
             if (nowaitforstop == false)
             {
@@ -197,7 +197,7 @@ namespace Daltalix.Hardware.Drivers.Mast.DAREMast
                     if (oldMastHeight == oldMastHeight2 && oldMastHeight2 == mastHeight)
                     {
                         //now retry command
-                        WriteSafe("POSITION " + cmHeight.ToString() + "m\n");
+                        WriteSafe("POSITION " + cmHeight.ToString(System.Globalization.CultureInfo.InvariantCulture) + "m\n");
                         System.Threading.Thread.Sleep(1500);
                         break;
                     }

@@ -330,7 +330,7 @@ namespace ESL_Analyzer_Series
                 WriteSafe(":UNIT:PROB OFF;*CLS"); // no storage error due to invalid device is desired
 
                 // Center Frequenz Werte: 0Hz .. 3GHz(6Ghz bei opt B6) 1 - Frequenzeinheit (Hz,kHz,MHz,GHz,Auto)
-                string param = Utils.ReadParameterValue(parameters, "Start");
+                string param = Utils.ReadParameterValue(parameters, "Start", 0, true);
                 WriteSafe("SENSE:FREQUENCY:CENTER " + param);
 
                 // Eingangsdämpfung 0dB - 50 dB Schrittweite 10 dB ; Bei OPT B22 Auto-Modus verfügbar. - Herkunft: Supplement 1
@@ -345,14 +345,14 @@ namespace ESL_Analyzer_Series
                 WriteSafe(":DISP:WIND:TRAC:Y:RLEV " + param);
 
                 // Span Werte 0Hz ... 3GHz(6Ghz bei opt B6)
-                param = Utils.ReadParameterValue(parameters, "Span");
+                param = Utils.ReadParameterValue(parameters, "Span", 0, true);
                 WriteSafe("SENSE:FREQUENCY:SPAN " + param);
                 // RBW(sBW) Werte 10Hz - 10MHz , Auflösebandbreiteneinheit-(Hz,kHz,MHz,GHz,Auto)
-                param = Utils.ReadParameterValue(parameters, "Rbw");
+                param = Utils.ReadParameterValue(parameters, "Rbw", 0, true);
                 WriteSafe("SENSE:BAND:RESOLUTION " + param);
 
                 // VBW Werte 1Hz - 10MHz , Auflösebandbreiteneinheit-(Hz,kHz,MHz,GHz,Auto)
-  				param = Utils.ReadParameterValue(parameters, "Vbw");
+  				param = Utils.ReadParameterValue(parameters, "Vbw", 0, true);
   				WriteSafe("SENSE:BAND:VIDEO " + param);
 
                 // Sweep time Werte 0s .. 16000s , Zeiteinheit-(s,ms,us) in vorwärts Richtung.(Von unten nach oben)

@@ -303,8 +303,8 @@ namespace Daltalix.Hardware.Drivers.Receiver.ESR_EMI_Receiver_Series
 				    }
 				
 					WriteSafe("SENSE:SCAN:RANGES " + start.Count);
-					WriteSafe("FREQ:START "+start[0]+"MHZ");
-					WriteSafe("FREQ:STOP "+stop[stop.Count-1]+"MHZ");
+					WriteSafe("FREQ:START "+Utility.DoubleToString(start[0])+"MHZ");
+					WriteSafe("FREQ:STOP "+Utility.DoubleToString(stop[stop.Count-1])+"MHZ");
 					WriteSafe("SWE:SPAC LIN");
 
                     totalsweeptime = 0;
@@ -321,7 +321,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.ESR_EMI_Receiver_Series
 						WriteSafe("SENSE:SCAN"+id+":STOP "+Utility.DoubleToString(fstop)+"MHZ;");
 						WriteSafe("SENSE:SCAN"+id+":STEP "+Utility.DoubleToString(fstep)+"MHZ;");
 
-                        val = Utils.ReadParameterValue(parameters, "Rbw", i);
+                        val = Utils.ReadParameterValue(parameters, "Rbw", i, true);
                         WriteSafe("SENSE:SCAN" + id + ":BAND:RES " + val + ";");
 
                         val = Utils.ReadParameterValue(parameters, "SweepTime", i);

@@ -163,7 +163,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.FieldFox_Network_Analyzer
 
             if (!NAAvailable)
             {
-                new System.Exception("Network Analyzer mode not supported.");
+                throw new System.Exception("Network Analyzer mode not supported.");
             }
 
             if (devIDNInfo.Model.Contains("N9916A"))

@@ -224,7 +224,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.PNA_Series
             minFreq /= 1e6;
             double maxFreq = Utility.StringToDouble(QueryCommand("SENS:FREQ:STOP? MAX").Trim());
             maxFreq /= 1e6;
-            Utils.SetFrequencyRange(descWrapper, minFreq.ToString(), maxFreq.ToString());
+            Utils.SetFrequencyRange(descWrapper, Utility.DoubleToString(minFreq), Utility.DoubleToString(maxFreq));
 
             // for new PNA-System
             // – for the new PNA-System should be same max frequency as in ID-String
@@ -359,7 +359,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.PNA_Series
                 if (dwelltime > 0)
                 {
                     WriteSafe("SENS:SWE:GEN STEP");
-                    WriteSafe("SENS:SWE:DWEL " + dwelltime + "s");
+                    WriteSafe("SENS:SWE:DWEL " + Utility.DoubleToString(dwelltime) + "s");
                 }
                 else
                     WriteSafe("SENS:SWE:GEN ANALOG");
@@ -376,7 +376,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.PNA_Series
                 WriteSafe("SENSE:SEGMENT" + j + ":FREQUENCY:STOP " + Utility.DoubleToString(ifStop) + "MHz");
                 WriteSafe("SENSE:SEGMENT" + j + ":SWEEP:POINTS " + points);
                 WriteSafe("SENSE:SEGMENT" + j + ":BWID " + rbwval + "MHz");
-                WriteSafe("SENSE:SEGMENT" + j + ":POW " + power + "DBM");
+                WriteSafe("SENSE:SEGMENT" + j + ":POW " + Utility.DoubleToString(power) + "DBM");
                 WriteSafe("SENSE:SEGMENT" + j + ":STATE ON");
 
                 estimsweeptime += points / rbw / 1e6;

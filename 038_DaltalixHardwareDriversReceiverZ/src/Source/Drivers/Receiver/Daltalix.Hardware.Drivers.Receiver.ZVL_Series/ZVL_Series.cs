@@ -15,6 +15,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.ZVL_Series
         protected double smoothingFactor = 0.0;
 
         private double totalsweeptime = 60; // in s
+        private int zeroSampleRetries; // re-measurements in a row after an exact zero sample
 
         public ZVL_Series()
         {
@@ -253,7 +254,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.ZVL_Series
 
                 string lvl2 = Utils.ReadParameterValue(parameters, "PowerLevel", i);
 
-                string rbw = Utils.ReadParameterValue(parameters, "Rbw", i);
+                string rbw = Utils.ReadParameterValue(parameters, "Rbw", i, true);
 
                 string sweeptiTime = Utils.ReadParameterValue(parameters, "SweepTime", i);
 
@@ -347,7 +348,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.ZVL_Series
                     double imagPt = rawValues[z + 1];
                     double absolutePt = Math.Sqrt(realPt * realPt + imagPt * imagPt);
 
-                    if (absolutePt == 0)
+                    if (absolutePt == 0 && ++zeroSampleRetries <= 3)
                     {
                         StartMeasurement(parameters);
                         return;
@@ -372,6 +373,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.ZVL_Series
                 iterator++;
             }
 
+            zeroSampleRetries = 0;
             MeasurementDataSendAsync(new DriverEventArgs(tempWrapper.WrappedElement));
         }
     }

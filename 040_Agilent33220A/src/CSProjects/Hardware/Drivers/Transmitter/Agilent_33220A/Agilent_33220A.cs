@@ -144,7 +144,7 @@ namespace Daltalix.Hardware.Drivers.Transmitter.Agilent_33220A
         {
             if (parameters == null)
                 return;
-            String model = parameters.GetParameter(@"Model").Value.ToString();
+            String model = parameters.GetParameter(@"Model") != null ? parameters.GetParameter(@"Model").Value.ToString() : devIDNInfo.Model;
 
             if (parameters.GetParameter("SingleFrequency") != null)
             {
