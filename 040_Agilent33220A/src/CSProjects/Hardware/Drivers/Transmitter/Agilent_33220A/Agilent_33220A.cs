@@ -1,7 +1,5 @@
 using System;
-using Daltalix.Hardware.Common.Transmitter;
 using Daltalix.Hardware.Common;
-using Daltalix.Hardware.Communication.SCPI;
 using Daltalix.Hardware.Communication;
 using Daltalix.Measurement.Settings;
 
@@ -146,7 +144,7 @@ namespace Daltalix.Hardware.Drivers.Transmitter.Agilent_33220A
         {
             if (parameters == null)
                 return;
-            String model = parameters.GetParameter(@"Model").Value.ToString();
+            String model = parameters.GetParameter(@"Model") != null ? parameters.GetParameter(@"Model").Value.ToString() : devIDNInfo.Model;
 
             if (parameters.GetParameter("SingleFrequency") != null)
             {
