@@ -13,6 +13,8 @@
 //                                            "#6" + 6-digit byte count + little-endian float32s + "\n"
 //   LD {} = OK                               {} stands for any text: every command of that form gets this answer
 //   CP = 0                                   a command without '?' is a query when the file names it
+//   status = 1                               status-byte bits the instrument always shows (drivers that wait
+//                                            for a bit of their own, e.g. HP "OPC;" or a "scan ready" bit)
 //   alias CP = LD {} CM NP GO                a write of that form sets what the query CP answers (the text
 //                                            in place of {}); without {} the target is a header: the text
 //                                            after it is taken ("alias CP? = TG" = "alias CP? = TG {}")

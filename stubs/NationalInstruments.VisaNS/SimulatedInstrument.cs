@@ -103,6 +103,8 @@ namespace NationalInstruments.VisaNS
             lock (this)
             {
                 int stb = 0;
+                byte[] held;
+                if (answers.TryGetValue("STATUS", out held)) stb |= int.Parse(Latin1.GetString(held).Trim(), System.Globalization.CultureInfo.InvariantCulture);
                 if (outputPosition < output.Length) stb |= 16;
                 if ((esr & Register("*ESE")) != 0) stb |= 32;
                 if ((stb & Register("*SRE") & ~64) != 0) stb |= 64;
