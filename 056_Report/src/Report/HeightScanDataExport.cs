@@ -72,7 +72,7 @@ namespace Daltalix.Measurement.Report
 
         SaveFileDialog saveFileDialog = new SaveFileDialog();
         saveFileDialog.OverwritePrompt = true;
-        saveFileDialog.Filter = Utility.LocalizeString("ExcelFiles", resourceManager) + " | *.xls";
+        saveFileDialog.Filter = Daltalix.Common.Utility.LocalizeString("ExcelFiles", resourceManager) + " | *.xls";
         if (name != null)
           saveFileDialog.FileName = name;
 
@@ -88,7 +88,7 @@ namespace Daltalix.Measurement.Report
       }
       catch (Exception ex)
       {
-        Messages.Error(Utility.LocalizeString("errReportCreation", resourceManager) + Environment.NewLine + ex.Message);
+        Messages.Error(Daltalix.Common.Utility.LocalizeString("errReportCreation", resourceManager) + Environment.NewLine + ex.Message);
         Log.Error("Report saving error.", ex);
       }
     }

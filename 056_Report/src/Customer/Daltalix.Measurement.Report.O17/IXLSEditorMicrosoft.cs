@@ -13,8 +13,7 @@ namespace Daltalix.Measurement.Report
 
         public XLSEditorMicrosoft()
         {
-            Type excelType = Type.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046"));
-            ExcelApp = (Application)Activator.CreateInstance(excelType);
+            ExcelApp = new Application();
             ExcelApp.Visible = false;
         }
 

@@ -66,7 +66,7 @@ namespace Daltalix.Measurement.Report
             catch (Exception ex)
             {
                 editor.Quit();
-                Messages.Error(Utility.LocalizeString("errReportCreation", resourceManager) + Environment.NewLine + ex.Message);
+                Messages.Error(Daltalix.Common.Utility.LocalizeString("errReportCreation", resourceManager) + Environment.NewLine + ex.Message);
                 Log.Error("Report creation error.", ex);
             }
             finally
@@ -76,7 +76,7 @@ namespace Daltalix.Measurement.Report
         }
         protected override void UpdateUI()
         {
-            string col1 = Utility.LocalizeString("Frequency", resourceManager) + " [MHz]";
+            string col1 = Daltalix.Common.Utility.LocalizeString("Frequency", resourceManager) + " [MHz]";
             editor.SetCellValue(vdirectWorkSheet, 1, 1, col1);
             editor.SetCellValue(aftxWorkSheet, 1, 1, col1);
             editor.SetCellValue(afrxWorkSheet, 1, 1, col1);
@@ -86,8 +86,8 @@ namespace Daltalix.Measurement.Report
             editor.SetCellValue(deviationWorkSheet, 1, 1, col1);
             editor.SetCellValue(limitWorkSheet, 1, 1, col1);
             editor.SetCellValue(protectiveattenuatorWorkSheet, 1, 1, col1);
-            editor.SetSheetName(measurementInfoWorksheet, Utility.LocalizeString("MeasurementInfo", resourceManager));
-            editor.SetSheetName(measurementSettingsWorksheet, Utility.LocalizeString("MeasurementSettings", resourceManager));
+            editor.SetSheetName(measurementInfoWorksheet, Daltalix.Common.Utility.LocalizeString("MeasurementInfo", resourceManager));
+            editor.SetSheetName(measurementSettingsWorksheet, Daltalix.Common.Utility.LocalizeString("MeasurementSettings", resourceManager));
         }
        
         

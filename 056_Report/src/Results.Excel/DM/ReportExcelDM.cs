@@ -21,8 +21,8 @@ namespace Daltalix.Measurement.Report
             VDIRECT_SHEET = "V direct",
             VSITE_SHEET = "V site";
 
-        protected Dictionary<string, string> factorFileNames;     // Name of Factor Files and Results
-        protected Dictionary<string, string> factorResultsUsed;
+        protected Dictionary<string, string> factorFileNames = new Dictionary<string, string>();     // Name of Factor Files and Results
+        protected Dictionary<string, string> factorResultsUsed = new Dictionary<string, string>();
         protected double[] frequencies;
         protected object protectiveattenuatorWorkSheet;
         protected object vdirectWorkSheet;
@@ -198,13 +198,13 @@ namespace Daltalix.Measurement.Report
                 if (entry.Key != null)
                 {
                     editor.SetCellValue(workSheet, row++, 1, entry.Key);
-                    editor.SetCellValue(workSheet, row, 1, Utility.LocalizeString("File", resourceManager));
+                    editor.SetCellValue(workSheet, row, 1, Daltalix.Common.Utility.LocalizeString("File", resourceManager));
                     editor.SetCellValue(workSheet, row++, 2, entry.Value);
                     if (factorResultsUsed.ContainsKey(entry.Key))
                     {
                         if (factorResultsUsed[entry.Key] != null)
                         {
-                            editor.SetCellValue(workSheet, row, 1, Utility.LocalizeString("Results", resourceManager));
+                            editor.SetCellValue(workSheet, row, 1, Daltalix.Common.Utility.LocalizeString("Results", resourceManager));
                             editor.SetCellValue(workSheet, row++, 2, factorResultsUsed[entry.Key].Replace("_r", ""));
                             row++;
                         }
@@ -212,6 +212,67 @@ namespace Daltalix.Measurement.Report
                 }
             }
             return row;
+        }
+
+        /// <summary>
+        /// Writes the factor at the report frequencies into the column of each finished position; a factor wrapper
+        /// that takes a position id (DAFWrapper) gives each position its own values. Notes the factor's file.
+        /// </summary>
+        protected void WriteFactorData(GenericPlugin factor, object workSheet, Type factorWrapperType)
+        {
+            bool perPosition = factorWrapperType.GetConstructor(new Type[] { typeof(GenericPlugin), typeof(string) }) != null;
+            FactorsWrapper wrapper = perPosition ? null : CreateFactorsWrapper(factorWrapperType, factor);
+            WriteFrequencies(workSheet);
+            int col = 2;
+            foreach (DataRow positionDataRow in ((DataSet)pluginSettings.Data).Tables["Positions"].Rows)
+            {
+                string positionId = (string)positionDataRow["id"];
+                if (positionId == "dir")
+                    continue;
+                if ((bool)positionDataRow["finished"])
+                    WriteFactorValues(perPosition ? CreateFactorsWrapper(factorWrapperType, factor, positionId) : wrapper, workSheet, PosIdToNumber(positionId, col));
+                col++;
+            }
+            AddFactorFileName(factor);
+        }
+
+        /// <summary>
+        /// Writes the factor, the same for every position, at the report frequencies into column B. Notes the factor's file.
+        /// </summary>
+        protected void WriteFactorDataInvariant(GenericPlugin factor, object workSheet, Type factorWrapperType)
+        {
+            WriteFrequencies(workSheet);
+            WriteFactorValues(CreateFactorsWrapper(factorWrapperType, factor), workSheet, 2);
+            AddFactorFileName(factor);
+        }
+
+        private void WriteFactorValues(FactorsWrapper wrapper, object workSheet, int col)
+        {
+            if (frequencies == null)
+                return;
+
+            int row = 2;
+            foreach (double frequency in frequencies)
+                editor.SetCellValue(workSheet, row++, col, wrapper.GetValueForFrequency(frequency));
+        }
+
+        private void AddFactorFileName(GenericPlugin factor)
+        {
+            string name = Daltalix.Common.Utility.LocalizeString(factor.getName(), resourceManager);
+            factorFileNames[name] = factor.getRecentSaveFile();
+            factorResultsUsed[name] = factor.Settings.DefaultResultId;
+        }
+
+        private static FactorsWrapper CreateFactorsWrapper(Type factorWrapperType, params object[] args)
+        {
+            try
+            {
+                return (FactorsWrapper)Activator.CreateInstance(factorWrapperType, args);
+            }
+            catch (System.Reflection.TargetInvocationException ex)
+            {
+                throw ex.InnerException;    // the wrapper's own message (e.g. factor position missing) for the report error box
+            }
         }
         #endregion
     }

@@ -66,7 +66,7 @@ namespace Daltalix.Measurement.Report
             catch (Exception ex)
             {
                 editor.Quit();
-                Messages.Error(Utility.LocalizeString("errReportCreation", resourceManager) + Environment.NewLine + ex.Message);
+                Messages.Error(Daltalix.Common.Utility.LocalizeString("errReportCreation", resourceManager) + Environment.NewLine + ex.Message);
                 Log.Error("Report creation error.", ex);
             }
             finally
@@ -156,7 +156,7 @@ namespace Daltalix.Measurement.Report
             var results = dataSet.Tables[tableName];
             var activeTrace = activeTraceNo.ToString();
             if (writeXValues)
-                editor.SetCellValue(dataWorksheet, 1, 1, Utility.LocalizeString("Frequency", resourceManager) + " [MHz]");
+                editor.SetCellValue(dataWorksheet, 1, 1, Daltalix.Common.Utility.LocalizeString("Frequency", resourceManager) + " [MHz]");
             foreach (DataRow dr in results.Rows)
             {
                 if (writeXValues)
@@ -188,14 +188,14 @@ namespace Daltalix.Measurement.Report
 
         protected void WriteParameterFile(object workSheet, Params param, ref int row)
         {
-            editor.SetCellValue(workSheet, row++, 1, Utility.LocalizeString(param.Name, resourceManager));
-            editor.SetCellValue(workSheet, row, 1, Utility.LocalizeString("File", resourceManager));
+            editor.SetCellValue(workSheet, row++, 1, Daltalix.Common.Utility.LocalizeString(param.Name, resourceManager));
+            editor.SetCellValue(workSheet, row, 1, Daltalix.Common.Utility.LocalizeString("File", resourceManager));
             editor.SetCellValue(workSheet, row++, 2, param.Dir + param.File);
             int j = 1;
             foreach (DataColumn c in param.Data.Columns)
             {
                 var stringBuilder = new StringBuilder();
-                stringBuilder.Append(Utility.LocalizeString(c.ColumnName, resourceManager));
+                stringBuilder.Append(Daltalix.Common.Utility.LocalizeString(c.ColumnName, resourceManager));
                 stringBuilder.Append(" [");
                 stringBuilder.Append(Params.GetUnit(c.Caption));
                 stringBuilder.Append("]");
@@ -216,7 +216,7 @@ namespace Daltalix.Measurement.Report
 
         protected virtual void WriteFactorsData(GenericPlugin factorsMeasurement)
         {
-            var name = Utility.LocalizeString(factorsMeasurement.getName(), resourceManager);
+            var name = Daltalix.Common.Utility.LocalizeString(factorsMeasurement.getName(), resourceManager);
             object fmWorksheet = editor.AddSheet(name);
             if (name.Length > 31)
                 editor.SetSheetName(fmWorksheet, name.Substring(0, 31));
@@ -224,7 +224,7 @@ namespace Daltalix.Measurement.Report
                 editor.SetSheetName(fmWorksheet, name);
 
             var num1 = 1;
-            editor.SetCellValue(fmWorksheet, num1, 1, Utility.LocalizeString("File", resourceManager));
+            editor.SetCellValue(fmWorksheet, num1, 1, Daltalix.Common.Utility.LocalizeString("File", resourceManager));
             editor.SetCellValue(fmWorksheet, num1++, 2, factorsMeasurement.getRecentSaveFile());
             num1++;
 
@@ -237,7 +237,7 @@ namespace Daltalix.Measurement.Report
                 return;
             var writeXValues = true;
             var headerRow = num1;
-            editor.SetCellValue(fmWorksheet, headerRow, 1, Utility.LocalizeString("Frequency", resourceManager) + " [MHz]");
+            editor.SetCellValue(fmWorksheet, headerRow, 1, Daltalix.Common.Utility.LocalizeString("Frequency", resourceManager) + " [MHz]");
             num1++;
             foreach (DataRow dataRow in results.Rows)
             {
@@ -258,7 +258,7 @@ namespace Daltalix.Measurement.Report
 
         protected void WriteDeviceSettings(string deviceName, DeviceSettings deviceSettings)
         {
-            var workSheet = editor.AddSheet(Utility.LocalizeString(deviceName, resourceManager));
+            var workSheet = editor.AddSheet(Daltalix.Common.Utility.LocalizeString(deviceName, resourceManager));
             var row = 1;
             foreach (XmlNode node in deviceSettings.Description)
             {
@@ -314,13 +314,13 @@ namespace Daltalix.Measurement.Report
         protected virtual void UpdateUI()
         {
             string obj;
-            obj = Utility.LocalizeString("Frequency", resourceManager) + " [MHz]";
+            obj = Daltalix.Common.Utility.LocalizeString("Frequency", resourceManager) + " [MHz]";
             editor.SetCellValue(vsiteWorkSheet, 1, 1, obj);
-            editor.SetSheetName(vsiteWorkSheet, Utility.LocalizeString("MeasurementData", resourceManager));
-            editor.SetSheetName(anmeasurementWorkSheet, Utility.LocalizeString("ResultData", resourceManager));
+            editor.SetSheetName(vsiteWorkSheet, Daltalix.Common.Utility.LocalizeString("MeasurementData", resourceManager));
+            editor.SetSheetName(anmeasurementWorkSheet, Daltalix.Common.Utility.LocalizeString("ResultData", resourceManager));
             editor.SetCellValue(anmeasurementWorkSheet, 1, 1, obj);
-            editor.SetSheetName(measurementInfoWorksheet, Utility.LocalizeString("MeasurementInfo", resourceManager));
-            editor.SetSheetName(measurementSettingsWorksheet, Utility.LocalizeString("MeasurementSettings", resourceManager));
+            editor.SetSheetName(measurementInfoWorksheet, Daltalix.Common.Utility.LocalizeString("MeasurementInfo", resourceManager));
+            editor.SetSheetName(measurementSettingsWorksheet, Daltalix.Common.Utility.LocalizeString("MeasurementSettings", resourceManager));
         }
 
         public virtual string SaveAndClose(string name)
@@ -333,7 +333,7 @@ namespace Daltalix.Measurement.Report
                 var str1 = "xls";
                 if (editor is XLSEditorMicrosoft && ((XLSEditorMicrosoft)editor).Version >= 14.0)
                     str1 = "xlsm";
-                saveFileDialog.Filter = Utility.LocalizeString("ExcelFiles", resourceManager) + " | *." + str1;
+                saveFileDialog.Filter = Daltalix.Common.Utility.LocalizeString("ExcelFiles", resourceManager) + " | *." + str1;
                 saveFileDialog.OverwritePrompt = true;
                 if (!reportFinished || saveFileDialog.ShowDialog() != DialogResult.OK)
                 {
@@ -350,7 +350,7 @@ namespace Daltalix.Measurement.Report
             catch (Exception ex)
             {
                 editor.Quit();
-                Messages.Error(Utility.LocalizeString("errReportCreation", resourceManager) + Environment.NewLine + ex.Message);
+                Messages.Error(Daltalix.Common.Utility.LocalizeString("errReportCreation", resourceManager) + Environment.NewLine + ex.Message);
                 Log.Error("Report saving error.", ex);
             }
             return null;
