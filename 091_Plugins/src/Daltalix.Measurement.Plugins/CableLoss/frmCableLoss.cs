@@ -30,7 +30,7 @@ namespace Daltalix.Measurement.Plugins.CableLoss
             get
             {
                 if (settings == null)
-                    settings = new PluginSettings(null);
+                    settings = new PluginSettings();
 
                 return settings;
             }
@@ -42,7 +42,43 @@ namespace Daltalix.Measurement.Plugins.CableLoss
         }
         #endregion
 
+        private PluginSettings settings;
+        private pMeasurementSettings m_pMeasurementSettings;
+        private pStartMeasurement pMeasurementControl;
+
         #region Constructor(s)
+        public frmCableLoss(IBaseApplication parent) : base(parent)
+        {
+            InitializeGUIComponents();
+
+            Settings.Name = "CableLoss";
+            Settings.CustomName = resourceManager.GetString("CableLoss");
+            publicLicenceKeyResourceName = "Daltalix.Measurement.Plugins.CableLoss.licence.PublicKey.xml";
+
+            pReceiverSettings.DriverChangedEvent += new DriverSelected(OnDriverChanged);
+            pTransmitterSettings.ParameterEdited += new ParameterChangedEventHandler(pMsmntSettings_ParameterEdited);
+            pReceiverSettings.ParameterEdited += new ParameterChangedEventHandler(pMsmntSettings_ParameterEdited);
+            m_pMeasurementSettings.ParameterEdited += new ParameterChangedEventHandler(pMsmntSettings_ParameterEdited);
+
+            // collapse buttons: image 0 when the panel is collapsed, 1 when shown
+            ImageList arrowsLeftRight = new ImageList();
+            arrowsLeftRight.ImageSize = new Size(8, 16);
+            arrowsLeftRight.TransparentColor = Color.White;
+            arrowsLeftRight.Images.Add(Icons.ARROW_LEFT1);
+            arrowsLeftRight.Images.Add(Icons.ARROW_RIGHT1);
+            bHidePanel2Control.ImageList = arrowsLeftRight;
+            bHidePanel2Control.ImageIndex = 1;
+            ImageList arrowsUpDown = new ImageList();
+            arrowsUpDown.ImageSize = new Size(16, 8);
+            arrowsUpDown.TransparentColor = Color.White;
+            arrowsUpDown.Images.Add(Icons.ARROW_UP1);
+            arrowsUpDown.Images.Add(Icons.ARROW_DOWN1);
+            bHideSettingsPanel.ImageList = arrowsUpDown;
+            bHideSettingsPanel.ImageIndex = 1;
+
+            InitPlugin();
+        }
+
         private void InitializeGUIComponents()
         {
             this.pChartDisplay = new pChart();
@@ -386,7 +422,7 @@ namespace Daltalix.Measurement.Plugins.CableLoss
                 Settings.MeasurementSettings.LockFields(false);
             }
 
-            Utils.SaveToXml(Paths.SESSION_DIR + getName() + ".tpl", Settings, typeof(PluginSettings));
+            Daltalix.Plugins.Utils.SaveToXml(Paths.SESSION_DIR + getName() + ".tpl", Settings, typeof(PluginSettings));
 
             if (isDone)
             {
@@ -402,13 +438,13 @@ namespace Daltalix.Measurement.Plugins.CableLoss
                 return (byte)1;
             }
 
-            Utils.SaveToXml(file, Settings, typeof(PluginSettings));
+            Daltalix.Plugins.Utils.SaveToXml(file, Settings, typeof(PluginSettings));
             return (byte)0;
         }
 
         public override void LoadFromXml(string file)
         {
-            Settings = (PluginSettings)Utils.LoadFromXml(file, typeof(PluginSettings));
+            Settings = (PluginSettings)Daltalix.Plugins.Utils.LoadFromXml(file, typeof(PluginSettings));
             UpgradeMeasurementDescription();
             InitPlugin();
             isModified = false;

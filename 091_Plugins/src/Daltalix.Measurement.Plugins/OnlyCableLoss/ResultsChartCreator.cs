@@ -148,10 +148,10 @@ namespace Daltalix.Measurement.Plugins.CableLoss
 
                                 if (resultsData.Rows.Count == 0)
                                     {
-                                    Utility.CopyTableColData(dt, "x", resultsData, "x");
+                                    Daltalix.Common.Utility.CopyTableColData(dt, "x", resultsData, "x");
                                     }
 
-                                Utility.CopyTableColData(dt, no.ToString(), resultsData, name);
+                                Daltalix.Common.Utility.CopyTableColData(dt, no.ToString(), resultsData, name);
 
                                 resultsData.Columns[name].Caption = positions[posId];
 
@@ -243,7 +243,7 @@ namespace Daltalix.Measurement.Plugins.CableLoss
                         yMax = Math.Max(yMax, max.X);
                         yMin = Math.Min(yMin, max.Y);
                         }
-                    Utility.addAxixMargin(ref yMax, ref yMin);
+                    Daltalix.Common.Utility.addAxixMargin(ref yMax, ref yMin);
 
                     var yAxis = my_pane.YAxis;
                     yAxis.Scale.Max = yMax;
@@ -278,7 +278,7 @@ namespace Daltalix.Measurement.Plugins.CableLoss
             limitTable.Columns.Add(new DataColumn("ll", typeof(double)));
             limitTable.Columns.Add(new DataColumn("ul", typeof(double)));
 
-            string column = Constants.GetNSAPositionType(positionId);
+            string column = Daltalix.Measurement.Settings.Constants.GetNSAPositionType(positionId);
             if (column == null) return range;
             if (!theoretical.Columns.Contains(column)) return range;
             if (!theoretical.Columns.Contains("x")) return range;

@@ -32,7 +32,7 @@ namespace Daltalix.Measurement.Plugins.CableLoss
 
             // Write frequency range
             FrequencyRangeWrapper fr = new FrequencyRangeWrapper(meassetts.FrequencyRange);
-            editor.SetCellValue(workSheet, i, 1, Utility.LocalizeString("FrequencyRange", resourceManager));
+            editor.SetCellValue(workSheet, i, 1, Daltalix.Common.Utility.LocalizeString("FrequencyRange", resourceManager));
             editor.SetCellValue(workSheet, i++, 2, string.Concat(fr.Start, fr.StartUnit, " - ", fr.Stop, fr.StopUnit));
             i++;
 
@@ -44,7 +44,7 @@ namespace Daltalix.Measurement.Plugins.CableLoss
             if (meassetts.ProtectiveAttenuator.getCustomName() != "None")
             {
                 WriteFactorDataInvariant(meassetts.ProtectiveAttenuator, protectiveattenuatorWorkSheet, typeof(ProtectiveAttenuatorWrapper));
-                editor.SetCellValue(workSheet, 1, 2, Utility.LocalizeString("Value", resourceManager));
+                editor.SetCellValue(workSheet, 1, 2, Daltalix.Common.Utility.LocalizeString("Value", resourceManager));
             }
             else
             {
@@ -55,7 +55,7 @@ namespace Daltalix.Measurement.Plugins.CableLoss
             {
                 i += 2;
                 editor.SetCellValue(workSheet, i++, 1, entry.Key);
-                editor.SetCellValue(workSheet, i, 1, Utility.LocalizeString("File", resourceManager));
+                editor.SetCellValue(workSheet, i, 1, Daltalix.Common.Utility.LocalizeString("File", resourceManager));
                 editor.SetCellValue(workSheet, i++, 2, entry.Value);
             }
         }
@@ -96,7 +96,7 @@ namespace Daltalix.Measurement.Plugins.CableLoss
             {
                 editor.Quit();
                 // Show report creation error message
-                Messages.Error(Utility.LocalizeString("errReportCreation", resourceManager) + Environment.NewLine + e.Message);
+                Messages.Error(Daltalix.Common.Utility.LocalizeString("errReportCreation", resourceManager) + Environment.NewLine + e.Message);
 
                 Log.Error("Report creation error.", e);                
             }
@@ -141,10 +141,10 @@ namespace Daltalix.Measurement.Plugins.CableLoss
 
         protected override void UpdateUI()
         {
-            string unitFrequency = Utility.LocalizeString("Frequency", resourceManager) + " [MHz]";
+            string unitFrequency = Daltalix.Common.Utility.LocalizeString("Frequency", resourceManager) + " [MHz]";
             editor.SetCellValue(vdirectWorkSheet, 1, 1, unitFrequency);
-            editor.SetSheetName(measurementInfoWorksheet, Utility.LocalizeString("MeasurementInfo", resourceManager));
-            editor.SetSheetName(measurementSettingsWorksheet, Utility.LocalizeString("MeasurementSettings", resourceManager));
+            editor.SetSheetName(measurementInfoWorksheet, Daltalix.Common.Utility.LocalizeString("MeasurementInfo", resourceManager));
+            editor.SetSheetName(measurementSettingsWorksheet, Daltalix.Common.Utility.LocalizeString("MeasurementSettings", resourceManager));
             editor.SetCellValue(anmeasurementWorkSheet, 1, 1, unitFrequency);
             editor.SetCellValue(protectiveattenuatorWorkSheet, 1, 1, unitFrequency);
         }

@@ -19,6 +19,9 @@ namespace Daltalix.Measurement.Plugins.CableLoss
 {
     public partial class pStartMeasurement : Daltalix.Measurement.Gui.pStartMeasurement
     {
+        private frmCableLoss iPluginRoot;
+        private MeasurementWorker iMeasurementWorker;
+
         public pStartMeasurement()
         {
             InitializeComponent();
@@ -225,7 +228,7 @@ namespace Daltalix.Measurement.Plugins.CableLoss
                 measurementIsRunning = true;
 
                 //save before each measurement
-                Utils.AutoSave(iPluginRoot);
+                Daltalix.Plugins.Utils.AutoSave(iPluginRoot);
 
                 btnStart.Text = resourceManager.GetString("Stop");
 
@@ -272,11 +275,11 @@ namespace Daltalix.Measurement.Plugins.CableLoss
                 try
                 {
                     new MeasurementDescriptionWrapper((System.Xml.XmlElement)Settings.Description).CalDateParameter.Value = DateTime.Today.ToShortDateString();
-                    Utils.AutoSave(iPluginRoot);
+                    Daltalix.Plugins.Utils.AutoSave(iPluginRoot);
                 }
                 catch (Exception ex)
                 {
-                    string messagetext = Utility.LocalizeString("errSaveData", resourceManager);
+                    string messagetext = Daltalix.Common.Utility.LocalizeString("errSaveData", resourceManager);
                     Messages.Error(messagetext);
                     Log.Error(messagetext, ex);
                 }

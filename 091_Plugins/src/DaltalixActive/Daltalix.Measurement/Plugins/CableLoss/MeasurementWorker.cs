@@ -13,6 +13,14 @@ namespace Daltalix.Measurement.Plugins.CableLoss
 
     public class MeasurementWorker : MeasurementWorkerDir
     {
+        private MeasurementSettings measurementSettings;
+
+        public MeasurementWorker(DataSet data, MeasurementSettings measurementSettings, DeviceDriverPool drivers)
+            : base(data, drivers)
+        {
+            this.measurementSettings = measurementSettings;
+        }
+
         public MeasurementSettings MeasurementSettings
         {
             set

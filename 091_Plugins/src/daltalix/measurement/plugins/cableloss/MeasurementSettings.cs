@@ -24,7 +24,6 @@ namespace Daltalix.Measurement.Plugins.CableLoss
 
         public MeasurementSettings()
         {
-            InitializeBase(this);
             rmLang = (System.Resources.ResourceManager)Daltalix.Common.Loader.getLanguageResource();
         }
 

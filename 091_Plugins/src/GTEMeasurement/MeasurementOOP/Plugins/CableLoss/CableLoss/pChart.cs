@@ -22,7 +22,6 @@ namespace Daltalix.Measurement.Plugins.CableLoss
 
 		public pChart()
 		{
-			InitializeComponent();
 			// enable position names as a default setting
 			measurementChartCreator.ShowPositionNames = true;
 			resultsChartCreator = new ResultsChartCreator(this);
@@ -41,7 +40,7 @@ namespace Daltalix.Measurement.Plugins.CableLoss
 			}
 			get
 			{
-				return pluginRoot;
+				return (frmCableLoss)pluginRoot;
 			}
 		}
 
