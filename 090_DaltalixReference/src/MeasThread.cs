@@ -1380,7 +1380,7 @@ namespace Daltalix.Measurement.MsmntLogic
 				if (!IsHeightScan())
 				{
 					UpdateIntermediateData(this.intermediateData, (XmlElement)e.Xml, false);
-					SendMeasurementData(this.intermediateData);
+					SendMeasurementData(new ResultDataEventArgs(new List<double>(this.intermediateData.XData), new List<double>(this.intermediateData.YData)));
 					SendIntermediateData(this.intermediateData);
 					return;
 				}

@@ -75,7 +75,7 @@ namespace Daltalix.Measurement.MsmntLogic
                 message = ar.Exception.Message;
 
                 if (ar.Exception.Data.Contains("Exception"))
-                    message = message + ": " + Environment.NewLine + LocalizeString(ar.Exception.Data["Exception"], "Exception").ToString();
+                    message = message + ": " + Environment.NewLine + LocalizeString(ar.Exception.Data["Exception"].ToString());
 
                 Daltalix.Common.Messages.Error(message);
                 success = false;
@@ -136,12 +136,12 @@ namespace Daltalix.Measurement.MsmntLogic
             if (myData == null)
                 return traceNumber;
 
-            myTable = Data.GetDataTableFromDataset(positionId, myData);
+            myTable = Daltalix.Measurement.Settings.Data.GetDataTableFromDataset(positionId, myData);
 
             if (traceNumber == -1)
                 traceNumber = myTable.Columns.Count;
 
-            Data.CreateColumnIfNeeded(myTable, traceNumber.ToString(), typeof(double));
+            Daltalix.Measurement.Settings.Data.CreateColumnIfNeeded(myTable, traceNumber.ToString(), typeof(double));
             rowIndex = -2;
 
             for (int i = 0; i < measurementData.Count; i++)
@@ -151,9 +151,9 @@ namespace Daltalix.Measurement.MsmntLogic
 
                 rowIndex++;
                 if (rowIndex == -1)
-                    rowIndex = Data.GetRowIndexToContinue(myTable, traceNumber.ToString());
+                    rowIndex = Daltalix.Measurement.Settings.Data.GetRowIndexToContinue(myTable, traceNumber.ToString());
 
-                row = Data.GetRowFromDataTable(ref rowIndex, myTable, tempX);
+                row = Daltalix.Measurement.Settings.Data.GetRowFromDataTable(ref rowIndex, myTable, tempX);
 
                 if (positionID == "dir" || positionID == "Reference" || forceAddPA)
                 {
@@ -183,7 +183,7 @@ namespace Daltalix.Measurement.MsmntLogic
             string positionId = positionID + "_r";
 
             //Check existence
-            if (Data.ExistsMetadataTableRow(data, "Results", positionId, traceNo) == null)
+            if (Daltalix.Measurement.Settings.Data.ExistsMetadataTableRow(data, "Results", positionId, traceNo) == null)
             {
                 DataRow newRow = table.NewRow();
                 newRow["id"] = positionId;

@@ -4,7 +4,6 @@ using System.Data;
 using System.Windows.Forms;
 
 using Daltalix.Common;
-using Daltalix.Common.Utils;
 using Daltalix.Measurement;
 using Daltalix.Measurement.Settings;
 using Daltalix.Plugins;
@@ -47,8 +46,8 @@ namespace Daltalix.Measurement.MsmntLogic
                 string rString = positionID + "_r";
                 string rTCLString = positionID + "_dsa";
 
-                Data.RemoveTraceData(data, rString, traceNumbers);
-                Data.RemoveTraceData(data, rTCLString, traceNumbers);
+                Daltalix.Measurement.Settings.Data.RemoveTraceData(data, rString, traceNumbers);
+                Daltalix.Measurement.Settings.Data.RemoveTraceData(data, rTCLString, traceNumbers);
 
                 RemoveResultsMetadata(positionID, traceNumbers);
             }
@@ -58,8 +57,8 @@ namespace Daltalix.Measurement.MsmntLogic
         {
             if (positionID != null)
             {
-                Data.RemoveTraceMetadata(data, "Results", positionID + "_r", traceNumbers);
-                Data.RemoveTraceMetadata(data, "_dsa", positionID + "_dsa", traceNumbers);
+                Daltalix.Measurement.Settings.Data.RemoveTraceMetadata(data, "Results", positionID + "_r", traceNumbers);
+                Daltalix.Measurement.Settings.Data.RemoveTraceMetadata(data, "_dsa", positionID + "_dsa", traceNumbers);
             }
         }
 
@@ -71,7 +70,7 @@ namespace Daltalix.Measurement.MsmntLogic
             string id1 = positionID + "_r";
             DataTable table = data.Tables["Results"];
 
-            if (Data.ExistsMetadataTableRow(data, "Results", id1, traceNo) == null)
+            if (Daltalix.Measurement.Settings.Data.ExistsMetadataTableRow(data, "Results", id1, traceNo) == null)
             {
 
                 DataRow row = table.NewRow();
@@ -98,7 +97,7 @@ namespace Daltalix.Measurement.MsmntLogic
 
             string id2 = positionID + "_dsa";
 
-            if (Data.ExistsMetadataTableRow(data, "_dsa", id2, traceNo) == null)
+            if (Daltalix.Measurement.Settings.Data.ExistsMetadataTableRow(data, "_dsa", id2, traceNo) == null)
             {
                 table = data.Tables["_dsa"];
                 DataRow row = table.NewRow();

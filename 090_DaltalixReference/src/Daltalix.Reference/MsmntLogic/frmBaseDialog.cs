@@ -25,7 +25,7 @@ namespace Daltalix.Measurement.MsmntLogic
       public frmBaseDialog()
       {
          this.InitializeComponent();
-         this.DisableCloseButton();
+         try { this.DisableCloseButton(); } catch (TypeLoadException) { } // no user32 (Mono): the close button stays
       }
 
       public void DisableCloseButton()

@@ -20,11 +20,19 @@ namespace Daltalix.Measurement.MsmntLogic
 
 		bool intermediateProgressThreadRunning;
 
+		public MeasurementEventsAsync()
+		{
+			onIntermediateDataAvailableDelegate = SendIntermediateData;
+			onDataAvailableDelegate = SendMeasurementData;
+			onProgressReportDelegate = ReportProgress;
+			onMeasurementCompletedDelegate = MeasurementCompleted;
+		}
+
 		protected void InitEventObjects()
 		{
 			base.InitEventObjects ();
 
-			asyncOp = AsyncOperationManager.CreateOperation(Utility.GetUniqueKeyx());
+			asyncOp = AsyncOperationManager.CreateOperation(Daltalix.Common.Utility.GetUniqueKeyx());
 		}
 
 		protected void SendMeasurementProgressAsync(int progress)
