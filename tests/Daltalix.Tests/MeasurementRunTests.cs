@@ -82,16 +82,14 @@ namespace Daltalix.Tests
 
         /// <summary>
         /// Starts the worker on this thread as the GUI would (a WinForms synchronization context, messages pumped) and
-        /// waits for completion; the boxes it opens are answered. 'during' runs once, when the first data arrive.
+        /// waits for completion; the boxes it opens are answered. Stop is pressed once 'stopWhen' holds.
         /// </summary>
-        static MeasurementCompletedEventArgs Run(Worker worker, DialogResult answer, List<string> boxes, Action during = null)
+        static MeasurementCompletedEventArgs Run(Worker worker, DialogResult answer, List<string> boxes, Func<bool> stopWhen = null)
         {
             SynchronizationContext previous = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             MeasurementCompletedEventArgs done = null;
-            bool data = false;
             worker.MeasurementCompleted += (s, e) => done = e;
-            worker.DataChanged += (s, e) => data = true;
             try
             {
                 boxes.AddRange(TestSupport.Answering(answer, () =>
@@ -100,10 +98,10 @@ namespace Daltalix.Tests
                     DateTime end = DateTime.Now.AddSeconds(60);
                     while (done == null && DateTime.Now < end)
                     {
-                        if (data && during != null)
+                        if (stopWhen != null && stopWhen())
                         {
-                            during();
-                            during = null;
+                            stopWhen = null;
+                            worker.StopMeasurement();
                         }
                         Application.DoEvents();
                         Thread.Sleep(5);
@@ -135,7 +133,7 @@ namespace Daltalix.Tests
             MeasurementCompletedEventArgs done = Run(worker, DialogResult.OK, boxes);
 
             Assert.Equal(MeasurementStatus.COMPLETED, done.Status);
-            Assert.True(done.Exception == null, done.Exception?.Data["Exception"] + "\n" + done.Exception?.Data["ExceptionStack"]);
+            Assert.Null(done.Exception);
             Assert.Equal("Position 1", Assert.Single(boxes));     // the Demo receiver's values were asked for
             DataTable table = worker.Data.Tables["P1"];
             Assert.Equal(new double[] { 30, 31, 32 }, Column(table, "x"));
@@ -146,6 +144,164 @@ namespace Daltalix.Tests
             Assert.Equal("dBm", trace["yunit"]);
             Assert.True((bool)worker.Data.Tables["Positions"].Rows[0]["finished"]);
             Assert.Contains(100, progress);
+        }
+
+        // the receiver: an R&S ESCI EMI receiver at GPIB address 18, simulated with these answers
+        static void SimulatedReceiver(Worker worker, string answers)
+        {
+            TestSupport.Instruments("[GPIB0::18::INSTR]\n*IDN? = Rohde&Schwarz,ESCI-3,100001/003,3.93\n*OPT? = B2\n" + answers);
+            string name = (string)Pool().DriverTable.Select("DEVICEMODEL = 'ESCI-3'")[0][DeviceDriverPool.DEVICENAME];
+            worker.Receiver = new DeviceSettings("Receiver", name, Xml(Pool().GetDriverInstance(name, "Receiver").GetDescription()));
+            worker.Receiver.Parameters = new SettingsFactory().getReceiverParams();
+            Set(worker.Receiver, "IEC", "18");
+        }
+
+        // the Demo mast scanning the receive antenna from 100 cm up to 'top' in 50 cm steps
+        static void HeightScan(Worker worker, string top, string movement = "Discrete")
+        {
+            worker.Mast = new SettingsFactory().getDummyMastSettings();
+            Set(worker.Mast, "HeightScan", "50cm");
+            worker.ReceiveAntenna = Xml("<ReceiveAntenna><Start unit='cm' type='System.Double'><Value>100 cm</Value></Start>"
+                + "<Stop unit='cm' type='System.Double'><Value>" + top + "</Value></Stop>"
+                + "<HeightScan type='System.Boolean'><Value>true</Value></HeightScan>"
+                + "<Movement><Values customval='false'><Val>Discrete</Val><Val>Continuous</Val></Values><Value>" + movement + "</Value></Movement></ReceiveAntenna>");
+        }
+
+        [Fact]
+        public void RunWithSimulatedInstrumentsStoresTheLevelsTheReceiverAnswers()
+        {
+            Worker worker = NewWorker();
+            SimulatedReceiver(worker, "TRAC? TRACE1 = float32: -50.5,-42.25,-61\n");
+            List<string> boxes = new List<string>();
+
+            MeasurementCompletedEventArgs done = Run(worker, DialogResult.OK, boxes);
+
+            Assert.Null(done.Exception);
+            Assert.Empty(boxes);
+            DataTable table = worker.Data.Tables["P1"];
+            Assert.Equal(new double[] { 30, 31, 32 }, Column(table, "x"));
+            Assert.Equal(new[] { -50.5, -42.25, -61 }, Column(table, "1"));
+            // the receiver scanned what the run set up: one range of 1 MHz steps
+            var session = (NationalInstruments.VisaNS.MessageBasedSession)NationalInstruments.VisaNS.ResourceManager.GetLocalManager().Open("GPIB0::18::INSTR");
+            session.Write("SENSE:SCAN1:STEP?");
+            Assert.Equal("1MHZ", session.ReadString().Trim());
+        }
+
+        [Fact]
+        public void HeightScanOverThreeHeightsFillsTheHeightTableAndStoresTheMaxhold()
+        {
+            Worker worker = NewWorker();
+            SingleFrequency(worker);
+            HeightScan(worker, "200 cm");
+            List<double> mastHeights = new List<double>();
+            worker.DataChanged += (s, e) =>
+            {
+                if (e.DataSource == IntermediateDataEventArgs.SOURCETYPE.STATUS)
+                    mastHeights.Add(e.DeviceData.GetParameter("HeightScan").ConvertedValue);
+            };
+
+            MeasurementCompletedEventArgs done = Run(worker, DialogResult.OK, new List<string>());
+
+            Assert.Equal(MeasurementStatus.COMPLETED, done.Status);
+            Assert.Null(done.Exception);
+            DataTable heights = worker.Data.Tables["P1_hs1"];
+            Assert.Equal(new[] { "100", "150", "200" }, heights.Columns.Cast<DataColumn>().Skip(1).Select(c => c.Caption));
+            Assert.Equal(new double[] { 30, 31, 32 }, Column(heights, "x"));
+            double[] maxhold = heights.Rows.Cast<DataRow>().Select(r => new[] { 1, 2, 3 }.Max(c => (double)r[c])).ToArray();
+            DataTable table = worker.Data.Tables["P1"];
+            Assert.Equal(new double[] { 30, 31, 32 }, Column(table, "x"));
+            Assert.Equal(maxhold, Column(table, "1"));
+            Assert.Subset(new HashSet<double>(mastHeights), new HashSet<double> { 100, 150, 200 });
+        }
+
+        [Fact]
+        public void StopCompletesTheRunAsCancelledAndDropsItsTrace()
+        {
+            Worker worker = NewWorker();
+            SingleFrequency(worker);
+            Set(worker.Transmitter, "Delay", "1s");     // a second at each frequency: time to stop
+            bool measuring = false;
+            worker.DataChanged += (s, e) => measuring = true;
+
+            MeasurementCompletedEventArgs done = Run(worker, DialogResult.OK, new List<string>(), () => measuring);
+
+            Assert.Equal(MeasurementStatus.CANCELED, done.Status);
+            Assert.Null(done.Exception);
+            Assert.False(worker.Data.Tables.Contains("P1"));
+            Assert.Empty(worker.Data.Tables["Traces"].Rows);
+        }
+
+        [Fact]
+        public void ContinuousHeightScanMeasuresWhereTheMastReportsItIs()
+        {
+            Worker worker = NewWorker();
+            SingleFrequency(worker);
+            HeightScan(worker, "150 cm", "Continuous");
+
+            MeasurementCompletedEventArgs done = Run(worker, DialogResult.OK, new List<string>());
+
+            Assert.Null(done.Exception);
+            // the Demo mast reports its height only once it has arrived: at the start (100 cm) and at the top (150 cm)
+            DataTable heights = worker.Data.Tables["P1_hs1"];
+            Assert.Equal(new[] { "100", "150" }, heights.Columns.Cast<DataColumn>().Skip(1).Select(c => c.Caption));
+            Assert.Equal(heights.Rows.Cast<DataRow>().Select(r => Math.Max((double)r[1], (double)r[2])), Column(worker.Data.Tables["P1"], "1"));
+        }
+
+        [Fact]
+        public void StoppedHeightScanKeepsTheHeightsMeasuredWhenTheUserAcceptsThem()
+        {
+            Worker worker = NewWorker();
+            SimulatedReceiver(worker, "TRAC? TRACE1 = float32: -50.5,-42.25,-61\n");
+            HeightScan(worker, "300 cm");
+            List<string> boxes = new List<string>();
+
+            MeasurementCompletedEventArgs done = Run(worker, DialogResult.Yes, boxes,
+                () => worker.Data.Tables.Contains("P1_hs1") && worker.Data.Tables["P1_hs1"].Columns.Count >= 3);
+
+            Assert.Equal(new[] { Loader.getLanguageResource().GetString("HeightScan") }, boxes);
+            Assert.Equal(MeasurementStatus.COMPLETED, done.Status);
+            int heights = worker.Data.Tables["P1_hs1"].Columns.Count - 1;
+            Assert.InRange(heights, 2, 4);
+            Assert.Equal(new[] { -50.5, -42.25, -61 }, Column(worker.Data.Tables["P1"], "1"));
+            Assert.Single(worker.Data.Tables["Traces"].Rows);
+        }
+
+        [Fact]
+        public void DeviceErrorStopsTheRunAndIsReported()
+        {
+            Worker worker = NewWorker();
+            SimulatedReceiver(worker, "");      // the receiver sends no trace
+            List<string> boxes = new List<string>();
+
+            MeasurementCompletedEventArgs done = Run(worker, DialogResult.OK, boxes);
+
+            Assert.Equal(MeasurementStatus.CANCELED, done.Status);
+            Assert.StartsWith(Loader.getLanguageResource().GetString("errDevice"), done.Exception.Message);
+            Assert.Single(boxes);               // the error, shown by the worker
+            Assert.False(worker.Data.Tables.Contains("P1"));
+        }
+
+        [Fact]
+        public void TheoreticalNsaOfSacAndFarMatchTheFormulasWorkedByHand()
+        {
+            // SAC, horizontal, 100 MHz, 3 m, transmit antenna at 1 m, receive antenna at 1, 3 and 4 m (step 2; the top is
+            // scanned too). At 3 m: direct path 3.6056 m, reflected 5 m, k = 2π·100/299.79 = 2.0959/m, phase π − k·1.3944 = 0.2190,
+            // field √(5² + 3.6056² + 2·5·3.6056·cos 0.2190)·√49.2 / (3.6056·5) = 3.3287, 10.4456 dB: the largest
+            // (8.1615 dB at 1 m, 9.0786 dB at 4 m). NSA = 48.92 − 20·lg 100 − 10.4456 = −1.5256 dB
+            DataSet data = new DataSet();
+            Assert.Equal(-1.5256, NSAComputationsSAC.ComputeNSATheo(data, "Hl", 100, 3, 1, 1, 4, 2, 1), 4);
+            // vertical: largest at 1 m, direct 3 m, reflected 3.6056 m, phase −k·0.6056 = −1.2692,
+            // field 3²·√(3.6056⁶ + 3⁶ + 2·3³·3.6056³·cos(−1.2692))·√49.2 / (3³·3.6056³) = 3.0252, 9.6150 dB. NSA = 8.92 − 9.6150
+            Assert.Equal(-0.6950, NSAComputationsSAC.ComputeNSATheo(data, "Vl", 100, 3, 1, 1, 4, 2, 2), 4);
+            // both kept in the Theoretical table, at the frequency
+            DataRow row = data.Tables["Theoretical"].Rows.Cast<DataRow>().Single();
+            Assert.Equal(100.0, row["x"]);
+            Assert.Equal(-0.6950, (double)row["Vl"], 4);
+
+            // FAR: no ground plane, free space: 32 − 20·lg(100/3) = 32 − 30.4576 = 1.5424 dB
+            DataSet far = new DataSet();
+            Assert.Equal(1.5424, NSAComputationsFAR.ComputeNSATheo(far, "Hl", 100, 3), 4);
+            Assert.Equal(1.5424, (double)far.Tables["Theoretical"].Rows[0]["Hl"], 4);
         }
     }
 }
