@@ -43,7 +43,10 @@ namespace Daltalix.Tests
                     foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
                     {
                         seen.Add(form.Text);
-                        form.DialogResult = answer;
+                        if (answer == DialogResult.OK && form.AcceptButton != null)
+                            form.AcceptButton.PerformClick();    // a file dialog takes its file name only from its Save/Open button
+                        else
+                            form.DialogResult = answer;
                     }
                 };
                 timer.Start();
