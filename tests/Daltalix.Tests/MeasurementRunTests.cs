@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using System.Xml;
 using Daltalix.Common;
 using Daltalix.Hardware.Common;
+using Daltalix.Measurement.Common;
 using Daltalix.Measurement.MsmntLogic;
 using Daltalix.Measurement.Settings;
 using Xunit;
@@ -279,6 +280,88 @@ namespace Daltalix.Tests
             Assert.StartsWith(Loader.getLanguageResource().GetString("errDevice"), done.Exception.Message);
             Assert.Single(boxes);               // the error, shown by the worker
             Assert.False(worker.Data.Tables.Contains("P1"));
+        }
+
+        [Fact]
+        public void AutomatedRunMeasuresThePositionsOneAfterTheOther()
+        {
+            Worker worker = NewWorker();
+            SingleFrequency(worker);
+            worker.Data.Tables["Positions"].Rows.Add("P2", "Position 2", false);
+            AutomatedMeasurementPerformer performer = new AutomatedMeasurementPerformer(worker);
+            List<string> started = new List<string>();
+            List<MeasurementCompletedEventArgs> completed = new List<MeasurementCompletedEventArgs>();
+            performer.MeasurementStarted += (s, e) => started.Add(e.PositionID);
+            performer.MeasurementCompleted += (s, e) => completed.Add(e);
+            SynchronizationContext previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            try
+            {
+                TestSupport.Answering(DialogResult.OK, () =>
+                {
+                    performer.StartMeasurement(new System.Collections.ArrayList { "P2", "P1" });
+                    DateTime end = DateTime.Now.AddSeconds(60);
+                    while (completed.Count == 0 && DateTime.Now < end)
+                    {
+                        Application.DoEvents();
+                        Thread.Sleep(5);
+                    }
+                });
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+
+            Assert.Equal(new[] { "P1", "P2" }, started);
+            Assert.Equal("P2", Assert.Single(completed).PositionID);
+            Assert.False(worker.ShowCommentInputDialog);
+            foreach (string position in started)
+                Assert.Equal(new double[] { 30, 31, 32 }, Column(worker.Data.Tables[position], "x"));
+        }
+
+        [Fact]
+        public void CopiedTraceIsPastedWithItsHeightScanAndDeletingRenumbersTheRest()
+        {
+            Worker worker = NewWorker();
+            DataSet data = worker.Data;
+            data.Tables["Positions"].Rows.Add("P2", "Position 2", false);
+            DataTable p1 = data.Tables.Add("P1");
+            p1.Columns.Add("x", typeof(double));
+            p1.Columns.Add("1", typeof(double));
+            p1.Columns.Add("2", typeof(double));
+            p1.Rows.Add(30.0, -1.0, -2.0);
+            p1.Rows.Add(31.0, -3.0, -4.0);
+            foreach (int trace in new[] { 1, 2 })
+            {
+                DataTable heights = data.Tables.Add("P1_hs" + trace);
+                heights.Columns.Add("x", typeof(double));
+                heights.Columns.Add("1", typeof(double)).Caption = "100";
+                heights.Rows.Add(30.0, (double)trace);
+                heights.Rows.Add(31.0, (double)trace);
+                DataRow row = data.Tables["Traces"].NewRow();
+                row["id"] = "P1";
+                row["no"] = trace;
+                row["comment"] = "run " + trace;
+                data.Tables["Traces"].Rows.Add(row);
+            }
+
+            // as the GUI copies a position's traces and pastes them into another
+            PositionCopyObject copied = new PositionCopyObject("P1");
+            copied.AddTrace(worker.CopyTrace("P1", 2));
+            worker.PasteTrace("P2", copied.TraceObjects.Single());
+
+            Assert.Equal(new[] { -2.0, -4.0 }, Column(data.Tables["P2"], "1"));
+            Assert.Equal(new[] { 2.0, 2.0 }, Column(data.Tables["P2_hs1"], "1"));
+            Assert.Equal("Position 1 - Trace 2: run 2", data.Tables["Traces"].Select("id = 'P2'").Single()["comment"]);
+
+            worker.DeleteTrace("P1", new List<int> { 1 });
+
+            Assert.Equal(new[] { "x", "1" }, p1.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+            Assert.Equal(new[] { -2.0, -4.0 }, Column(p1, "1"));
+            Assert.Equal(new[] { 2.0, 2.0 }, Column(data.Tables["P1_hs1"], "1"));
+            Assert.False(data.Tables.Contains("P1_hs2"));
+            Assert.Equal("run 2", data.Tables["Traces"].Select("id = 'P1' AND no = 1").Single()["comment"]);
         }
 
         [Fact]
