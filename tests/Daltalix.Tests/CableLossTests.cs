@@ -164,6 +164,20 @@ namespace Daltalix.Tests
         }
 
         [Fact]
+        public void NetworkAnalyzerAsReceiverSetsTheTransmitterToNone()
+        {
+            BasicMeasurementGUILayout plugin = NewCableLoss();
+            TestSupport.Instruments("[TCPIP0::192.168.1.38::INSTR]\n*IDN? = Rohde&Schwarz,ZVL-6,100123,1.50\n*OPT? = ZVL-K1");
+            Type layout = typeof(BasicMeasurementGUILayout);
+            pHWSettings transmitter = (pHWSettings)Field(plugin, layout, "pTransmitterSettings");
+
+            ((pHWSettings)Field(plugin, layout, "pReceiverSettings")).SetDriver("ZVL-6 ROHDE&SCHWARZ NetworkAnalyzer", "TCPIP", "192.168.1.38", null);
+
+            Assert.False(transmitter.Enabled);
+            Assert.Equal("[None]", ((DeviceSettings)Get(MeasurementSettings(plugin), "Transmitter")).Name);
+        }
+
+        [Fact]
         public void DirectThenCableRunGivesTheLevelDifferenceAsAttenuation()
         {
             BasicMeasurementGUILayout plugin = MeasuredCable();
