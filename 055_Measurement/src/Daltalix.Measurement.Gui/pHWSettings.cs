@@ -278,7 +278,7 @@ namespace Daltalix.Measurement.Gui
                 {
                     var args = new DriverSelectedEventArgs();
                     args.DriverName = infDevice.GetName();
-                    args.DriverType = Utils.GetDeviceType(infDevice);
+                    args.DriverType = Daltalix.Measurement.Settings.Utils.GetDeviceType(infDevice);
                     DriverChangedEvent(args);
                 }
 			}
@@ -356,7 +356,7 @@ namespace Daltalix.Measurement.Gui
                     if (tmpDevSetting != null)
                     {
                         deviceSetting.SetEqualTo(tmpDevSetting);// update Parameters
-                        Utils.SynchronizeDevDescParameters(loadedSettings, (XmlElement)tmpDevSetting.Description, ignoreList);
+                        Daltalix.Measurement.Settings.Utils.SynchronizeDevDescParameters(loadedSettings, (XmlElement)tmpDevSetting.Description, ignoreList);
                     }
                     else
                     {
@@ -483,7 +483,7 @@ namespace Daltalix.Measurement.Gui
         {
             try
             {
-                Utils.SaveDeviceSettings(devSet);
+                Daltalix.Measurement.Settings.Utils.SaveDeviceSettings(devSet);
             }
             catch (Exception err)
             {

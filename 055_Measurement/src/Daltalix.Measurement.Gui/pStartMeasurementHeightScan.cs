@@ -19,7 +19,7 @@ namespace Daltalix.Measurement.Gui
 
             if (data == null) return;
 
-            toolStripStatusLabel1.Text = Utility.LocalizeString("Mast", resourceManager) + ": ";
+            toolStripStatusLabel1.Text = Daltalix.Common.Utility.LocalizeString("Mast", resourceManager) + ": ";
 
             paramHeightScan = data.GetParameter("HeightScan");
             HeightScan = string.Empty;
@@ -36,7 +36,7 @@ namespace Daltalix.Measurement.Gui
 
             if (isMastMoving)
             {
-                toolStripStatusLabel1.Text = toolStripStatusLabel1.Text + Utility.LocalizeString("moving", resourceManager) + "...";
+                toolStripStatusLabel1.Text = toolStripStatusLabel1.Text + Daltalix.Common.Utility.LocalizeString("moving", resourceManager) + "...";
                 return;
             }
 

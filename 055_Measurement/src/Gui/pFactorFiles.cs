@@ -37,7 +37,7 @@ namespace Daltalix.Measurement.Gui
             boldVisual.TextAlignment = ContentAlignment.MiddleLeft;
 
             lockedVisual = new SourceGrid2.VisualModels.MultiImages(false);
-            lockedVisual.SubImages.Add(new PositionedImage(Icons.LOCK,
+            lockedVisual.SubImages.Add(new SourceLibrary.Drawing.PositionedImage(Icons.LOCK,
                 ContentAlignment.MiddleRight));
 
             //create an icon visual

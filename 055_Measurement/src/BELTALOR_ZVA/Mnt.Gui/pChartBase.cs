@@ -47,6 +47,7 @@ namespace Daltalix.Measurement.Gui
         protected MonitorChartCreator monitorChartCreator;
         protected ResourceManager resourceManager = (ResourceManager)Loader.getLanguageResource();
         protected DataTable resultsData;
+        protected BasicMeasurementGUILayout pluginRoot;
         #endregion // protected members
 
         #region private members
@@ -335,8 +336,9 @@ namespace Daltalix.Measurement.Gui
             // -----------------------------
             // measurement chart
             // -----------------------------
-            this.measurementChartCreator = new MeasurementChartCreator(chartDataInfosMeasurement, zedGraphMeasurement);
-            this.measurementChartCreator.XAxisFormatEvent = new ZedGraph.Axis.ScaleFormatHandler(this.XAxis_ScaleFormatEvent);
+            this.measurementChartCreator = new MeasurementChartCreator(this);
+            this.zedGraphMeasurement.GraphPane.XAxis.ScaleFormatEvent += new ZedGraph.Axis.ScaleFormatHandler(this.XAxis_ScaleFormatEvent);
+            this.monitorChartCreator = new MonitorChartCreator(this);
 
             // --------------------------------
             // results chart

@@ -5,12 +5,10 @@ using System.Drawing;
 using System.Data;
 using ZedGraph;
 using Daltalix.Common;
-using Daltalix.Common.Gui;
 using Daltalix.Measurement.Common;
 using Daltalix.Measurement.Report;
 using Daltalix.Measurement.Settings;
 using Daltalix.Measurement.MsmntLogic;
-using Daltalix.Measurement.MsmntLogic.TraceStruct;
 using Daltalix.Plugins;
 using System.Resources;
 namespace Daltalix.Measurement.Gui
@@ -111,8 +109,8 @@ namespace Daltalix.Measurement.Gui
 								}
 								
 								if (chartPanel.MeasurementData.Rows.Count == 0)
-									Utility.CopyTableColData(dt, "x", chartPanel.MeasurementData, "x");
-								Utility.CopyTableColData(dt, 
+									Daltalix.Common.Utility.CopyTableColData(dt, "x", chartPanel.MeasurementData, "x");
+								Daltalix.Common.Utility.CopyTableColData(dt, 
 								                         curveLineNumber.ToString(), chartPanel.MeasurementData, curveLineName);
 								chartPanel.MeasurementData.Columns[curveLineName].Caption = curveLineCaption;
 								try
@@ -190,7 +188,7 @@ namespace Daltalix.Measurement.Gui
 				}
 				else
 				{
-					Utility.addAxixMargin(ref ytt_max, ref ytt_min);
+					Daltalix.Common.Utility.addAxixMargin(ref ytt_max, ref ytt_min);
 					pane.YAxis.Scale.Max = ytt_max;
 					pane.YAxis.Scale.Min = ytt_min;
 				}

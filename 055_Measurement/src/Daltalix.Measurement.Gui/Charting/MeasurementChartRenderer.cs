@@ -159,9 +159,9 @@ namespace Daltalix.Measurement.Gui.Charting
 
                                 if (chartPanel.MeasurementData.Rows.Count == 0)
                                 {
-                                    Utility.CopyTableColData(data, "x", chartPanel.MeasurementData, "x");
+                                    Daltalix.Common.Utility.CopyTableColData(data, "x", chartPanel.MeasurementData, "x");
                                 }
-                                Utility.CopyTableColData(data, no.ToString(), chartPanel.MeasurementData, columnName);
+                                Daltalix.Common.Utility.CopyTableColData(data, no.ToString(), chartPanel.MeasurementData, columnName);
                                 chartPanel.MeasurementData.Columns[columnName].Caption = caption;
 
                                 try
@@ -235,7 +235,7 @@ namespace Daltalix.Measurement.Gui.Charting
                 }
                 else
                 {
-                    Utility.addAxixMargin(ref yMax, ref yMin);
+                    Daltalix.Common.Utility.addAxixMargin(ref yMax, ref yMin);
                     graphPane.YAxis.Scale.Max = yMax;
                     graphPane.YAxis.Scale.Min = yMin;
                 }

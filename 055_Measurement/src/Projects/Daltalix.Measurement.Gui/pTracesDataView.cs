@@ -22,7 +22,7 @@ namespace Daltalix.Measurement.Gui
     public class pTracesDataView : UserControl
     {
         #region Variable declaration
-        private readonly IDataModel validation = (IDataModel)Utility.CreateDataModel(typeof(string));
+        private readonly IDataModel validation = (IDataModel)SourceGrid2.Utility.CreateDataModel(typeof(string));
 
         private ArrayList chartDataInfos = null;
 
@@ -83,7 +83,7 @@ namespace Daltalix.Measurement.Gui
 
             if ((dataTable) != null)
             {
-                SortDataTablesView p_oView = new SortDataTablesView(this.grid.Rows.Grid, dataTable, this.pluginRoot);
+                ValueEditBehavior p_oView = new ValueEditBehavior(this.grid.Rows.Grid, dataTable, this.pluginRoot);
 
                 if (pluginRoot != null && pluginRoot.getLicence() != null
                     && pluginRoot.getLicence().FeatureSet == Licence.ADVANCED_FEATURESET)
@@ -201,7 +201,7 @@ namespace Daltalix.Measurement.Gui
                 }
                 else
                 {
-                    Messages.Error(string.Format(resourceManager.GetString("errLicenceMissing")
+                    Daltalix.Common.Messages.Error(string.Format(resourceManager.GetString("errLicenceMissing")
                                               , PluginRoot.getName()));
                 }
 

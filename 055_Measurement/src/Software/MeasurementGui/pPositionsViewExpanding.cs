@@ -22,6 +22,13 @@ namespace Daltalix.Measurement.Gui
         private SourceGrid.Grid gridTable;
         private SourceGrid.Grid currentGrid;
 
+        protected pPositionsViewExpanding()
+        {
+            InitializeGridMeasurement();
+            currentGrid = gridMeasurement;
+            measurementGridStatus = new ExpandingMeasurementGridStatus();
+        }
+
         public abstract string PositionIdToLocationId(string posID);
         public abstract string IDToName(string id);
         public abstract List<string> GetLocationIDs();

@@ -18,6 +18,7 @@ using SourceLibrary.ComponentModel.Validator;
 
 using Daltalix.Common;
 using Daltalix.Measurement.Settings;
+using Daltalix.Measurement.MsmntLogic;
 
 using System.Resources;
 

@@ -43,6 +43,12 @@ namespace Daltalix.Measurement.Gui
 
 		protected bool allowCustomPositions;
 
+		public pPositionsView()
+		{
+			InitializeComponent();
+			measurementGridStatus = new StandardMeasurementGridStatus();
+		}
+
 		/// <summary>
 		/// Clean up any resources being used.
 		/// </summary>

@@ -107,7 +107,7 @@ namespace Daltalix.Measurement.Gui.Charting
                     double maxY = maxholdDataMaxY;
                     double minY = currentDataMinY;
 
-                    Utility.addAxixMargin(ref maxY, ref minY);
+                    Daltalix.Common.Utility.addAxixMargin(ref maxY, ref minY);
                     chartPanel.GraphPane.YAxis.Scale.Max = maxY;
                     chartPanel.GraphPane.YAxis.Scale.Min = minY;
                 }

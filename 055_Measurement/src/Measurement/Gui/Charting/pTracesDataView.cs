@@ -5,13 +5,9 @@ using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
 using Daltalix.Common;
-using Daltalix.Common.Properties;
-using Daltalix.Common.Utils;
 using Daltalix.Measurement.Common;
-using Daltalix.Common.MeasurementDll.Gui.Chart;
 using Daltalix.Plugins;
 using Daltalix.Measurement.Settings;
-using Daltalix.Measurement.Data;
 using SourceGrid2;
 using SourceGrid2.DataModels;
 
@@ -88,7 +84,7 @@ namespace Daltalix.Measurement.Gui.Charting
 
             if (dataTable != null)
             {
-                ControlUtils.FloatDataView invalidateEventHandler = new ControlUtils.FloatDataView(this.dataTable.Rows.Grid, dataTable, pluginRoot);
+                ValueEditBehavior invalidateEventHandler = new ValueEditBehavior(this.dataTable.Rows.Grid, dataTable, pluginRoot);
 
                 columns = GridDataTable.GetColumnsFromDataTable(dataTable, pluginRoot != null && pluginRoot.getLicence() != null && pluginRoot.getLicence().FeatureSet == CopyProtectorLib.Licence.ADVANCED_FEATURESET);
 

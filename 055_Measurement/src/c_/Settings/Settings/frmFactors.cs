@@ -13,6 +13,7 @@ using SourceGrid2.DataModels;
 
 using Daltalix.Common;
 using Daltalix.Measurement.Settings;
+using Daltalix.Measurement.MsmntLogic;
 using Daltalix.Plugins;
 
 namespace Daltalix.Measurement.Gui

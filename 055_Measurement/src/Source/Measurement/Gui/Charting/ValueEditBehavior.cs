@@ -4,7 +4,7 @@ using SourceGrid2.Cells;
 
 namespace Daltalix.Measurement.Gui.Charting
 {
-	internal class ValueEditBehavior : BehaviorModels.IBehaviorModel
+	internal class ValueEditBehavior : SourceGrid2.BehaviorModels.IBehaviorModel
 	{
 		private readonly Daltalix.Common.DataTablesView dataTable;
 		private readonly GridVirtual grid;

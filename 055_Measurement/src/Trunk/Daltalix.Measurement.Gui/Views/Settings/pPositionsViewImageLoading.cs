@@ -14,6 +14,12 @@ namespace Daltalix.Measurement.Gui
         private Button btLoadAntennaLayout;
         private Button btViewAntennaLayout;
 
+        public pPositionsViewImageLoading()
+        {
+            InitializeComponent();
+            m_MeasurementLayoutImages = new MeasurementLayoutImages();
+        }
+
         public MeasurementLayoutImages MeasurementLayoutImages
         {
             get

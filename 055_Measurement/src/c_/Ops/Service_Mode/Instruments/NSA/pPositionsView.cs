@@ -14,6 +14,12 @@ namespace Daltalix.Measurement.Gui.NSA
     {
         private SourceLibrary.Windows.Forms.MenuItemImage menuItemFilter;
 
+        public pPositionsView()
+        {
+            InitializeComponent();
+            CreateGridContextMenu();
+        }
+
         #region Overrides
 
         /// <summary>

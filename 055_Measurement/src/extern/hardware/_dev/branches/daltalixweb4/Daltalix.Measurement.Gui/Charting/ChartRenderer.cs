@@ -1,5 +1,4 @@
 using Daltalix.Measurement.MsmntLogic;
-using Daltalix.Measurement.MsmntLogic.CalCheckBatch;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Drawing.Drawing2D;
