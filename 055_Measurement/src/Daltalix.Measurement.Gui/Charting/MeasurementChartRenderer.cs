@@ -148,7 +148,7 @@ namespace Daltalix.Measurement.Gui.Charting
                                 if (specific_posid == null)
                                 {
                                     columnName = Data.CutDataSuffix(id);
-                                    string positionName = posnames.ContainsKey(id) ? posnames[columnName] : columnName;
+                                    string positionName = posnames.ContainsKey(columnName) ? posnames[columnName] : columnName;
                                     caption = show_posname ? positionName : columnName;
                                 }
                                 else
