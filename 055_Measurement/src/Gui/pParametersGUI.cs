@@ -143,9 +143,19 @@ namespace Daltalix.Measurement.Gui
             gridParameters.StretchColumnsToFitWidth();
 
             factorFiles.IgnoreFieldsLock = ignoreFieldsLock;
-            factorFiles.GridData = files;
-            factorFiles.Height = files.Count * 2 * 22 + 4;
             factorFiles.Visible = files.Count > 0;
+            if (files.Count > 0)
+                factorFiles.Height = files.Count * 2 * 24 + 4;
+            factorFiles.GridData = files;
+            if (files.Count > 0)
+            {
+                // as tall as its rows, then laid out again for that size
+                int height = 4;
+                foreach (RowInfo row in factorFiles.Grid.Rows)
+                    height += row.Height;
+                factorFiles.Height = height;
+                factorFiles.UpdateUI();
+            }
         }
 
         /// <summary>

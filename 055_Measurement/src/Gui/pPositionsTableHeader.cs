@@ -14,11 +14,12 @@ namespace Daltalix.Measurement.Gui
         {
             this.gridHeader = new SourceGrid2.Grid();
             this.SuspendLayout();
-            this.gridHeader.Dock = DockStyle.Fill;
+            // taller than the control, which shows its top row only: the grid never needs a scroll bar
+            this.gridHeader.Dock = DockStyle.Top;
+            this.gridHeader.Height = 40;
             this.gridHeader.AutoSizeMinHeight = 10;
             this.gridHeader.AutoSizeMinWidth = 10;
             this.gridHeader.FocusStyle = SourceGrid2.FocusStyle.None;
-            this.gridHeader.AutoScroll = false;
             this.gridHeader.Name = "gridHeader";
             this.gridHeader.TabStop = false;
             this.Controls.Add(this.gridHeader);

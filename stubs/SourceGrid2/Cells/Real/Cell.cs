@@ -92,6 +92,12 @@ namespace SourceGrid2.Cells.Real
             this.value = value;
         }
 
+        /// <summary>The text the cell shows (a cell may be the value of another cell).</summary>
+        public override string ToString()
+        {
+            return GetDisplayText(new Position(Row, Column));
+        }
+
         private IVisualModel OwnVisualModel()
         {
             if (ownVisualModel == null || !ReferenceEquals(ownVisualModel, VisualModel))
