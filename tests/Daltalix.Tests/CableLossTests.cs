@@ -73,22 +73,22 @@ namespace Daltalix.Tests
         }
 
         /// <summary>
-        /// A generator at GPIB 10 and a spectrum analyzer at GPIB 18 whose marker reads the given level; both are
-        /// chosen in the plug-in's Transmitter and Receiver panels as Detect Devices does, over 10..12 MHz.
+        /// A generator at GPIB 11 and a spectrum analyzer at GPIB 16 whose marker reads the given level (addresses no other
+        /// test's driver holds); ChooseInstruments picks both in the plug-in's panels as Detect Devices does, over 10..12 MHz.
         /// </summary>
         static void Instruments(double level)
         {
             TestSupport.Instruments(string.Join("\n",
-                "[GPIB0::10::INSTR]", "*IDN? = Agilent Technologies,33220A,MY1234,2.02-2.02-22-2",
-                "[GPIB0::18::INSTR]", "*IDN? = Rohde&Schwarz,ESL-3,100001,1.90", "*OPT? = ESL-B22",
+                "[GPIB0::11::INSTR]", "*IDN? = Agilent Technologies,33220A,MY1234,2.02-2.02-22-2",
+                "[GPIB0::16::INSTR]", "*IDN? = Rohde&Schwarz,ESL-3,100001,1.90", "*OPT? = ESL-B22",
                 "SWE:TIME? = 0.05", "CALC:MARK:Y? = " + level.ToString(System.Globalization.CultureInfo.InvariantCulture)));
         }
 
         static void ChooseInstruments(BasicMeasurementGUILayout plugin)
         {
             Type layout = typeof(BasicMeasurementGUILayout);
-            ((pHWSettings)Field(plugin, layout, "pTransmitterSettings")).SetDriver("33220A AGILENT TECHNOLOGIES Transmitter", "GPIB", "10", null);
-            ((pHWSettings)Field(plugin, layout, "pReceiverSettings")).SetDriver("ESL-3 ROHDE&SCHWARZ SpectrumAnalyzer", "GPIB", "18", null);
+            ((pHWSettings)Field(plugin, layout, "pTransmitterSettings")).SetDriver("33220A AGILENT TECHNOLOGIES Transmitter", "GPIB", "11", null);
+            ((pHWSettings)Field(plugin, layout, "pReceiverSettings")).SetDriver("ESL-3 ROHDE&SCHWARZ SpectrumAnalyzer", "GPIB", "16", null);
             object settings = MeasurementSettings(plugin);
             foreach (string device in new[] { "Transmitter", "Receiver" })
                 new DeviceDescriptionWrapper(((DeviceSettings)Get(settings, device)).Description).GetParameter("FrequencyMode").Value = "Single";
