@@ -215,6 +215,7 @@ namespace Daltalix.Tests
 
             Assert.Equal(1, Daltalix.Plugins.Utils.SavePluginToZipFile(plugin, cmf));
             Assert.False(File.Exists(cmf));
+            Assert.Equal(string.Empty, plugin.getRecentSaveFile());    // the temporary XML does not become its file (or tab title)
 
             // what SaveToXml and SavePluginToZipFile do once the licence is valid
             string xml = Path.GetTempFileName();

@@ -406,7 +406,7 @@ namespace Daltalix.Measurement.Plugins.CableLoss
             StandardMeasurementGridStatus status;
             bool isDone = false;
 
-            setRecentSaveFile(file);
+            base.SaveToXml(file);
             StoreGUIPanelsPositions();
 
             tmpData = (XDataSet)Settings.Data;
