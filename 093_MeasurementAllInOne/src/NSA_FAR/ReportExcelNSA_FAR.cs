@@ -99,19 +99,19 @@ namespace Daltalix.Measurement.Plugins.NSA_FAR
 				measSettings = (MeasurementSettings) ((PluginSettings) pluginSettings).MeasurementSettings;
 				standard = ((SettingsParameterWrapper) new SettingsGroupWrapper((XmlElement) measSettings.ScanNorm).GetParameter("Standard")).Value.ToString();
 
-				editor.SetCellValue(workSheet, cnt, 1, Utility.LocalizeString("Scan", resourceManager));
+				editor.SetCellValue(workSheet, cnt, 1, Daltalix.Common.Utility.LocalizeString("Scan", resourceManager));
 				editor.SetCellValue(workSheet, cnt++, 2, standard);
 
 				foreach (KeyValuePair<string, string> factorFile in factorFileNames)
 				{
 					cnt += 2;
 					editor.SetCellValue(workSheet, cnt++, 1, factorFile.Key);
-					editor.SetCellValue(workSheet, cnt, 1, Utility.LocalizeString("File", resourceManager));
+					editor.SetCellValue(workSheet, cnt, 1, Daltalix.Common.Utility.LocalizeString("File", resourceManager));
 					editor.SetCellValue(workSheet, cnt++, 2, factorFile.Value);
 				}
 				cnt++;
 
-				editor.SetCellValue(workSheet, cnt, 1, Utility.LocalizeString("FrequencyRange", resourceManager));
+				editor.SetCellValue(workSheet, cnt, 1, Daltalix.Common.Utility.LocalizeString("FrequencyRange", resourceManager));
 				
 				FrequencyRangeWrapper frw = new FrequencyRangeWrapper((XmlElement) measSettings.FrequencyRange);
 				editor.SetCellValue(workSheet, cnt++, 2, frw.Start + frw.StartUnit + " - " + frw.Stop + frw.StopUnit);
@@ -121,7 +121,7 @@ namespace Daltalix.Measurement.Plugins.NSA_FAR
 				cnt++;
 				
 				MeasurementDistanceWrapper mdw = new MeasurementDistanceWrapper((XmlElement) measSettings.MeasurementDistance);
-				editor.SetCellValue(workSheet, cnt, 1, Utility.LocalizeString("MeasurementDistance", resourceManager));
+				editor.SetCellValue(workSheet, cnt, 1, Daltalix.Common.Utility.LocalizeString("MeasurementDistance", resourceManager));
 				editor.SetCellValue(workSheet, cnt++, 2, mdw.DistanceString);
 				cnt++;
 
@@ -131,8 +131,8 @@ namespace Daltalix.Measurement.Plugins.NSA_FAR
 				    standard == "CISPR 16-1-4 ed.2-2007 (NSA method)")
 				{
 					SettingsGroupWrapper receive = new SettingsGroupWrapper((XmlElement) measSettings.ReceiveAntenna);
-					editor.SetCellValue(workSheet, cnt++, 1, Utility.LocalizeString("ReceiveAntenna", resourceManager));
-					editor.SetCellValue(workSheet, cnt, 1, Utility.LocalizeString("HR", resourceManager));
+					editor.SetCellValue(workSheet, cnt++, 1, Daltalix.Common.Utility.LocalizeString("ReceiveAntenna", resourceManager));
+					editor.SetCellValue(workSheet, cnt, 1, Daltalix.Common.Utility.LocalizeString("HR", resourceManager));
 					
 					SettingsParameterWrapper hr=(SettingsParameterWrapper) receive.GetParameter("HR");
 					editor.SetCellValue(workSheet, cnt++, 2, hr.Value+" "+hr.Unit);
@@ -143,12 +143,12 @@ namespace Daltalix.Measurement.Plugins.NSA_FAR
 					XmlElement receiveAntennaElement = (XmlElement) measSettings.ReceiveAntenna;
 					TransmittAntennaWrapper receiveAntenna = new TransmittAntennaWrapper(receiveAntennaElement);
 
-					editor.SetCellValue(workSheet, cnt++, 1, Utility.LocalizeString("ReceiveAntenna", resourceManager));
-					editor.SetCellValue(workSheet, cnt, 1, Utility.LocalizeString("Bottom", resourceManager));
+					editor.SetCellValue(workSheet, cnt++, 1, Daltalix.Common.Utility.LocalizeString("ReceiveAntenna", resourceManager));
+					editor.SetCellValue(workSheet, cnt, 1, Daltalix.Common.Utility.LocalizeString("Bottom", resourceManager));
 					editor.SetCellValue(workSheet, cnt++, 2, receiveAntenna.BottomString);
-					editor.SetCellValue(workSheet, cnt, 1, Utility.LocalizeString("Middle", resourceManager));
+					editor.SetCellValue(workSheet, cnt, 1, Daltalix.Common.Utility.LocalizeString("Middle", resourceManager));
 					editor.SetCellValue(workSheet, cnt++, 2, receiveAntenna.MiddleString);
-					editor.SetCellValue(workSheet, cnt, 1, Utility.LocalizeString("Top", resourceManager));
+					editor.SetCellValue(workSheet, cnt, 1, Daltalix.Common.Utility.LocalizeString("Top", resourceManager));
 					editor.SetCellValue(workSheet, cnt++, 2, receiveAntenna.TopString);
 					cnt++;
 				}
@@ -156,12 +156,12 @@ namespace Daltalix.Measurement.Plugins.NSA_FAR
 				XmlElement transmittAntennaElement = (XmlElement) measSettings.TransmitAntenna;
 				TransmittAntennaWrapper transmittAntenna = new TransmittAntennaWrapper(transmittAntennaElement);
 
-				editor.SetCellValue(workSheet, cnt++, 1, Utility.LocalizeString("TransmitAntenna", resourceManager));
-				editor.SetCellValue(workSheet, cnt, 1, Utility.LocalizeString("Bottom", resourceManager));
+				editor.SetCellValue(workSheet, cnt++, 1, Daltalix.Common.Utility.LocalizeString("TransmitAntenna", resourceManager));
+				editor.SetCellValue(workSheet, cnt, 1, Daltalix.Common.Utility.LocalizeString("Bottom", resourceManager));
 				editor.SetCellValue(workSheet, cnt++, 2, transmittAntenna.BottomString);
-				editor.SetCellValue(workSheet, cnt, 1, Utility.LocalizeString("Middle", resourceManager));
+				editor.SetCellValue(workSheet, cnt, 1, Daltalix.Common.Utility.LocalizeString("Middle", resourceManager));
 				editor.SetCellValue(workSheet, cnt++, 2, transmittAntenna.MiddleString);
-				editor.SetCellValue(workSheet, cnt, 1, Utility.LocalizeString("Top", resourceManager));
+				editor.SetCellValue(workSheet, cnt, 1, Daltalix.Common.Utility.LocalizeString("Top", resourceManager));
 				editor.SetCellValue(workSheet, cnt++, 2, transmittAntenna.TopString);
 				cnt++;
 
@@ -174,9 +174,9 @@ namespace Daltalix.Measurement.Plugins.NSA_FAR
 				{
 					WriteFactorDataInvariant(protectiveAttenuator, protectiveattenuatorWorkSheet, typeof (ProtectiveAttenuatorWrapper));
 
-					string attenuatorName = Utility.LocalizeString(protectiveAttenuator.getName(), resourceManager);
+					string attenuatorName = Daltalix.Common.Utility.LocalizeString(protectiveAttenuator.getName(), resourceManager);
 					editor.SetCellValue(workSheet, cnt++, 1, attenuatorName);
-					editor.SetCellValue(workSheet, cnt, 1, Utility.LocalizeString("File", resourceManager));
+					editor.SetCellValue(workSheet, cnt, 1, Daltalix.Common.Utility.LocalizeString("File", resourceManager));
 					editor.SetCellValue(workSheet, cnt++, 2, factorFileNames[attenuatorName]);
 				}
 			}

@@ -13,6 +13,15 @@ namespace Daltalix.Measurement.Plugins.NSA_FAR
 {
     public partial class MeasurementWorker : MeasurementWorkerNSA
     {
+        private MeasurementSettings measurementSettings;
+        private AFWrapper siteReferenceFactorData;
+
+        public MeasurementWorker(DataSet data, MeasurementSettings measurementSettings, DeviceDriverPool drivers)
+            : base(data, drivers)
+        {
+            this.measurementSettings = measurementSettings;
+        }
+
         /// <summary>
         /// Gets or sets measurement settings.
         /// </summary>
@@ -43,7 +52,7 @@ namespace Daltalix.Measurement.Plugins.NSA_FAR
             frequencyRangeData = new FrequencyRangeWrapper(measurementSettings.FrequencyRange);
             SettingsGroupWrapper standardData = new SettingsGroupWrapper(measurementSettings.ScanNorm);
             measurementStandard = standardData.GetParameter("Standard").Value.ToString();
-            if (positionID == "dir")
+            if (positionID != "dir")
             {
                 RefreshMeasurementSettings();
                 directMeasurementData = new MeasurementPositionWrapper("dir", data);

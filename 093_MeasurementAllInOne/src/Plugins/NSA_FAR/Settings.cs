@@ -246,7 +246,7 @@ namespace Daltalix.Measurement.Plugins.NSA_FAR
             }
             catch (System.Exception ex)
             {
-                string st = Utility.LocalizeString("errSaveData", resourceManager);
+                string st = Daltalix.Common.Utility.LocalizeString("errSaveData", resourceManager);
                 Messages.Error(st);
                 Log.Error(st, ex);
             }

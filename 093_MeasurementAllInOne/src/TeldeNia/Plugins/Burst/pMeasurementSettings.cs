@@ -105,7 +105,7 @@ namespace Daltalix.Measurement.Plugins.NSA_FAR
 
         public pMeasurementSettings()
         {
-            InitializeInstance(this);
+            UpdateUI();
         }
 
         public frmNSA_FAR PluginRoot

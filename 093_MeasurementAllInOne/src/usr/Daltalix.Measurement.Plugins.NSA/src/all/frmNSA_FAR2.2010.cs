@@ -29,11 +29,22 @@ namespace Daltalix.Measurement.Plugins.NSA_FAR
         private pStartMeasurement pStartMeasurement;
 
         private PluginSettings settings = null;
+
+        public frmNSA_FAR(IBaseApplication parent) : base(parent)
+        {
+            InitializeComponent();
+            Settings.Name = "NSA_FAR";
+            Settings.CustomName = "NSA_FAR";
+            pReceiverSettings.DriverChangedEvent += pReceiverSettings_DriverChanged;
+            pMsmntSettings.ParameterEdited += pMsmntSettings_ParameterEdited;
+            InternalStart();
+        }
+
         public PluginSettings Settings
         {
             get
             {
-                if (settings == null) settings = new PluginSettings(null);
+                if (settings == null) settings = new PluginSettings();
                 return settings;
             }
             set
@@ -294,6 +305,11 @@ namespace Daltalix.Measurement.Plugins.NSA_FAR
                 if (!probe) UpdateAdvancedModePossibilities();
                 return Actions.SupportedResponse();
             }
+            if (action.Name.Equals("IMPORTMEASUREMENT"))
+            {
+                if (!probe) ImportFromFile(null);
+                return Actions.SupportedResponse();
+            }
             return Actions.NotSupportedResponse();
         }
 
@@ -335,7 +351,7 @@ namespace Daltalix.Measurement.Plugins.NSA_FAR
                 Settings.MeasurementSettings.LockFields(false);
             }
 
-            Utils.SaveToXml(Paths.SESSION_DIR + getName() + ".tpl", Settings, typeof(PluginSettings));
+            Daltalix.Plugins.Utils.SaveToXml(Paths.SESSION_DIR + getName() + ".tpl", Settings, typeof(PluginSettings));
 
             if (wasLocked)
             {
@@ -347,13 +363,13 @@ namespace Daltalix.Measurement.Plugins.NSA_FAR
 
             if (!IsLicenceValid()) return 1;
 
-            Utils.SaveToXml(file, Settings, typeof(PluginSettings));
+            Daltalix.Plugins.Utils.SaveToXml(file, Settings, typeof(PluginSettings));
             return 0;
         }
 
         public override void LoadFromXml(string file)
         {
-            this.Settings = (PluginSettings)Utils.LoadFromXml(file, typeof(PluginSettings));
+            this.Settings = (PluginSettings)Daltalix.Plugins.Utils.LoadFromXml(file, typeof(PluginSettings));
             UpgradeMeasurementDescription();
             InternalStart();
             isModified = false;
