@@ -11,7 +11,7 @@ namespace Daltalix.Measurement.Plugins.NSA_FAR
     public class pChart : Daltalix.Measurement.Gui.pChartNSA
     {
         public frmNSA_FAR PluginRoot
-        { set { pluginRoot = value; this.tracesDataPanel1.PluginRoot = value; } get { return (pluginRoot); } }
+        { set { pluginRoot = value; this.tracesDataPanel1.PluginRoot = value; } get { return (frmNSA_FAR)(pluginRoot); } }
 
         public override GenericSettings Settings
         {
