@@ -54,7 +54,7 @@ namespace Daltalix.Measurement.Specific.AntennaCalibration {
             string typeName = (string)antennaSettings.TypeParameter.Value;
 
             if ( e.Parameter.Name == "Type" ) {
-                SettingsFactory.FillAntennaSettings(typeName, null, null, (XmlElement)e.Parameter.Parent,
+                settingsclasses.SettingsFactory.FillAntennaSettings(typeName, null, null, (XmlElement)e.Parameter.Parent,
                     definitionsWrapper);
             }
 
@@ -62,7 +62,7 @@ namespace Daltalix.Measurement.Specific.AntennaCalibration {
                 string modelName = (string)antennaSettings.ModelParameter.Value;
                 Antenna antenna = (Antenna)definitionsWrapper.GetAntenna(typeName, modelName);
 
-                SettingsFactory.FillAntennaSettings(typeName, modelName, antenna.Sn, (XmlElement)e.Parameter.Parent,
+                settingsclasses.SettingsFactory.FillAntennaSettings(typeName, modelName, antenna.Sn, (XmlElement)e.Parameter.Parent,
                     definitionsWrapper);
             }
         }

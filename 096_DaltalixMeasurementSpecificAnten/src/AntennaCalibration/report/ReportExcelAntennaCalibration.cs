@@ -212,6 +212,16 @@ namespace Daltalix.Measurement.Specific.AntennaCalibration.report
       }
     }
 
+    /// <summary>
+    /// Report of the plug-in's measurement for one antenna (an index of frmAFReport.AntennaIndexes)
+    /// </summary>
+    public ReportExcelAntennaCalibration(GenericSettings pluginSettings, int antennaIndex, int gainIndex) : this()
+    {
+      this.pluginSettings = pluginSettings;
+      this.antennaIndex = antennaIndex;
+      this.gainIndex = gainIndex;
+    }
+
     #endregion//Constructor
 
     #region Methods

@@ -112,7 +112,7 @@ namespace Daltalix.Measurement.Specific.AntennaCalibration.antennas
 			return null;
         }
 
-        protected void loadDefinitionsFile()
+        protected virtual void loadDefinitionsFile()
         {
 			Stream stream = Assembly.GetCallingAssembly().GetManifestResourceStream("Daltalix.Measurement.Specific.AntennaCalibration.antennas.AntcalDefinitions.xls");
 			XLSEditorGemBox xLSEditorGemBox = new XLSEditorGemBox();

@@ -6,6 +6,11 @@ namespace Daltalix.Measurement.Specific.AntennaCalibration.settingsclasses
 {
     public class EvalMeasurementSettings : AFMeasurementSettings
     {
+        public EvalMeasurementSettings() : base(true)
+        {
+            settingsList = new SerializableDictionary<string, AFMeasurementSettings>();
+        }
+
         public override XmlElement MeasurementDistance
         {
             set
@@ -17,7 +22,7 @@ namespace Daltalix.Measurement.Specific.AntennaCalibration.settingsclasses
             {
                 if (measurementDistance == null)
                 {
-                    Daltalix.Measurement.Settings.SettingsFactory sf = new SettingsFactory();
+                    Daltalix.Measurement.Settings.SettingsFactory sf = new Daltalix.Measurement.Settings.SettingsFactory();
                     measurementDistance = sf.getMeasurementDistanceSettings();
                     MeasurementDistanceWrapper md = new MeasurementDistanceWrapper(measurementDistance);
                     md.Distance = 1000;

@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using Daltalix.Measurement;
 using Daltalix.Measurement.Settings;
-using Daltalix.Plugins.Interfaces;
 using System.Windows.Forms;
 using Daltalix.Measurement.Gui;
 using Daltalix.Plugins;

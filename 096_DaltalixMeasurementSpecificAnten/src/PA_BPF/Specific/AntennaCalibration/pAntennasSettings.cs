@@ -83,8 +83,8 @@ namespace Daltalix.Measurement.Specific.AntennaCalibration
 
             AntennaSettingsWrapper a1 = new AntennaSettingsWrapper(s.A1settings);
             AntennaSettingsWrapper a2 = new AntennaSettingsWrapper(s.A2settings);
-            noGeneric &= ((string)a1.ModelParameter.Value != SettingsFactory.GENERIC_ANTENNA_MODEL_NAME);
-            noGeneric &= ((string)a2.ModelParameter.Value != SettingsFactory.GENERIC_ANTENNA_MODEL_NAME);
+            noGeneric &= ((string)a1.ModelParameter.Value != settingsclasses.SettingsFactory.GENERIC_ANTENNA_MODEL_NAME);
+            noGeneric &= ((string)a2.ModelParameter.Value != settingsclasses.SettingsFactory.GENERIC_ANTENNA_MODEL_NAME);
 
             AntcalDefinitionsWrapper defs = (AntcalDefinitionsWrapper)s.AntennasDefinitions;
             Antenna     ant1 = (Antenna)defs.GetAntenna((string)a1.TypeParameter.Value, (string)a1.ModelParameter.Value);
@@ -96,7 +96,7 @@ namespace Daltalix.Measurement.Specific.AntennaCalibration
             if (s.A3settings != null)
             {
                 AntennaSettingsWrapper a3 = new AntennaSettingsWrapper(s.A3settings);
-                noGeneric &= ((string)a3.ModelParameter.Value != SettingsFactory.GENERIC_ANTENNA_MODEL_NAME);
+                noGeneric &= ((string)a3.ModelParameter.Value != settingsclasses.SettingsFactory.GENERIC_ANTENNA_MODEL_NAME);
                 Antenna     a = (Antenna)defs.GetAntenna((string)a3.TypeParameter.Value, (string)a3.ModelParameter.Value);
                 i = new Interval(a.StartFrequency, a.StopFrequency).GetIntersection(i);
             }
@@ -116,20 +116,20 @@ namespace Daltalix.Measurement.Specific.AntennaCalibration
             if (e.Parameter == null)
                 return;
 
-            AntennaSettingsWrapper antenna = new AntennaSettingsWrapper(e.Parameter.Parent);
+            AntennaSettingsWrapper antenna = new AntennaSettingsWrapper((System.Xml.XmlElement)e.Parameter.Parent);
             
             AntcalDefinitionsWrapper antdefwr = (AntcalDefinitionsWrapper)Settings.AntennasDefinitions;
             string type = (string)antenna.TypeParameter.Value;
             
             if (e.Parameter.Name == "Type")
             {
-                SettingsFactory.FillAntennaSettings(type, null, null, e.Parameter.Parent, antdefwr);
+                settingsclasses.SettingsFactory.FillAntennaSettings(type, null, null, (System.Xml.XmlElement)e.Parameter.Parent, antdefwr);
 
                 if ((string)antenna.AntennaName == "A1")
                 {
-                    SettingsFactory.FillAntennaSettings(type, null, null, Settings.A2settings, antdefwr);
+                    settingsclasses.SettingsFactory.FillAntennaSettings(type, null, null, Settings.A2settings, antdefwr);
                     if (Settings.A3settings != null)
-                        SettingsFactory.FillAntennaSettings(type, null, null, Settings.A3settings, antdefwr);
+                        settingsclasses.SettingsFactory.FillAntennaSettings(type, null, null, Settings.A3settings, antdefwr);
                 }
 
                 UpdateFrequencyRange();
@@ -138,7 +138,7 @@ namespace Daltalix.Measurement.Specific.AntennaCalibration
             {
                 string model = (string)antenna.ModelParameter.Value;
                 Antenna     ant = (Antenna)antdefwr.GetAntenna(type, model);
-                SettingsFactory.FillAntennaSettings(type, model, ant.Sn, e.Parameter.Parent, antdefwr);
+                settingsclasses.SettingsFactory.FillAntennaSettings(type, model, ant.Sn, (System.Xml.XmlElement)e.Parameter.Parent, antdefwr);
                 UpdateFrequencyRange();
             }
         }

@@ -20,6 +20,10 @@ namespace Daltalix.Measurement.Specific.AntennaCalibration
 	/// </summary>
 	public abstract class AntcalPluginGUI : BasicMeasurementGUILayout
 	{
+        protected AntcalPluginGUI(IBaseApplication parent) : base(parent)
+        {
+        }
+
         /// <summary>
         /// displays information about current measurement
         /// </summary>

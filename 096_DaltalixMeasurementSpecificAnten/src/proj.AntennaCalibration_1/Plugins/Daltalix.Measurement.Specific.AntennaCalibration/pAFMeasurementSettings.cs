@@ -31,7 +31,7 @@ namespace Daltalix.Measurement.Specific.AntennaCalibration
 
 		public pAFMeasurementSettings()
 		{
-			vGg6fTWKjRmnCMtESIq(this);
+			InitializeComponent();
 		}
 
 		public override void UpdateUI()

@@ -40,7 +40,7 @@ namespace Daltalix.Measurement.Specific.AntennaCalibration.antennas
         /// <summary>
         /// Loads the definitions file embedded in this assembly.
         /// </summary>
-        protected void loadDefinitionsFile()
+        protected override void loadDefinitionsFile()
         {
             //Loading embedded AntcalDefinitionsAPC.xls
             Stream defFileStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("Daltalix.Measurement.Specific.AntennaCalibration.antennas.AntcalDefinitionsAPC.xls");
@@ -190,7 +190,7 @@ namespace Daltalix.Measurement.Specific.AntennaCalibration.antennas
                 }
 
                 int index = titleRowsDictionary[GROUNDPLANE_HORIZONTAL];
-                double[] values = ParseValuesFromRows(valuesList, index);
+                List<double> values = ParseValuesFromRows(valuesList, index);
                 AntennaUncertainty uncertainty = ParseUncertainty(values, rowValues, index);
                 uncertainty.TransmittAntennaHeightRange = transmitAntennaHeight;
                 uncertainty.Name = GROUNDPLANE_HORIZONTAL;

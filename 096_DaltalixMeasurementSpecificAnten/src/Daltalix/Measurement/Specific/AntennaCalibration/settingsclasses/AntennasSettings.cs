@@ -7,7 +7,6 @@ using Daltalix.Measurement.Settings;
 using Daltalix.Measurement.Settings.settingswrappers;
 using Daltalix.Measurement.Common;
 using Daltalix.Measurement.Specific.AntennaCalibration.antennas;
-using Daltalix.Measurement.Settings.settingsdefinitionswrappers;
 using System.Resources;
 using System.Windows.Forms;
 
