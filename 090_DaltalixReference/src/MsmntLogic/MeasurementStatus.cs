@@ -12,9 +12,9 @@ namespace Daltalix.Measurement.MsmntLogic
 		COMPLETED,
 		CANCELED,
 		PENDING,
-		// the same states under the names the workers and plug-ins use; the five workers that stop because
-		// the reference is not measured yet each name PENDING (used nowhere else) differently
+		// the same states under the names the workers and plug-ins use; a worker that stops because the reference
+		// is not measured yet completes as cancelled, so its completion handler does not take it for a finished run
 		Completed = COMPLETED, Aborted = CANCELED, ABORTED = CANCELED, Canceled = CANCELED, Cancelled = CANCELED,
-		Finished = PENDING, COMPLETED_OK = PENDING, Failed = PENDING, Error = PENDING, Simulated = PENDING
+		Finished = CANCELED, COMPLETED_OK = CANCELED, Failed = CANCELED, Error = CANCELED, Simulated = CANCELED
 	}
 }
