@@ -14,16 +14,16 @@ namespace Daltalix
 		private void LoadApplication()
 		{
 			StartSplashScreen();
-			SetSplashCaption(GetResourceString(this.rm, "LoadingDrivers") + "...");
+			SetSplashCaption(GetResourceString(this.resourceManager, "LoadingDrivers") + "...");
 			this.driverPool = LoadDrivers(Paths.DRIVERS_DIR);
-			SetSplashCaption(GetResourceString(this.rm, "LoadingPlugins") + "...");
+			SetSplashCaption(GetResourceString(this.resourceManager, "LoadingPlugins") + "...");
 			this.pluginsPool = LoadPlugins(Paths.MEASUREMENTS_DIR);
 			this.hasSavedSession = CheckLicences();
 			if (!this.hasSavedSession)
 			{
-				this.miExit.MenuItems.Remove(this.MainMenuItem40);
+				this.HelpMenuItem.MenuItems.Remove(this.MainMenuItem40);
 			}
-			SetSplashCaption(GetResourceString(this.rm, "LoadingSession") + "...");
+			SetSplashCaption(GetResourceString(this.resourceManager, "LoadingSession") + "...");
 			LoadSession();
 			SetSplashProgress(100);
 			Thread.Sleep(500);
@@ -96,7 +96,7 @@ namespace Daltalix
 			}
 			catch (Exception ex)
 			{
-				DialogResult answer = ShowErrorWithButtons(GetResourceString(this.rm, "errSessionsaveError") + "\n " + ex.Message, MessageBoxButtons.YesNo);
+				DialogResult answer = ShowErrorWithButtons(GetResourceString(this.resourceManager, "errSessionsaveError") + "\n " + ex.Message, MessageBoxButtons.YesNo);
 				LogError(Log.log, "Session save failed: " + ex.Message);
 				if (answer == DialogResult.No)
 				{
@@ -211,7 +211,7 @@ namespace Daltalix
 								SetMeasurementRecentSaveFile(measurement, string.Empty);
 							}
 						}
-						else if (ShowInfoWithButtons(string.Format((string)GetResourceString(this.rm, "errMeasurementFileDoesntExists"), savedFile), MessageBoxButtons.YesNo) == DialogResult.Yes)
+						else if (ShowInfoWithButtons(string.Format((string)GetResourceString(this.resourceManager, "errMeasurementFileDoesntExists"), savedFile), MessageBoxButtons.YesNo) == DialogResult.Yes)
 						{
 							RegisterApplication(measurement, this);
 							SetMeasurementRecentSaveFile(measurement, string.Empty);
@@ -224,8 +224,8 @@ namespace Daltalix
 			}
 			if (!result)
 			{
-				ShowErrorWithButtons(GetResourceString(this.rm, "errSessionloadError"), MessageBoxButtons.OK);
-				LogError(Log.log, GetResourceString(this.rm, "errSessionloadError"));
+				ShowErrorWithButtons(GetResourceString(this.resourceManager, "errSessionloadError"), MessageBoxButtons.OK);
+				LogError(Log.log, GetResourceString(this.resourceManager, "errSessionloadError"));
 			}
 			return result;
 		}

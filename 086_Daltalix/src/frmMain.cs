@@ -33,7 +33,7 @@ namespace Daltalix
     private MenuItem MainMenuItem01;
     private MenuItem MainMenuItem02;
     private MenuItem MainMenuItem03;
-    private MenuItem MainMenuItem04;
+    private MenuItem NewMenuItem;
     private MenuItem MainMenuItem05;
     private MenuItem MainMenuItem06;
     private MenuItem EnglishMenuItem;
@@ -46,12 +46,12 @@ namespace Daltalix
     private MenuItem MainMenuItem14;
     private MenuItem MainMenuItem15;
     private MenuItem MainMenuItem16;
-    private MenuItem MainMenuItem17;
+    private MenuItem SaveAsMenuItem;
     private MenuItem MainMenuItem18;
-    private MenuItem MainMenuItem19;
+    private MenuItem HelpMenuItem;
     private MenuItem MainMenuItem20;
     private MenuItem MainMenuItem21;
-    private MenuItem MainMenuItem22;
+    private MenuItem RegisterMenuItem;
     private MenuItem MainMenuItem23;
     private MenuItem MainMenuItem24;
     private MenuItem MainMenuItem25;
@@ -99,8 +99,8 @@ namespace Daltalix
       pluginsPool = new PluginsPool();
       InitializeComponent();
       ApplyVisualStyles();
-      resourceManager = LoadLanguageResource();
-      cultureNames = LoadLanguageList();
+      resourceManager = (ResourceManager)LoadLanguageResource();
+      cultureNames = (Hashtable)LoadLanguageList();
       BuildMainMenu();
       Text = "Daltalix 10  v" + AppConstants.VERSION;
       if (AppConstants.BUILD_NUMBER != string.Empty)
@@ -230,13 +230,13 @@ namespace Daltalix
     private void OnProgressChanged(object sender, ProgressEventArgs e)
     {
       ProgressComponent progressComponent = e.ProgressComponent;
-      if (progressComponent == ProgressComponent.ApplicationStartup)
+      if (progressComponent == ProgressComponent.Device)
       {
-        SetSplashProgress((int)(30f * (e.ProgressPercentage / 100f)));
+        SetSplashProgress((int)(30f * (e.Progress / 100f)));
         return;
       }
-      if (progressComponent == ProgressComponent.DevicesPool)
-        SetSplashProgress(30 + (int)(30f * (e.ProgressPercentage / 100f)));
+      if (progressComponent == ProgressComponent.Plugins)
+        SetSplashProgress(30 + (int)(30f * (e.Progress / 100f)));
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

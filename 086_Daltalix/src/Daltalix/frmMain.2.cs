@@ -60,7 +60,7 @@ namespace Daltalix
 			MainMenuItem02.Index = 0;
 			MainMenuItem02.MenuItems.AddRange(new MenuItem[] { NewMenuItem, MainMenuItem14, MainMenuItem21, SaveAsMenuItem, MainMenuItem27, MainMenuItem11, MainMenuItem23, MainMenuItem10, MainMenuItem24 });
 			MainMenuItem02.Text = "File";
-			MainMenuItem02.Popup += new EventHandler(UpdateFileMenu);
+			MainMenuItem02.Popup += new EventHandler(UpdateFileMenus);
 
 			NewMenuItem.Index = 0;
 			NewMenuItem.Text = "New...";

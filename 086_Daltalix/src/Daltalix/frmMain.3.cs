@@ -20,14 +20,14 @@ namespace Daltalix
         {
             SetMenuItemEnabled(MainMenuItem11, false);
             SetMenuItemEnabled(MainMenuItem21, false);
-            SetMenuItemEnabled(F5dMghOnhi, false);
+            SetMenuItemEnabled(SaveAsMenuItem, false);
             IMeasurement measurement = GetActiveMeasurement();
             if (measurement == null)
             {
                 return;
             }
             SetMenuItemEnabled(MainMenuItem21, true);
-            SetMenuItemEnabled(F5dMghOnhi, true);
+            SetMenuItemEnabled(SaveAsMenuItem, true);
             XmlElement xmlElement = (XmlElement)RequestMeasurementAction(measurement, ImportMeasurementAction(), true);
             if (xmlElement != null && AreStringsEqual(GetXmlNodeName(GetSupportedResponse()), GetXmlNodeName(xmlElement)))
             {
@@ -123,7 +123,7 @@ namespace Daltalix
 
         private void ResetApplicationSettings(object sender, EventArgs e)
         {
-            if (ShowInfoWithButtons(GetResourceString(afAfxp2Q7d, "ResetApplicationSettingsConfirmation"), MessageBoxButtons.YesNo) != DialogResult.Yes)
+            if (ShowInfoWithButtons(GetResourceString(resourceManager, "ResetApplicationSettingsConfirmation"), MessageBoxButtons.YesNo) != DialogResult.Yes)
             {
                 return;
             }

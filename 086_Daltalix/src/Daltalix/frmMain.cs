@@ -75,7 +75,7 @@ namespace Daltalix
                 }
                 else
                 {
-                    ShowErrorWithButtons(afAfxp2Q7d.GetString("errMeasurementLoad") + fileName, MessageBoxButtons.OK);
+                    ShowErrorWithButtons(resourceManager.GetString("errMeasurementLoad") + fileName, MessageBoxButtons.OK);
                     Log.log.Error("Error load the measurement from file: " + fileName);
                 }
             }catch (ElvadexLoadException)
@@ -87,10 +87,10 @@ namespace Daltalix
                     nse.Message == "AntennaPairCalibration" ||
                     nse.Message == "AntennaCalibrationSSM")
                 {
-                    ShowErrorWithButtons(afAfxp2Q7d.GetString("errAntennaCalibrationLoad"), MessageBoxButtons.OK);
+                    ShowErrorWithButtons(resourceManager.GetString("errAntennaCalibrationLoad"), MessageBoxButtons.OK);
                 }
                 else
-                    ShowErrorWithButtons(string.Format(afAfxp2Q7d.GetString("errPluginNotInstalled"), nse.Message), MessageBoxButtons.OK);
+                    ShowErrorWithButtons(string.Format(resourceManager.GetString("errPluginNotInstalled"), nse.Message), MessageBoxButtons.OK);
             }
         }
 
@@ -101,7 +101,7 @@ namespace Daltalix
             {
                 if (GetMeasurementCustomName(m) == loadingMeasurementName)
                 {
-                    ShowInfoMessage(string.Format(afAfxp2Q7d.GetString("errMeasurementLoadWithTheSameName"), loadingMeasurementName));
+                    ShowInfoMessage(string.Format(resourceManager.GetString("errMeasurementLoadWithTheSameName"), loadingMeasurementName));
                     return true;
                 }
             }
@@ -126,7 +126,7 @@ namespace Daltalix
                     SavePluginToFile((PluginBase)selectedMeasurement, fileName);
                     AddRecentFile(fileName, applicationProperties);
                 }catch (Exception ex){
-                    ShowErrorWithButtons(afAfxp2Q7d.GetString("errSaveMeasurement") + "\n" + ex.Message, MessageBoxButtons.OK);
+                    ShowErrorWithButtons(resourceManager.GetString("errSaveMeasurement") + "\n" + ex.Message, MessageBoxButtons.OK);
                     Log.log.Error("Error saving measurement. " + ex.Message);
                 }
             }

@@ -18,6 +18,14 @@ namespace Daltalix.Common
 		}
 
 		/// <summary>
+		/// logs an error that the caller reports and goes on from (update report, licence check)
+		/// </summary>
+		public static void Error(string msg, Exception e)
+		{
+			Log.Error(msg, e);
+		}
+
+		/// <summary>
 		/// creates a zip archive containing the log files and all files in the session folder
 		/// </summary>
 		public void CreateErrorReport()

@@ -38,7 +38,7 @@ namespace Daltalix
 					}
 				}
 			    if(cont == pluginsPool.PluginList.Count)
-                    ShowSplashInfoDialog(afAfxp2Q7d.GetString("infoDongleNotConnected"));
+                    ShowSplashInfoDialog(resourceManager.GetString("infoDongleNotConnected"));
 			}
 			catch(Exception e)
 			{
@@ -51,8 +51,8 @@ namespace Daltalix
 		{
 			if (!IsVisaVersionInstalled(16, 0))
 			{
-				string text = string.Format(afAfxp2Q7d.GetString("errNIVISANotFound"), "16.0");
-                ShowMessageWithLink(afAfxp2Q7d.GetString("Info"), text, "www.ni.com", "http://www.ni.com/download/ni-visa-18.0/7597/en/");
+				string text = string.Format(resourceManager.GetString("errNIVISANotFound"), "16.0");
+                ShowMessageWithLink(resourceManager.GetString("Info"), text, "www.ni.com", "http://www.ni.com/download/ni-visa-18.0/7597/en/");
 			}
 		}
         
@@ -88,7 +88,7 @@ namespace Daltalix
 				       if (serialNumberString == null) serialNumberString = string.Empty;
 
 				       var data = (string)EncodeSendData(new string[] { serialNumberString, appProp.GetApplicationVersion().ToString(), daltalixVer.ToString() });
-				       var param = "http://updates.example/daltalix/distributionmanagement/update.php?p=" + data;
+				       var param = (System.Configuration.ConfigurationManager.AppSettings["UpdateReportUrl"] ?? "http://updates.example/daltalix/distributionmanagement/update.php?p=") + data;
 	                   
 				       var vreturn = Daltalix.Common.Web.WebPageRequest(param);
 					   if (vreturn != String.Empty)
@@ -128,7 +128,7 @@ namespace Daltalix
                         if (serialNumberString == null) serialNumberString = string.Empty;
 
                         var data = (string)EncodeSendData(new string[] { serialNumberString, value, Daltalix.Common.AppConstants.VERSION });
-                        var param = "http://updates.example/daltalix/distributionmanagement/update.php?p=" + data;
+                        var param = (System.Configuration.ConfigurationManager.AppSettings["UpdateReportUrl"] ?? "http://updates.example/daltalix/distributionmanagement/update.php?p=") + data;
 
                         var vreturn = Daltalix.Common.Web.WebPageRequest(param);
                         if (vreturn != String.Empty)
@@ -150,7 +150,7 @@ namespace Daltalix
                 System.Diagnostics.Process.Start(path);
             }
             else
-                MessageBox.Show(afAfxp2Q7d.GetString("errFileNotFound"));
+                MessageBox.Show(resourceManager.GetString("errFileNotFound"));
         }
 
         void SaveInternalManual(object sender, EventArgs e)
@@ -166,7 +166,7 @@ namespace Daltalix
             }
             catch(Exception)
             {
-                MessageBox.Show(afAfxp2Q7d.GetString("errFileNotFound"));
+                MessageBox.Show(resourceManager.GetString("errFileNotFound"));
             }
         }
 
@@ -200,7 +200,7 @@ namespace Daltalix
 
             }
             else
-                MessageBox.Show(afAfxp2Q7d.GetString("errFileNotFound"));
+                MessageBox.Show(resourceManager.GetString("errFileNotFound"));
         }
 
 		
@@ -231,7 +231,7 @@ namespace Daltalix
 				if (tab.IsLicenceValid())
 					RequestMeasurementAction(tab, GetReportAction(), false);
 				else
-					MessageBox.Show(string.Format(afAfxp2Q7d.GetString("errLicenceMissing"), tab.RequieredLicenceDescription));
+					MessageBox.Show(string.Format(resourceManager.GetString("errLicenceMissing"), tab.RequieredLicenceDescription));
 			}
 		}
 
@@ -243,7 +243,7 @@ namespace Daltalix
 				if (tab.IsLicenceValid())
 					RequestMeasurementAction(tab, GetSaveActiveTracesAction(), false);
 				else
-					MessageBox.Show(string.Format(afAfxp2Q7d.GetString("errLicenceMissing"), tab.RequieredLicenceDescription));
+					MessageBox.Show(string.Format(resourceManager.GetString("errLicenceMissing"), tab.RequieredLicenceDescription));
 			}
 		}
 
@@ -255,7 +255,7 @@ namespace Daltalix
 				if (tab.IsLicenceValid())
 					RequestMeasurementAction(tab, GetExportHeightScanAction(), false);
 				else
-					MessageBox.Show(string.Format(afAfxp2Q7d.GetString("errLicenceMissing"), tab.RequieredLicenceDescription));
+					MessageBox.Show(string.Format(resourceManager.GetString("errLicenceMissing"), tab.RequieredLicenceDescription));
 			}
 		}
 

@@ -185,7 +185,7 @@ namespace Daltalix
                 string[] message = new string[] { serialNumber,
                     this.tbCompany.Text, this.tbName.Text, this.tbEmail.Text, _baseApplication.GetVersion() };
 
-                string response = Remote.callRemoteURL(REGISTER_URL + DataEncoding.EncodeDataForSending(message));
+                string response = CopyProtectorLib.Remote.callRemoteURL((System.Configuration.ConfigurationManager.AppSettings["RegisterUrl"] ?? REGISTER_URL) + CopyProtectorLib.DataEncoding.EncodeDataForSending(message));
                 if (ProcessPhpResponse(response))
                 {
                     // Save data
