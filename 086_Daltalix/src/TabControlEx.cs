@@ -110,6 +110,7 @@ namespace Daltalix
 
         protected override void OnMouseDown(MouseEventArgs e)
         {
+            if (this.SelectedIndex < 0) return; // no tab (a click on the empty control)
             this.tabPagePlugin = (TabPagePlugin)this.TabPages[this.SelectedIndex];
             this.tabPagePlugin.TabMouseDown();
 
@@ -126,6 +127,7 @@ namespace Daltalix
 
         protected override void OnMouseUp(MouseEventArgs e)
         {
+            if (this.tabPagePlugin == null) return; // the press was on no tab
             RectangleF closeButton = this.GetTabRect(this.SelectedIndex);
             closeButton = new RectangleF(closeButton.X + closeButton.Width - 16, 4f, 13f, 13f);
             var point = new Point(e.X, e.Y);

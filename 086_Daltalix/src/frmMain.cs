@@ -88,6 +88,7 @@ namespace Daltalix
       Paths.APPPROPERTIESFILE = Paths.SESSION_DIR + Path.DirectorySeparatorChar + "appprops.dat";
       Paths.REGISTRATIONFILE = Paths.APPLICATIONDATA_DIR + Paths.REGISTRATIONFILE;
       Directory.CreateDirectory(Paths.APPLICATIONDATA_DIR);
+      Directory.CreateDirectory(Paths.LOGFILES_DIR); // log4net makes it at the first log line; Send log files reads it before
       CreateSessionDirDirectoryStructure();
     }
 

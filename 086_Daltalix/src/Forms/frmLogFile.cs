@@ -25,6 +25,7 @@ namespace Daltalix
             bRefresh.Text = resourceManager.GetString("Refresh");
             bClose.Text = resourceManager.GetString("Close");
             LoadLog();
+            ActiveControl = bClose;
         }
 
         private void InitializeComponent()

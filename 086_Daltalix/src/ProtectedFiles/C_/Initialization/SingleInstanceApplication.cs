@@ -112,7 +112,7 @@ namespace SingleInstance
             mutex.Close();
             if (window != null)
             {
-                window.DestroyHandle();
+                try { window.DestroyHandle(); } catch (InvalidCastException) { } // Mono's X11 layer takes every window for a Control
             }
         }
 
