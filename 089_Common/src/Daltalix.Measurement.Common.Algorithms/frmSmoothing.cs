@@ -5,7 +5,7 @@ using System.Windows.Forms;
 namespace Daltalix.Measurement.Common.Algorithms
 {
     /// <summary>
-    /// Asks for the smoothing factor that Smoothing.compute applies to the selected traces
+    /// Asks for the smoothing factor (in % of the frequency span) that Smoothing.compute applies to the selected traces
     /// </summary>
     public class frmSmoothing : Form
     {
@@ -19,7 +19,8 @@ namespace Daltalix.Measurement.Common.Algorithms
 
         public frmSmoothing()
         {
-            Text = "Smoothing";
+            System.Resources.ResourceManager rm = Daltalix.Common.Loader.getLanguageResource();
+            Text = rm.GetString("Smoothing");
             FormBorderStyle = FormBorderStyle.FixedDialog;
             StartPosition = FormStartPosition.CenterParent;
             MaximizeBox = MinimizeBox = false;
@@ -33,7 +34,7 @@ namespace Daltalix.Measurement.Common.Algorithms
             nudFactor.Increment = 0.1m;
             nudFactor.Value = 1m;
 
-            btnOk.Text = "OK";
+            btnOk.Text = rm.GetString("Ok");
             btnOk.SetBounds(84, 52, 75, 25);
             btnOk.Click += delegate
             {
@@ -41,7 +42,7 @@ namespace Daltalix.Measurement.Common.Algorithms
                 InputApproved = true;
                 Close();
             };
-            btnCancel.Text = "Cancel";
+            btnCancel.Text = rm.GetString("Cancel");
             btnCancel.SetBounds(165, 52, 75, 25);
             btnCancel.Click += delegate { Close(); };
 
