@@ -63,9 +63,22 @@ namespace Daltalix.Measurement.Gui
             this.factorFiles.Visible = false;
             this.Controls.Add(this.gridParameters);
             this.Controls.Add(this.factorFiles);
+            this.AutoSize = true;
+            this.AutoSizeMode = System.Windows.Forms.AutoSizeMode.GrowAndShrink;
             this.Name = "pParametersGUI";
             this.Size = new Size(250, 300);
             this.ResumeLayout(false);
+        }
+
+        /// <summary>
+        /// As tall as the grid's rows and the file list under it, as wide as it is within its parent.
+        /// </summary>
+        public override Size GetPreferredSize(Size proposedSize)
+        {
+            int height = Height - ClientSize.Height + (factorFiles.Visible ? factorFiles.Height : 0);
+            foreach (RowInfo row in gridParameters.Rows)
+                height += row.Height;
+            return new Size(Parent == null ? Width : Math.Min(Width, Parent.ClientSize.Width - Left), height);
         }
 
         /// <summary>
