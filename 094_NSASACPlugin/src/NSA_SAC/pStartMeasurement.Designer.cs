@@ -18,6 +18,7 @@ namespace Daltalix.Measurement.Plugins.NSA_SAC
         private void InitializeComponent()
         {
             this.SuspendLayout();
+            this.pPositionsView = new pPositionsView();
             // 
             // pPositionsView
             // 
@@ -54,7 +55,7 @@ namespace Daltalix.Measurement.Plugins.NSA_SAC
             
             this.tabMeasurement.Location = new System.Drawing.Point(4, 25);
             this.tabMeasurement.TabIndex = 0;
-            this.tabMeasurement.Controls.Add(this.measurementTableSelector1);
+            this.tabMeasurement.Controls.Add(this.pPositionsView);
             this.ResumeLayout(true);
 
         }

@@ -96,6 +96,19 @@ namespace Daltalix.Measurement.Plugins.NSA_SAC
                 return _mrw;
             }
         }
+
+        /// <summary>
+        /// Creates the worker that measures the positions and listens to it.
+        /// </summary>
+        private MeasurementWorker CreateMeasurementWorker(DataSet data, MeasurementSettings settings, Daltalix.Hardware.Common.DeviceDriverPool drivers)
+        {
+            MeasurementWorker worker = new MeasurementWorker(data, settings, drivers);
+            worker.DataChanged += new IntermediateDataEventHandler(mrw_DataChanged);
+            worker.StatusChanged += new StatusChangedEventHandler(MeasurementWorker_StatusChanged);
+            worker.ProgressResponse += new ProgressEvent(measurementWorker_ProgressResponse);
+            worker.MeasurementCompleted += new MeasurementCompletedEvent(mrw_MeasurementCompleted);
+            return worker;
+        }
         #endregion
         
                              
@@ -217,7 +230,7 @@ namespace Daltalix.Measurement.Plugins.NSA_SAC
                 }
                 catch (Exception ex)
                 {
-                    string save = Utility.LocalizeString("errSaveData", resourceManager);
+                    string save = Daltalix.Common.Utility.LocalizeString("errSaveData", resourceManager);
                     Messages.Error(save);
                     Log.Error(save, ex);
                 }

@@ -36,7 +36,7 @@ namespace Daltalix.Measurement.Plugins.NSA_SAC
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                return pluginRoot;
+                return (frmNSA_SAC)pluginRoot;
             }
         }
 

@@ -118,7 +118,7 @@ namespace Daltalix.Measurement.Plugins.NSA_SAC
 
                 string standart = ((SettingsParameterWrapper)new SettingsGroupWrapper(ms.ScanNorm).GetParameter("Standard")).Value.ToString();
 
-                editor.SetCellValue(workSheet, row, 1, Utility.LocalizeString("Scan", this.resourceManager));
+                editor.SetCellValue(workSheet, row, 1, Daltalix.Common.Utility.LocalizeString("Scan", this.resourceManager));
 
                 editor.SetCellValue(workSheet, row++, 2, standart);
 
@@ -127,13 +127,13 @@ namespace Daltalix.Measurement.Plugins.NSA_SAC
                     row++;
                     row++;
                     editor.SetCellValue(workSheet, row++, 1, ps.Key);
-                    editor.SetCellValue(workSheet, row, 1, Utility.LocalizeString("File", this.resourceManager));
+                    editor.SetCellValue(workSheet, row, 1, Daltalix.Common.Utility.LocalizeString("File", this.resourceManager));
                     editor.SetCellValue(workSheet, row++, 2, ps.Value);
                 }
                 row++;
 
                 FrequencyRangeWrapper f2 = new FrequencyRangeWrapper(s.MeasurementSettings.FrequencyRange);
-                editor.SetCellValue(workSheet, row, 1, Utility.LocalizeString("FrequencyRange", this.resourceManager));
+                editor.SetCellValue(workSheet, row, 1, Daltalix.Common.Utility.LocalizeString("FrequencyRange", this.resourceManager));
                 editor.SetCellValue(workSheet, row++, 2, string.Concat(f2.Start, f2.StartUnit, " - ", f2.Stop, f2.StopUnit));
                 row++;
 
@@ -142,30 +142,30 @@ namespace Daltalix.Measurement.Plugins.NSA_SAC
                 row++;
                 row++;
 
-                editor.SetCellValue(workSheet, row, 1, Utility.LocalizeString("MeasurementDistance", this.resourceManager));
+                editor.SetCellValue(workSheet, row, 1, Daltalix.Common.Utility.LocalizeString("MeasurementDistance", this.resourceManager));
                 editor.SetCellValue(workSheet, row++, 2, ((MeasurementDistanceWrapper)new MeasurementDistanceWrapper(ms.MeasurementDistance)).DistanceString);
                 row++;
 
                 ReceiveAntennaWrapper rax = new ReceiveAntennaWrapper(ms.ReceiveAntenna);
-                editor.SetCellValue(workSheet, row++, 1, Utility.LocalizeString("ReceiveAntenna", this.resourceManager));
-                editor.SetCellValue(workSheet, row, 1, Utility.LocalizeString("Start", this.resourceManager));
+                editor.SetCellValue(workSheet, row++, 1, Daltalix.Common.Utility.LocalizeString("ReceiveAntenna", this.resourceManager));
+                editor.SetCellValue(workSheet, row, 1, Daltalix.Common.Utility.LocalizeString("Start", this.resourceManager));
                 editor.SetCellValue(workSheet, row++, 2, rax.MinString);
-                editor.SetCellValue(workSheet, row, 1, Utility.LocalizeString("Stop", this.resourceManager));
+                editor.SetCellValue(workSheet, row, 1, Daltalix.Common.Utility.LocalizeString("Stop", this.resourceManager));
                 editor.SetCellValue(workSheet, row++, 2, rax.MaxString);
-                editor.SetCellValue(workSheet, row, 1, Utility.LocalizeString("Theory", this.resourceManager));
+                editor.SetCellValue(workSheet, row, 1, Daltalix.Common.Utility.LocalizeString("Theory", this.resourceManager));
                 editor.SetCellValue(workSheet, row++, 2, rax.Theory);
                 row++;
 
                 TransmittAntennaWrapper transAntw = new TransmittAntennaWrapper(ms.TransmitAntenna);
-                editor.SetCellValue(workSheet, row++, 1, Utility.LocalizeString("TransmitAntenna", this.resourceManager));
+                editor.SetCellValue(workSheet, row++, 1, Daltalix.Common.Utility.LocalizeString("TransmitAntenna", this.resourceManager));
 
-                editor.SetCellValue(workSheet, row, 1, Utility.LocalizeString("Hl", this.resourceManager));
+                editor.SetCellValue(workSheet, row, 1, Daltalix.Common.Utility.LocalizeString("Hl", this.resourceManager));
                 editor.SetCellValue(workSheet, row++, 2, transAntw.HorizontalLowerString);
-                editor.SetCellValue(workSheet, row, 1, Utility.LocalizeString("Hu", this.resourceManager));
+                editor.SetCellValue(workSheet, row, 1, Daltalix.Common.Utility.LocalizeString("Hu", this.resourceManager));
                 editor.SetCellValue(workSheet, row++, 2, transAntw.HorizontalUpperString);
-                editor.SetCellValue(workSheet, row, 1, Utility.LocalizeString("Vl", this.resourceManager));
+                editor.SetCellValue(workSheet, row, 1, Daltalix.Common.Utility.LocalizeString("Vl", this.resourceManager));
                 editor.SetCellValue(workSheet, row++, 2, transAntw.VerticalLowerString);
-                editor.SetCellValue(workSheet, row, 1, Utility.LocalizeString("Vu", this.resourceManager));
+                editor.SetCellValue(workSheet, row, 1, Daltalix.Common.Utility.LocalizeString("Vu", this.resourceManager));
                 editor.SetCellValue(workSheet, row++, 2, transAntw.VerticalUpperString);
                 row++;
 
@@ -178,9 +178,9 @@ namespace Daltalix.Measurement.Plugins.NSA_SAC
                 {
                     WriteFactorDataInvariant((GenericPlugin)ms.ProtectiveAttenuator, (object)this.protectiveattenuatorWorkSheet, typeof(ProtectiveAttenuatorWrapper));
 
-                    string attenuatorName = Utility.LocalizeString(((GenericPlugin)ms.ProtectiveAttenuator).getName(), this.resourceManager);
+                    string attenuatorName = Daltalix.Common.Utility.LocalizeString(((GenericPlugin)ms.ProtectiveAttenuator).getName(), this.resourceManager);
                     editor.SetCellValue(workSheet, row++, 1, attenuatorName);
-                    editor.SetCellValue(workSheet, row, 1, Utility.LocalizeString("File", this.resourceManager));
+                    editor.SetCellValue(workSheet, row, 1, Daltalix.Common.Utility.LocalizeString("File", this.resourceManager));
                     editor.SetCellValue(workSheet, row++, 2, this.factorFileNames[attenuatorName]);
                 }
 

@@ -19,6 +19,26 @@ namespace Daltalix.Measurement.Plugins.NSA_SAC
     [Daltalix.Plugins.Measurement]
     public partial class frmNSA_SAC : Daltalix.Measurement.Gui.BasicMeasurementGUILayout
     {
+        private pMeasurementSettings pMsmntSettings;
+        private pStartMeasurement pMeasurementControl;
+
+        public frmNSA_SAC(IBaseApplication parent) : base(parent)
+        {
+            publicLicenceKeyResourceName = "Daltalix.Measurement.Plugins.NSA_SAC.publicKey.xml";
+            BuildSettingsUI();
+            Subscribe();
+            SetSettingsToUI();
+        }
+
+        /// <summary>
+        /// Wires the panel events to this window's handlers.
+        /// </summary>
+        void Subscribe()
+        {
+            pMsmntSettings.ParameterEdited += new ParameterChangedEventHandler(pMsmntSettings_ParameterEdited);
+            pReceiverSettings.DriverChangedEvent += new DriverSelected(pTransmitterSettings_DriverChangedEvent);
+        }
+
         private PluginSettings settings = null;
 
         public PluginSettings Settings
@@ -27,7 +47,7 @@ namespace Daltalix.Measurement.Plugins.NSA_SAC
             {
                 if (settings == null)
                 {
-                    settings = new PluginSettings(null);
+                    settings = new PluginSettings();
                 }
                 return settings;
             }

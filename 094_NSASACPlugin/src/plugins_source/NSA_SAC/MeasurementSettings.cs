@@ -33,8 +33,21 @@ namespace Daltalix.Measurement.Plugins.NSA_SAC
         public GenericPlugin GSCFactor { set { gscfPlugin = value; } get { if (gscfPlugin == null) { SettingsFactory sf = new SettingsFactory(); gscfPlugin = (GenericPlugin)sf.getGSCFSettings(); } return gscfPlugin; } }
         public GenericPlugin SiteReferenceFactor { set { siteReferencePlugin = value; } get { if (siteReferencePlugin == null) { SettingsFactory sf = new SettingsFactory(); siteReferencePlugin = (GenericPlugin)sf.getSiteReferenceFactorSettings(); } return siteReferencePlugin; } }
         public XmlElement TransmitAntenna { set { transmitAntenna = value; } get { if (transmitAntenna == null) { SettingsFactory sf = new SettingsFactory(); transmitAntenna = (XmlElement)sf.getTransmittAntennaSettings(); } return transmitAntenna; } }
-        public XmlElement ReceiveAntenna { set { receiveAntenna = value; } get { if (receiveAntenna == null) { SettingsFactory sf = new SettingsFactory(); receiveAntenna = (XmlElement)sf.getReceiveAntennaSettings(); } return receiveAntenna; } }
+        public XmlElement ReceiveAntenna { set { receiveAntenna = value; } get { if (receiveAntenna == null) { SettingsFactory sf = new SettingsFactory(); receiveAntenna = AddTheory((XmlElement)sf.getReceiveAntennaSettings()); } return receiveAntenna; } }
         public XmlElement ScanNorm { set { scanNorm = value; } get { if (scanNorm == null) { SettingsFactory sf = new SettingsFactory(); scanNorm = (XmlElement)sf.getScanNormSettings(); } return scanNorm; } }
+
+        /// <summary>
+        /// Adds the receive antenna's Theory parameter: the theoretical NSA is computed for the standard receive heights
+        /// (1 m to 4 m) or for the actual scan heights.
+        /// </summary>
+        private static XmlElement AddTheory(XmlElement receiveAntenna)
+        {
+            XmlDocumentFragment theory = receiveAntenna.OwnerDocument.CreateDocumentFragment();
+            theory.InnerXml = "<" + Constants.THEORY + "><Values customval='false'><Val>" + Constants.THEORY_STANDARD + "</Val><Val>"
+                + Constants.THEORY_ACTUALHEIGHTS + "</Val></Values><Value>" + Constants.THEORY_STANDARD + "</Value></" + Constants.THEORY + ">";
+            receiveAntenna.AppendChild(theory);
+            return receiveAntenna;
+        }
 
         public bool CheckSettings()
         {

@@ -25,6 +25,12 @@ namespace Daltalix.Measurement.Plugins.NSA_SAC
         private DAFWrapper gscFactorData;
         private DAFWrapper siteReferenceFactorData;
 
+        public MeasurementWorker(DataSet data, MeasurementSettings settings, DeviceDriverPool drivers)
+            : base(data, drivers)
+        {
+            measurementSettings = settings;
+        }
+
         public MeasurementSettings MeasurementSettings
         {
             get { return measurementSettings; }

@@ -14,6 +14,15 @@ namespace Daltalix.Measurement.Plugins.NSA_SAC
 
     public class ReceiveAntennaWrapper : Daltalix.Measurement.Settings.ReceiveAntennaWrapper
     {
+        private string theory = Constants.THEORY_STANDARD;
+
+        public ReceiveAntennaWrapper(System.Xml.XmlElement receiveAntenna) : base(receiveAntenna)
+        {
+            SettingsParameterWrapper theoryParameter = wrapper.GetParameter(Constants.THEORY);
+            if (theoryParameter != null)
+                theory = theoryParameter.Value.ToString();
+        }
+
         /// <summary>
         /// Gets the theory type.
         /// </summary>
@@ -25,11 +34,6 @@ namespace Daltalix.Measurement.Plugins.NSA_SAC
             get { return theory; }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static void Initialize()
-        { 
-            RuntimeSupport.Loader.Initialize();
-        }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static object GetGroupParameter(object e, object o)
         {
