@@ -44,7 +44,6 @@ namespace Daltalix.Measurement.Plugins.NSA_SAC
             // 
             this.Name = "pStartMeasurement";
             this.Size = new Size(760, 525);
-            this.btnStart.Enabled = false;
             this.msGridStatus.CurrentPositionID = "";
             this.msGridStatus.CurrentPositionName = "";
             this.msGridStatus.CurrentPositionsTableRow = 1;

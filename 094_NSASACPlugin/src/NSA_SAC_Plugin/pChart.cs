@@ -80,7 +80,6 @@ namespace Daltalix.Measurement.Plugins.NSA_SAC
         [MethodImpl(MethodImplOptions.NoInlining)]
         public pChart()
         {
-            InitializeComponent();
         }
     }
 }

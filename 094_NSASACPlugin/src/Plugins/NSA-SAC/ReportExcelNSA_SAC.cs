@@ -26,7 +26,7 @@ namespace Daltalix.Measurement.Plugins.NSA_SAC
 
             DataTable dataTable = ((DataSet)pluginSettings.Data).Tables["Positions"];
 
-            if (!"Hlc".Equals(dataTable.Rows[0][1]))
+            if (!"Hlc".Equals(dataTable.Rows[1][0]))
             {
                 this.firstPosition = false;
             }
