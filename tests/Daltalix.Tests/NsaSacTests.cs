@@ -274,6 +274,32 @@ namespace Daltalix.Tests
         }
 
         [Fact]
+        public void SavedMeasurementOpensWithItsSettingsAndReadingsAndTheTemplateWithoutReadings()
+        {
+            Paths.SESSION_DIR = TestSupport.NewDirectory() + Path.DirectorySeparatorChar;
+            dynamic plugin = NewPlugin(Cispr);
+            Settings(plugin.Settings.MeasurementSettings);
+            new SettingsGroupWrapper((XmlElement)plugin.Settings.MeasurementSettings.ReceiveAntenna).GetParameter("Theory").Value = "ActualHeights";
+            Import(plugin);
+            string file = Path.Combine(TestSupport.NewDirectory(), "nsa.xml");
+
+            Assert.Equal(1, (int)plugin.SaveToXml(file));      // Demo: the session template only, the measurement is refused
+            Assert.False(File.Exists(file));
+            Daltalix.Plugins.Utils.SaveToXml(file, plugin.Settings, ((object)plugin.Settings).GetType());     // behind the licence check
+
+            foreach (string saved in new[] { file, Paths.SESSION_DIR + "NSA_SAC.tpl" })
+            {
+                dynamic opened = new PluginsPool().CreateMeasurementInstanceFromFile(Dll, new App());
+                opened.LoadFromXml(saved);
+                dynamic settings = opened.Settings.MeasurementSettings;
+                Assert.Equal(Cispr, new SettingsGroupWrapper((XmlElement)settings.ScanNorm).GetParameter("Standard").Value);
+                Assert.Equal("ActualHeights", new SettingsGroupWrapper((XmlElement)settings.ReceiveAntenna).GetParameter("Theory").Value);
+                Assert.Equal(10.0, new AFWrapper(settings.TransmitAntennaFactor).GetValueForFrequency(30.0));
+                Assert.Equal(saved == file, ((DataSet)opened.Settings.Data).Tables.Contains("Hlc_r"));
+            }
+        }
+
+        [Fact]
         public void PoolListsNsaSacAndNewMeasurementShowsTheSettingsOfItsStandard()
         {
             PluginsPool pool = new PluginsPool(Path.Combine(TestSupport.RepoBin, "measurement"), new App());
