@@ -67,13 +67,13 @@ namespace Daltalix.Tests
 
         /// <summary>
         /// The instruments: an R&amp;S ESCI receiver at GPIB 18 whose scan gives these levels at 30, 31 and 32 MHz, and an
-        /// ETS-Lindgren EMCONTROL mast at GPIB 7 (slot 1) that goes to the height it is sent and reports it.
+        /// ETS-Lindgren EMCONTROL mast at GPIB 8 (slot 1) that goes to the height it is sent and reports it.
         /// The plug-in's Receiver and Mast are set to them as the device panels set a chosen driver.
         /// </summary>
         static void Instruments(dynamic settings, string levels)
         {
             TestSupport.Instruments("[GPIB0::18::INSTR]\n*IDN? = Rohde&Schwarz,ESCI-3,100001/003,3.93\n*OPT? = B2\nTRAC? TRACE1 = float32: " + levels + "\n"
-                + "[GPIB0::7::INSTR]\n1:*IDN? = ETS-Lindgren,EMCONTROL 7006-001,1.0\n1ACP? = 100\nalias 1ACP? = 1ASK {}\n1ADIR? = 0\n");
+                + "[GPIB0::8::INSTR]\n1:*IDN? = ETS-Lindgren,EMCONTROL 7006-001,1.0\n1ACP? = 100\nalias 1ACP? = 1ASK {}\n1ADIR? = 0\n");
             DeviceDriverPool pool = new App().GetAvailableDrivers();
             string receiverName = DriverOf(pool, "ESCI-3"), mastName = DriverOf(pool, "EMCONTROL 7006-001");
             DeviceSettings receiver = new DeviceSettings("Receiver", receiverName, Description(pool, receiverName, "Receiver"));
@@ -83,7 +83,7 @@ namespace Daltalix.Tests
             DeviceSettings mast = new DeviceSettings("Mast", mastName, Description(pool, mastName, "Mast"));
             mast.Parameters = new SettingsFactory().getMastParams();
             DeviceDescriptionWrapper mastDescription = new DeviceDescriptionWrapper(mast.Description);
-            mastDescription.GetParameter("IEC").Value = "7";
+            mastDescription.GetParameter("IEC").Value = "8";
             mastDescription.GetParameter("Slot").Value = "1";
             mastDescription.GetParameter("HeightScan").Value = "100";     // 1, 2, 3 and 4 m
             settings.Mast = mast;
@@ -313,7 +313,10 @@ namespace Daltalix.Tests
             object parameters = typeof(Daltalix.Measurement.Gui.pMeasurementSettings).GetField("pParameters", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
                 .GetValue(((object)plugin).GetType().GetField("pMsmntSettings", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(plugin));
             ArrayList grid = (ArrayList)parameters.GetType().GetProperty("GridData").GetValue(parameters);
-            Assert.Equal(Cispr, ((SettingsGroupWrapper)grid[0]).GetParameter("Standard").Value);
+            // a new measurement is made by the standard its description names
+            string standard = (string)new SettingsGroupWrapper((XmlElement)plugin.getMeasurementInfo()).GetParameter("Standard").Value;
+            Assert.Equal("ANSI C63.4 (swept frequency)", standard);
+            Assert.Equal(standard, ((SettingsGroupWrapper)grid[0]).GetParameter("Standard").Value);
             Assert.Equal(new[] { "TransmitAntennaFactor", "ReceiveAntennaFactor", "ProtectiveAttenuator" }, grid.OfType<FFSholder>().Select(f => f.getGenericMeasurement().getName()));
             Assert.Equal(new[] { "Start", "Stop", "HeightScan", "Movement", "Theory" }, ((SettingsGroupWrapper)grid[7]).Parameters.Select(p => p.Name));
         }

@@ -28,6 +28,7 @@ namespace Daltalix.Measurement.Plugins.NSA_SAC
             this.pPositionsView.Name = "pPositionsView";
             this.pPositionsView.Size = new System.Drawing.Size(665, 340);
             this.pPositionsView.TabIndex = 0;
+            this.pPositionsView.Dock = DockStyle.Fill;      // in the place of the table selector that held it
             this.pPositionsView.StatusChanged += new Daltalix.Measurement.Settings.StatusChangedEventHandler(this.pMeasurementControl1_StatusChanged);
             this.pPositionsView.DataChanged += new Daltalix.Measurement.Settings.DataChangedEventHandler(this.pMeasurementControl1_DataChanged);
             // 

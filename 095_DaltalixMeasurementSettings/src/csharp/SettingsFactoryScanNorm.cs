@@ -22,7 +22,7 @@ namespace Daltalix.Measurement.Settings
                                 <Val>Site Reference Method</Val>
                                 <Val>ARC Dual Antenna Factor Method</Val>
                             </Values>
-                            <Value>CISPR 16-1-4 (clause 5.7.1)</Value>
+                            <Value>ANSI C63.4 (swept frequency)</Value>
                         </Standard>
                     </Scan>
                     ";

@@ -29,6 +29,7 @@ namespace Daltalix.Measurement.Plugins.NSA_SAC
             //ATTENTION - Plugin version
             pluginVersion = "1.2";
             name = "NSA_SAC";
+            customName = "NSA_SAC";
 
             resourceManager = (ResourceManager)Loader.getLanguageResource();
 
