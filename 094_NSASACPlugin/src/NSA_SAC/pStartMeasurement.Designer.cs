@@ -18,6 +18,7 @@ namespace Daltalix.Measurement.Plugins.NSA_SAC
         private void InitializeComponent()
         {
             this.SuspendLayout();
+            this.pPositionsView = new pPositionsView();
             // 
             // pPositionsView
             // 
@@ -27,6 +28,7 @@ namespace Daltalix.Measurement.Plugins.NSA_SAC
             this.pPositionsView.Name = "pPositionsView";
             this.pPositionsView.Size = new System.Drawing.Size(665, 340);
             this.pPositionsView.TabIndex = 0;
+            this.pPositionsView.Dock = DockStyle.Fill;      // in the place of the table selector that held it
             this.pPositionsView.StatusChanged += new Daltalix.Measurement.Settings.StatusChangedEventHandler(this.pMeasurementControl1_StatusChanged);
             this.pPositionsView.DataChanged += new Daltalix.Measurement.Settings.DataChangedEventHandler(this.pMeasurementControl1_DataChanged);
             // 
@@ -43,7 +45,6 @@ namespace Daltalix.Measurement.Plugins.NSA_SAC
             // 
             this.Name = "pStartMeasurement";
             this.Size = new Size(760, 525);
-            this.btnStart.Enabled = false;
             this.msGridStatus.CurrentPositionID = "";
             this.msGridStatus.CurrentPositionName = "";
             this.msGridStatus.CurrentPositionsTableRow = 1;
@@ -54,7 +55,7 @@ namespace Daltalix.Measurement.Plugins.NSA_SAC
             
             this.tabMeasurement.Location = new System.Drawing.Point(4, 25);
             this.tabMeasurement.TabIndex = 0;
-            this.tabMeasurement.Controls.Add(this.measurementTableSelector1);
+            this.tabMeasurement.Controls.Add(this.pPositionsView);
             this.ResumeLayout(true);
 
         }

@@ -36,7 +36,7 @@ namespace Daltalix.Measurement.Plugins.NSA_SAC
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                return pluginRoot;
+                return (frmNSA_SAC)pluginRoot;
             }
         }
 
@@ -80,7 +80,6 @@ namespace Daltalix.Measurement.Plugins.NSA_SAC
         [MethodImpl(MethodImplOptions.NoInlining)]
         public pChart()
         {
-            InitializeComponent();
         }
     }
 }

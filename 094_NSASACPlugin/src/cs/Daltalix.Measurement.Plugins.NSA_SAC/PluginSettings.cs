@@ -28,6 +28,8 @@ namespace Daltalix.Measurement.Plugins.NSA_SAC
         {
             //ATTENTION - Plugin version
             pluginVersion = "1.2";
+            name = "NSA_SAC";
+            customName = "NSA_SAC";
 
             resourceManager = (ResourceManager)Loader.getLanguageResource();
 
