@@ -49,7 +49,7 @@ namespace Daltalix
 		{
 			if (_splash != null)
 			{
-				if (!_splash.Visible)
+				if (!_splash.Visible || !_splash.IsHandleCreated) // Mono reports the form visible before its window exists
 				{
 					ready.WaitOne();
 				}
@@ -63,7 +63,7 @@ namespace Daltalix
 			{
                 if (_splash != null)
 				{
-					if (!_splash.Visible)
+					if (!_splash.Visible || !_splash.IsHandleCreated) // Mono reports the form visible before its window exists
 					{
 						ready.WaitOne();
 					}
@@ -78,7 +78,7 @@ namespace Daltalix
 			{
                 if (_splash != null)
 				{
-					if (!_splash.Visible)
+					if (!_splash.Visible || !_splash.IsHandleCreated) // Mono reports the form visible before its window exists
 					{
 						ready.WaitOne();
 					}

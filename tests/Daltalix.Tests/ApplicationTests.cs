@@ -1,0 +1,234 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml;
+using Daltalix.Common;
+using Daltalix.Plugins;
+using Xunit;
+
+namespace Daltalix.Tests
+{
+    /// <summary>The program's start, session and second-instance jobs, through frmMain as Main creates it.</summary>
+    public class ApplicationTests
+    {
+        static ApplicationTests()
+        {
+            // frmMain's static constructor puts the user data under ApplicationData: keep it out of the real one
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", TestSupport.NewDirectory());
+        }
+
+        [Fact]
+        public void StartLoadsDriversAndPlugInsThroughThePoolCachesAndBuildsTheMenus()
+        {
+            string data = UseNewDirectories();
+            string pluginDir = Path.Combine(Paths.MEASUREMENTS_DIR, "TestMeasurement");
+            Directory.CreateDirectory(pluginDir);
+            File.Copy(typeof(TestMeasurement).Assembly.Location, Path.Combine(pluginDir, "Daltalix.Measurement.Plugins.TestMeasurement.dll"));
+
+            using (frmMain form = NewMainForm())
+            {
+                List<string> boxes = Answering(DialogResult.OK, () => form.Show());
+
+                Assert.Equal("Daltalix 10  v" + AppConstants.VERSION + " (build " + AppConstants.BUILD_NUMBER + ")", form.Text);
+                Assert.Equal(new[] { "File", "Measurement", "Hardware", "Tools", "Settings", "Help" },
+                    form.Menu.MenuItems.Cast<MenuItem>().Select(m => m.Text));
+                // no AntennaCalibration plug-in: the internal manual is taken out of Help
+                Assert.DoesNotContain("Manual Intern", form.Menu.MenuItems[5].MenuItems.Cast<MenuItem>().Select(m => m.Text));
+                Assert.Contains(form.DriverPool.GetDriverInfoAll(), d => d.Model == "N9038A");
+                PluginDescription plugin = Assert.Single(form.MeasurementDescriptions);
+                Assert.Equal("TestMeasurement", plugin.Name);
+                Assert.False(plugin.IsLicenceValid);
+                // the pools were cached for the next start; no plug-in is licensed (Demo), NI-VISA is not installed
+                Assert.True(File.Exists(Path.Combine(data, "session", "drivers")));
+                Assert.True(File.Exists(Path.Combine(data, "session", "plugins")));
+                Assert.Contains("", boxes);
+                Assert.Contains("Info", boxes);
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void ClosingSavesTheSessionThatTheNextStartRestores()
+        {
+            string data = UseNewDirectories();
+            string recent = Path.Combine(data, "Recent.cmf");
+            File.WriteAllText(recent, "");
+            CultureInfo culture = Thread.CurrentThread.CurrentUICulture;
+            try
+            {
+                using (frmMain form = NewMainForm())
+                {
+                    Answering(DialogResult.OK, () => form.Show());
+                    form.Menu.MenuItems[4].MenuItems[0].MenuItems[1].PerformClick();   // Settings > Language > German
+                    Assert.Equal("Datei", form.Menu.MenuItems[0].Text);
+                    form.GetProperties().AddToRecentlyOpenedFilesList(recent);
+                    form.Close();
+                }
+                Assert.True(File.Exists(Path.Combine(data, "session", "appprops.dat")));
+                Thread.CurrentThread.CurrentUICulture = culture;
+
+                using (frmMain form = NewMainForm())
+                {
+                    Answering(DialogResult.OK, () => form.Show());
+                    Assert.Equal("de-AT", Thread.CurrentThread.CurrentUICulture.Name);
+                    Assert.Equal(new[] { "Datei", "Measurement", "Hardware", "Tools", "Einstellungen", "Hilfe" },
+                        form.Menu.MenuItems.Cast<MenuItem>().Select(m => m.Text));
+                    Assert.Equal(recent, form.Menu.MenuItems[0].MenuItems.Cast<MenuItem>().Last().Text);
+                    form.Close();
+                }
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentUICulture = culture;
+            }
+        }
+
+        [Fact]
+        public void ASecondInstanceMessageOpensTheFileItNames()
+        {
+            string data = UseNewDirectories();
+            string file = Path.Combine(data, "Handed over.cmf");
+            WriteMeasurementFile(file, "TestMeasurement");
+
+            using (frmMain form = NewMainForm())
+            {
+                Answering(DialogResult.OK, () => form.Show());
+                form.GetAvailablePlugins().PluginList.Add(
+                    new PluginDescription("TestMeasurement", "1.0", "", typeof(TestMeasurement).Assembly.Location, false));
+
+                // what SingleInstanceApplication hands to the running window when a later start names a file
+                new MessageContext { Owner = form, message = file }.ShowMessage();
+
+                IMeasurement measurement = Assert.Single(form.LoadedMeasurements);
+                Assert.IsType<TestMeasurement>(measurement);
+                Assert.Equal("Handed over", measurement.getCustomName());
+                Assert.Equal(file, measurement.getRecentSaveFile());
+                Assert.Equal(file, form.GetProperties().GetRecentlyOpenedFilesList()[0]);
+                Answering(DialogResult.No, () => form.Close());   // "save changes?" of the new measurement: no
+            }
+        }
+
+        [Fact]
+        public void AFileOfAMeasurementThatIsNotInstalledIsRefused()
+        {
+            UseNewDirectories();
+            string file = Path.Combine(Paths.APPLICATIONDATA_DIR, "Cable.cmf");
+            WriteMeasurementFile(file, "CableLoss");
+
+            using (frmMain form = NewMainForm())
+            {
+                Answering(DialogResult.OK, () => form.Show());
+                List<string> boxes = Answering(DialogResult.OK,
+                    () => ((SingleInstancing.ISingleInstanceEnforcer)form).OnMessageReceived(new SingleInstancing.MessageEventArgs(file)));
+
+                Assert.Equal(new[] { "Error" }, boxes);
+                Assert.Empty(form.LoadedMeasurements);
+                form.Close();
+            }
+        }
+
+        /// <summary>Points the program at a fresh user data folder, the built drivers and an empty plug-in folder.</summary>
+        private static string UseNewDirectories()
+        {
+            RuntimeHelpers.RunClassConstructor(typeof(frmMain).TypeHandle);   // it sets Paths: run it first
+            string data = TestSupport.NewDirectory();
+            char separator = Path.DirectorySeparatorChar;
+            Paths.APPLICATIONDATA_DIR = data + separator;
+            Paths.SESSION_DIR = Path.Combine(data, "session") + separator;
+            Paths.DEVICESETTINGS_SESSION_DIR = Path.Combine(Paths.SESSION_DIR, "devicesettings") + separator;
+            Paths.RECENTLYSAVED_DIR = Path.Combine(Paths.SESSION_DIR, "recentlysaved") + separator;
+            Paths.LOGFILES_DIR = Path.Combine(data, "logs");
+            Paths.APPPROPERTIESFILE = Paths.SESSION_DIR + separator + "appprops.dat";
+            Paths.REGISTRATIONFILE = data + separator + "registration";
+            Paths.DRIVERS_DIR = TestSupport.Drivers + separator;
+            Paths.MEASUREMENTS_DIR = Path.Combine(data, "measurement") + separator;
+            foreach (string dir in new[] { Paths.DEVICESETTINGS_SESSION_DIR, Paths.RECENTLYSAVED_DIR, Paths.LOGFILES_DIR, Paths.MEASUREMENTS_DIR })
+                Directory.CreateDirectory(dir);
+            return data;
+        }
+
+        /// <summary>The main window as Main creates it (its constructor is private).</summary>
+        private static frmMain NewMainForm()
+        {
+            return (frmMain)Activator.CreateInstance(typeof(frmMain), true);
+        }
+
+        /// <summary>A .cmf as a plug-in writes it: the settings XML of the named measurement, zipped.</summary>
+        private static void WriteMeasurementFile(string file, string measurementName)
+        {
+            GenericSettings settings = new GenericSettings();
+            settings.Name = measurementName;
+            string xml = Path.Combine(TestSupport.NewDirectory(), "settings.xml");
+            Daltalix.Plugins.Utils.SaveToXml(xml, settings, typeof(GenericSettings));
+            Zip.Encode(xml, file);
+        }
+
+        /// <summary>
+        /// As TestSupport.Answering, for boxes on any thread: the start's splash (itself a modal form, left alone) runs on
+        /// its own thread and shows the licence info box there while the main thread waits for it.
+        /// </summary>
+        private static List<string> Answering(DialogResult answer, Action action)
+        {
+            List<string> seen = new List<string>();
+            HashSet<Form> answered = new HashSet<Form>();
+            using (new System.Threading.Timer(delegate
+            {
+                try
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.IsHandleCreated && !(f is SplashLoad)).ToList())
+                    {
+                        lock (answered)
+                        {
+                            if (answered.Contains(form))
+                                continue;
+                            form.BeginInvoke((MethodInvoker)delegate { form.DialogResult = answer; });
+                            answered.Add(form);
+                            seen.Add(form.Text);
+                        }
+                    }
+                }
+                catch (InvalidOperationException)
+                {
+                    // the form list changed while being read: the next tick reads it again
+                }
+            }, null, 200, 200))
+            {
+                action();
+            }
+            lock (answered)
+                return seen;
+        }
+    }
+
+    /// <summary>A measurement plug-in for the host: settings only, as the plug-ins' PluginBase subclasses keep them.</summary>
+    public class TestMeasurement : PluginBase
+    {
+        private GenericSettings settings = new GenericSettings();
+
+        public TestMeasurement(IBaseApplication parent) : base(parent)
+        {
+            settings.Name = "TestMeasurement";
+        }
+
+        public override GenericSettings GetGenericSettings()
+        {
+            return settings;
+        }
+
+        public override XmlElement getMeasurementInfo()
+        {
+            return settings.CreateDefaultMsmntDescription();
+        }
+
+        public override void LoadFromXml(string file)
+        {
+            settings = (GenericSettings)Daltalix.Plugins.Utils.LoadFromXml(file, typeof(GenericSettings));
+        }
+    }
+}
