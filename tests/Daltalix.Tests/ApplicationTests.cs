@@ -133,6 +133,31 @@ namespace Daltalix.Tests
             }
         }
 
+        [Fact]
+        public void ReportAndExportsOfAMeasurementAskForALicenceInDemo()
+        {
+            UseNewDirectories();
+            using (frmMain form = NewMainForm())
+            {
+                Answering(DialogResult.OK, () => form.Show());
+                TestMeasurement measurement = new TestMeasurement(form);
+                measurement.register(form);   // as File > New does
+
+                // Tools: Create Report, Save As (active traces only), Export Height Scan Data
+                List<string> boxes = Answering(DialogResult.OK, () =>
+                {
+                    foreach (MenuItem item in form.Menu.MenuItems[3].MenuItems)
+                        item.PerformClick();
+                });
+                Assert.Equal(new[] { "", "", "" }, boxes);   // errLicenceMissing, each time
+                Assert.Empty(measurement.Requested);
+
+                form.Menu.MenuItems[1].MenuItems[0].PerformClick();   // Measurement > Measurement Info needs none
+                Assert.Equal(new[] { Actions.SHOWMSMNTINFO }, measurement.Requested);
+                Answering(DialogResult.No, () => form.Close());   // "save changes?": no
+            }
+        }
+
         /// <summary>Points the program at a fresh user data folder, the built drivers and an empty plug-in folder.</summary>
         private static string UseNewDirectories()
         {
@@ -229,6 +254,16 @@ namespace Daltalix.Tests
         public override void LoadFromXml(string file)
         {
             settings = (GenericSettings)Daltalix.Plugins.Utils.LoadFromXml(file, typeof(GenericSettings));
+        }
+
+        /// <summary>Actions the host asked for (not probes).</summary>
+        public readonly List<string> Requested = new List<string>();
+
+        public override XmlElement requestAction(XmlElement action, bool probe)
+        {
+            if (!probe)
+                Requested.Add(action.Name);
+            return Actions.SupportedResponse();
         }
     }
 }
