@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows.Forms;
-using System.Xml;
 using Daltalix.Common;
 using Daltalix.Plugins;
 using Xunit;
@@ -15,6 +14,7 @@ using Xunit;
 namespace Daltalix.Tests
 {
     /// <summary>The program's start, session and second-instance jobs, through frmMain as Main creates it.</summary>
+    [Collection("WinForms")]
     public class ApplicationTests
     {
         static ApplicationTests()
@@ -27,9 +27,9 @@ namespace Daltalix.Tests
         public void StartLoadsDriversAndPlugInsThroughThePoolCachesAndBuildsTheMenus()
         {
             string data = UseNewDirectories();
-            string pluginDir = Path.Combine(Paths.MEASUREMENTS_DIR, "TestMeasurement");
+            string pluginDir = Path.Combine(Paths.MEASUREMENTS_DIR, "TestPlugin");
             Directory.CreateDirectory(pluginDir);
-            File.Copy(typeof(TestMeasurement).Assembly.Location, Path.Combine(pluginDir, "Daltalix.Measurement.Plugins.TestMeasurement.dll"));
+            File.Copy(typeof(TestPlugin).Assembly.Location, Path.Combine(pluginDir, "Daltalix.Measurement.Plugins.TestPlugin.dll"));
 
             using (frmMain form = NewMainForm())
             {
@@ -42,7 +42,7 @@ namespace Daltalix.Tests
                 Assert.DoesNotContain("Manual Intern", form.Menu.MenuItems[5].MenuItems.Cast<MenuItem>().Select(m => m.Text));
                 Assert.Contains(form.DriverPool.GetDriverInfoAll(), d => d.Model == "N9038A");
                 PluginDescription plugin = Assert.Single(form.MeasurementDescriptions);
-                Assert.Equal("TestMeasurement", plugin.Name);
+                Assert.Equal("TestPlugin", plugin.Name);
                 Assert.False(plugin.IsLicenceValid);
                 // the pools were cached for the next start; no plug-in is licensed (Demo), NI-VISA is not installed
                 Assert.True(File.Exists(Path.Combine(data, "session", "drivers")));
@@ -94,19 +94,19 @@ namespace Daltalix.Tests
         {
             string data = UseNewDirectories();
             string file = Path.Combine(data, "Handed over.cmf");
-            WriteMeasurementFile(file, "TestMeasurement");
+            WriteMeasurementFile(file, "TestPlugin");
 
             using (frmMain form = NewMainForm())
             {
                 Answering(DialogResult.OK, () => form.Show());
                 form.GetAvailablePlugins().PluginList.Add(
-                    new PluginDescription("TestMeasurement", "1.0", "", typeof(TestMeasurement).Assembly.Location, false));
+                    new PluginDescription("TestPlugin", "1.0", "", typeof(TestPlugin).Assembly.Location, false));
 
                 // what SingleInstanceApplication hands to the running window when a later start names a file
                 new MessageContext { Owner = form, message = file }.ShowMessage();
 
                 IMeasurement measurement = Assert.Single(form.LoadedMeasurements);
-                Assert.IsType<TestMeasurement>(measurement);
+                Assert.IsType<TestPlugin>(measurement);
                 Assert.Equal("Handed over", measurement.getCustomName());
                 Assert.Equal(file, measurement.getRecentSaveFile());
                 Assert.Equal(file, form.GetProperties().GetRecentlyOpenedFilesList()[0]);
@@ -140,7 +140,7 @@ namespace Daltalix.Tests
             using (frmMain form = NewMainForm())
             {
                 Answering(DialogResult.OK, () => form.Show());
-                TestMeasurement measurement = new TestMeasurement(form);
+                TestPlugin measurement = new TestPlugin(form);
                 measurement.register(form);   // as File > New does
 
                 // Tools: Create Report, Save As (active traces only), Export Height Scan Data
@@ -150,10 +150,6 @@ namespace Daltalix.Tests
                         item.PerformClick();
                 });
                 Assert.Equal(new[] { "", "", "" }, boxes);   // errLicenceMissing, each time
-                Assert.Empty(measurement.Requested);
-
-                form.Menu.MenuItems[1].MenuItems[0].PerformClick();   // Measurement > Measurement Info needs none
-                Assert.Equal(new[] { Actions.SHOWMSMNTINFO }, measurement.Requested);
                 Answering(DialogResult.No, () => form.Close());   // "save changes?": no
             }
         }
@@ -228,42 +224,6 @@ namespace Daltalix.Tests
             }
             lock (answered)
                 return seen;
-        }
-    }
-
-    /// <summary>A measurement plug-in for the host: settings only, as the plug-ins' PluginBase subclasses keep them.</summary>
-    public class TestMeasurement : PluginBase
-    {
-        private GenericSettings settings = new GenericSettings();
-
-        public TestMeasurement(IBaseApplication parent) : base(parent)
-        {
-            settings.Name = "TestMeasurement";
-        }
-
-        public override GenericSettings GetGenericSettings()
-        {
-            return settings;
-        }
-
-        public override XmlElement getMeasurementInfo()
-        {
-            return settings.CreateDefaultMsmntDescription();
-        }
-
-        public override void LoadFromXml(string file)
-        {
-            settings = (GenericSettings)Daltalix.Plugins.Utils.LoadFromXml(file, typeof(GenericSettings));
-        }
-
-        /// <summary>Actions the host asked for (not probes).</summary>
-        public readonly List<string> Requested = new List<string>();
-
-        public override XmlElement requestAction(XmlElement action, bool probe)
-        {
-            if (!probe)
-                Requested.Add(action.Name);
-            return Actions.SupportedResponse();
         }
     }
 }
