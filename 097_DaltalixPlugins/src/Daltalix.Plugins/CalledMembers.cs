@@ -5,23 +5,12 @@ using Daltalix.Common;
 // each one is written from its callers and maps onto a member that exists.
 namespace Daltalix.Plugins
 {
-	public partial interface IMeasurement
-	{
-		// licence name shown in "errLicenceMissing" (frmMain report / active traces / height scan)
-		string RequieredLicenceDescription { get; }
-	}
-
 	public partial class PluginBase
 	{
 		// BasicMeasurementGUILayout(IBaseApplication parent) : base(parent), and the plug-ins built by PluginsPool
 		public PluginBase(IBaseApplication parent) : this()
 		{
 			baseApplication = parent;
-		}
-
-		public virtual string RequieredLicenceDescription
-		{
-			get { return getName(); }
 		}
 	}
 
@@ -36,11 +25,6 @@ namespace Daltalix.Plugins
 		public string WrappedObject
 		{
 			get { return Settings.Name; }
-		}
-
-		public string RequieredLicenceDescription
-		{
-			get { return getName(); }
 		}
 	}
 

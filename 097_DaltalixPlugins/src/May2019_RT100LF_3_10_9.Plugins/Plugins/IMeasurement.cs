@@ -7,7 +7,7 @@ namespace Daltalix.Plugins
 {
 	// Public interface
 	// This interface declares all methods that every plugin should implement
-	public partial interface IMeasurement
+	public interface IMeasurement
 	{
 		// Return name that will appear in the tested object information dialog window
 		String getName ();

@@ -231,7 +231,7 @@ namespace Daltalix
 				if (tab.IsLicenceValid())
 					RequestMeasurementAction(tab, GetReportAction(), false);
 				else
-					MessageBox.Show(string.Format(resourceManager.GetString("errLicenceMissing"), tab.RequieredLicenceDescription));
+					MessageBox.Show(string.Format(resourceManager.GetString("errLicenceMissing"), tab.getName()));
 			}
 		}
 
@@ -243,7 +243,7 @@ namespace Daltalix
 				if (tab.IsLicenceValid())
 					RequestMeasurementAction(tab, GetSaveActiveTracesAction(), false);
 				else
-					MessageBox.Show(string.Format(resourceManager.GetString("errLicenceMissing"), tab.RequieredLicenceDescription));
+					MessageBox.Show(string.Format(resourceManager.GetString("errLicenceMissing"), tab.getName()));
 			}
 		}
 
@@ -255,7 +255,7 @@ namespace Daltalix
 				if (tab.IsLicenceValid())
 					RequestMeasurementAction(tab, GetExportHeightScanAction(), false);
 				else
-					MessageBox.Show(string.Format(resourceManager.GetString("errLicenceMissing"), tab.RequieredLicenceDescription));
+					MessageBox.Show(string.Format(resourceManager.GetString("errLicenceMissing"), tab.getName()));
 			}
 		}
 
