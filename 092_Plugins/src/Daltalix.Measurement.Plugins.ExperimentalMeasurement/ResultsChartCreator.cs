@@ -276,7 +276,7 @@ namespace Daltalix.Measurement.Plugins.ExperimentalMeasurement
             column = new DataColumn("ul", typeof(double));
             limitTable.Columns.Add(column);
 
-            columnName = Constants.GetNSAPositionType(specific_posid);
+            columnName = Daltalix.Measurement.Settings.Constants.GetNSAPositionType(specific_posid);
             if (columnName == null
                 || !theoreticalTable.Columns.Contains(columnName)
                 || !theoreticalTable.Columns.Contains("x"))

@@ -151,7 +151,7 @@ namespace Daltalix.Measurement.Plugins.ExperimentalMeasurement
             get
             {
                 if (settings == null)
-                    settings = new PluginSettings(null);
+                    settings = new PluginSettings();
                 return settings;
             }
         }
@@ -523,7 +523,7 @@ namespace Daltalix.Measurement.Plugins.ExperimentalMeasurement
                 Settings.MeasurementSettings.LockFields(false);
             }
 
-            Utils.SaveToXml(Paths.SESSION_DIR + getName() + ".tpl", Settings, typeof(PluginSettings));
+            Daltalix.Plugins.Utils.SaveToXml(Paths.SESSION_DIR + getName() + ".tpl", Settings, typeof(PluginSettings));
 
             if (locked)
                 Settings.MeasurementSettings.LockFields(true);
@@ -535,7 +535,7 @@ namespace Daltalix.Measurement.Plugins.ExperimentalMeasurement
             if (!IsLicenceValid())
                 return 1;
 
-            Utils.SaveToXml(file, Settings, typeof(PluginSettings));
+            Daltalix.Plugins.Utils.SaveToXml(file, Settings, typeof(PluginSettings));
             return 0;
         }
 
@@ -547,7 +547,7 @@ namespace Daltalix.Measurement.Plugins.ExperimentalMeasurement
         override void LoadFromXml(string file)
         {
             this.Settings = (PluginSettings)
-                Utils.LoadFromXml(file,
+                Daltalix.Plugins.Utils.LoadFromXml(file,
                                          typeof(PluginSettings));
             UpgradeMeasurementDescription();
             Analyze();

@@ -10,12 +10,10 @@ using Daltalix.Hardware.Common;
 using Daltalix.Measurement.Gui;
 using Daltalix.Measurement.MsmntLogic;
 using Daltalix.Measurement.Report;
-using Daltalix.Measurement.Report.Settings;
 using Daltalix.Measurement.Settings;
 using Daltalix.Measurement.Common;
 using Daltalix.Measurement.Settings.settingswrappers;
 using Daltalix.Common;
-using Daltalix.Measurement.Plugins.ExperimentalMeasurement.Properties;
 
 namespace Daltalix.Measurement.Plugins.ExperimentalMeasurement
 {
