@@ -135,9 +135,9 @@ namespace Daltalix.Measurement.Plugins.ExperimentalMeasurement
                             // fix issue with 1st column having no data on single frequency tests
                             if (dataTable.Rows.Count == 0)
                             {
-                                Utility.CopyTableColData(dataTableSingleFrequency, "x", dataTable, "x");
+                                Daltalix.Common.Utility.CopyTableColData(dataTableSingleFrequency, "x", dataTable, "x");
                             }
-                            Utility.CopyTableColData(dataTableSingleFrequency, no.ToString(), dataTable, columnName);
+                            Daltalix.Common.Utility.CopyTableColData(dataTableSingleFrequency, no.ToString(), dataTable, columnName);
                             dataTable.Columns[columnName].Caption = posIDs_ReferenceMap[id];
 
                             try
@@ -215,7 +215,7 @@ namespace Daltalix.Measurement.Plugins.ExperimentalMeasurement
                 pane.XAxis.Scale.Max = fr.Stop;
                 if (fieldStrengthRowCount != 0)
                 {
-                    Utility.addAxixMargin(ref xAxisMax, ref yAxisMax);
+                    Daltalix.Common.Utility.addAxixMargin(ref xAxisMax, ref yAxisMax);
                     pane.YAxis.Scale.Max = xAxisMax;
                     pane.YAxis.Scale.Min = yAxisMax;
                 }

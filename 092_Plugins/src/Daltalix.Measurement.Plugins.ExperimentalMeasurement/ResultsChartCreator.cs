@@ -137,9 +137,9 @@ namespace Daltalix.Measurement.Plugins.ExperimentalMeasurement
                             }
                             if (chartPanel.ResultsData.Rows.Count == 0)
                             {
-                                Utility.CopyTableColData(dt, "x", chartPanel.ResultsData, "x");
+                                Daltalix.Common.Utility.CopyTableColData(dt, "x", chartPanel.ResultsData, "x");
                             }
-                            Utility.CopyTableColData(dt, no.ToString(), chartPanel.ResultsData, ycolname);
+                            Daltalix.Common.Utility.CopyTableColData(dt, no.ToString(), chartPanel.ResultsData, ycolname);
                             chartPanel.ResultsData.Columns[ycolname].Caption = positionTypes[tableName];
                             try
                             {
@@ -225,7 +225,7 @@ namespace Daltalix.Measurement.Plugins.ExperimentalMeasurement
                         maxVal = Math.Max(maxVal, convl.X);
                         minVal = Math.Min(minVal, convl.Y);
                     }
-                    Utility.addAxixMargin(ref maxVal, ref minVal);
+                    Daltalix.Common.Utility.addAxixMargin(ref maxVal, ref minVal);
                     pane.YAxis.Scale.Max = maxVal;
                     pane.YAxis.Scale.Min = minVal;
                 }

@@ -30,7 +30,7 @@ namespace Daltalix.Measurement.Plugins.ExperimentalMeasurement
                 MeasurementSettings s = settings.MeasurementSettings;
                 {
                     FrequencyRangeWrapper fr = new FrequencyRangeWrapper(s.FrequencyRange);
-                    editor.SetCellValue(workSheet, counter, 1, Utility.LocalizeString("FrequencyRange", resourceManager));
+                    editor.SetCellValue(workSheet, counter, 1, Daltalix.Common.Utility.LocalizeString("FrequencyRange", resourceManager));
                     editor.SetCellValue(workSheet, counter++, 2, string.Concat(fr.Start, fr.StartUnit, " - ", fr.Stop, fr.StopUnit));
                     counter++;
                 }
@@ -41,15 +41,15 @@ namespace Daltalix.Measurement.Plugins.ExperimentalMeasurement
                 counter++;
                 { 
                     ReceiveAntennaWrapper ra = new ReceiveAntennaWrapper(s.ReceiveAntenna);
-                    editor.SetCellValue(workSheet, counter++, 1, Utility.LocalizeString("ReceiveAntenna", resourceManager));
+                    editor.SetCellValue(workSheet, counter++, 1, Daltalix.Common.Utility.LocalizeString("ReceiveAntenna", resourceManager));
                     {
-                        editor.SetCellValue(workSheet, counter, 1, Utility.LocalizeString("Start", resourceManager));
+                        editor.SetCellValue(workSheet, counter, 1, Daltalix.Common.Utility.LocalizeString("Start", resourceManager));
                         editor.SetCellValue(workSheet, counter++, 2, ra.MinString);
-                        editor.SetCellValue(workSheet, counter, 1, Utility.LocalizeString("Stop", resourceManager));
+                        editor.SetCellValue(workSheet, counter, 1, Daltalix.Common.Utility.LocalizeString("Stop", resourceManager));
                         editor.SetCellValue(workSheet, counter++, 2, ra.MaxString);
-                        editor.SetCellValue(workSheet, counter, 1, Utility.LocalizeString("HeightScan", resourceManager));
+                        editor.SetCellValue(workSheet, counter, 1, Daltalix.Common.Utility.LocalizeString("HeightScan", resourceManager));
                         editor.SetCellValue(workSheet, counter++, 2, ra.Heightscan.ToString());
-                        editor.SetCellValue(workSheet, counter, 1, Utility.LocalizeString("Movement", resourceManager));
+                        editor.SetCellValue(workSheet, counter, 1, Daltalix.Common.Utility.LocalizeString("Movement", resourceManager));
                         editor.SetCellValue(workSheet, counter++, 2, ra.MastMovementType.ToString());
                     }
                 }
@@ -91,7 +91,7 @@ namespace Daltalix.Measurement.Plugins.ExperimentalMeasurement
             catch (Exception e)
             {
                 editor.Quit();
-                Messages.Error(Utility.LocalizeString("errReportCreation", resourceManager) + Environment.NewLine + e.Message);
+                Messages.Error(Daltalix.Common.Utility.LocalizeString("errReportCreation", resourceManager) + Environment.NewLine + e.Message);
                 Log.Error("Report creation error.", e);
             }
             finally
@@ -125,11 +125,11 @@ namespace Daltalix.Measurement.Plugins.ExperimentalMeasurement
 
         protected override void UpdateUI()
         {
-            string line = (Utility.LocalizeString("Frequency", resourceManager)) + " [MHz]";
+            string line = (Daltalix.Common.Utility.LocalizeString("Frequency", resourceManager)) + " [MHz]";
             editor.SetCellValue(anmeasurementWorkSheet, 1, 1, line);
             editor.SetCellValue(protectiveattenuatorWorkSheet, 1, 1, line);
-            editor.SetSheetName(measurementInfoWorksheet, Utility.LocalizeString("MeasurementInfo", resourceManager));
-            editor.SetSheetName(measurementSettingsWorksheet, Utility.LocalizeString("MeasurementSettings", resourceManager));
+            editor.SetSheetName(measurementInfoWorksheet, Daltalix.Common.Utility.LocalizeString("MeasurementInfo", resourceManager));
+            editor.SetSheetName(measurementSettingsWorksheet, Daltalix.Common.Utility.LocalizeString("MeasurementSettings", resourceManager));
         }
 
         protected override void WriteDeviceSettings()

@@ -176,7 +176,7 @@ namespace Daltalix.Measurement.Plugins.ExperimentalMeasurement
                 }
                 catch (Exception ex)
                 {
-                    string msg = Utility.LocalizeString("errSaveData", resourceManager);
+                    string msg = Daltalix.Common.Utility.LocalizeString("errSaveData", resourceManager);
                     Messages.Error(msg);
                     Log.Error(msg, ex);
                 }
