@@ -116,8 +116,8 @@ namespace Daltalix.Measurement.Settings
         private readonly List<double> maxholdXData = new List<double>();
         private readonly List<double> maxholdYData = new List<double>();
 
-        private List<double> iMeasXData;
-        private List<double> iMeasYData;
+        private List<double> iMeasXData = new List<double>();
+        private List<double> iMeasYData = new List<double>();
 
         private double startFrequency;
         private double stopFrequency;
