@@ -266,6 +266,30 @@ namespace Daltalix.Tests
         }
 
         [Fact]
+        public void ReportFromTheEmbeddedTemplateHasTheDeviationAndFieldStrength()
+        {
+            PluginBase plugin = NewMeasurement();
+            Instruments("-50.5,-42.25,-61");
+            SetUp(plugin);
+            Assert.Empty(Measure(plugin, "Reference"));
+            Instruments("-55,-45.75,-60.5");
+            Assert.Empty(Measure(plugin, "Measurement"));
+
+            string file = Path.Combine(TestSupport.NewDirectory(), "report.xls");
+            ChoosingFile(file, () => plugin.requestAction(Actions.Report(), false));
+
+            ExcelFile xls = new ExcelFile();
+            xls.LoadXls(file);
+            Func<string, int, object[]> row = (name, r) => Enumerable.Range(0, 3).Select(c => xls.Worksheets[name].Cells[r, c].Value).ToArray();
+            Assert.Equal(new object[] { "Frequency [MHz]", "Reference", "Measurement 1 [dB]" }, row("Deviation", 0));
+            Assert.Equal(new object[] { 31.0, null, 3.5 }, row("Deviation", 2));
+            Assert.Equal(new object[] { 31.0, 77.75, 74.25 }, row("Field Strength", 2));
+            Assert.Equal(new object[] { 32.0, 2.0, null }, row("Cable Loss", 3));
+            Assert.Null(xls.Worksheets["Protective Attenuator"]);      // no attenuator file: its sheet goes
+            Assert.Equal("EMCONTROL 7006-001", row("Mast", 11)[1]);
+        }
+
+        [Fact]
         public void MeasurementBeforeTheReferenceGetsItsFieldStrengthButNoDeviation()
         {
             PluginBase plugin = NewMeasurement();
