@@ -10,12 +10,10 @@ using Daltalix.Hardware.Common;
 using Daltalix.Measurement.Gui;
 using Daltalix.Measurement.MsmntLogic;
 using Daltalix.Measurement.Report;
-using Daltalix.Measurement.Report.Settings;
 using Daltalix.Measurement.Settings;
 using Daltalix.Measurement.Common;
 using Daltalix.Measurement.Settings.settingswrappers;
 using Daltalix.Common;
-using Daltalix.Measurement.Plugins.ExperimentalMeasurement.Properties;
 
 namespace Daltalix.Measurement.Plugins.ExperimentalMeasurement
 {
@@ -178,7 +176,7 @@ namespace Daltalix.Measurement.Plugins.ExperimentalMeasurement
                 }
                 catch (Exception ex)
                 {
-                    string msg = Utility.LocalizeString("errSaveData", resourceManager);
+                    string msg = Daltalix.Common.Utility.LocalizeString("errSaveData", resourceManager);
                     Messages.Error(msg);
                     Log.Error(msg, ex);
                 }
