@@ -33,7 +33,7 @@ namespace Daltalix.Tests
 
             using (frmMain form = NewMainForm())
             {
-                List<string> boxes = Answering(DialogResult.OK, () => form.Show());
+                List<string> boxes = TestSupport.Answering(DialogResult.OK, () => form.Show());
 
                 Assert.Equal("Daltalix 10  v" + AppConstants.VERSION + " (build " + AppConstants.BUILD_NUMBER + ")", form.Text);
                 Assert.Equal(new[] { "File", "Measurement", "Hardware", "Tools", "Settings", "Help" },
@@ -64,7 +64,7 @@ namespace Daltalix.Tests
             {
                 using (frmMain form = NewMainForm())
                 {
-                    Answering(DialogResult.OK, () => form.Show());
+                    TestSupport.Answering(DialogResult.OK, () => form.Show());
                     form.Menu.MenuItems[4].MenuItems[0].MenuItems[1].PerformClick();   // Settings > Language > German
                     Assert.Equal("Datei", form.Menu.MenuItems[0].Text);
                     form.GetProperties().AddToRecentlyOpenedFilesList(recent);
@@ -75,7 +75,7 @@ namespace Daltalix.Tests
 
                 using (frmMain form = NewMainForm())
                 {
-                    Answering(DialogResult.OK, () => form.Show());
+                    TestSupport.Answering(DialogResult.OK, () => form.Show());
                     Assert.Equal("de-AT", Thread.CurrentThread.CurrentUICulture.Name);
                     Assert.Equal(new[] { "Datei", "Measurement", "Hardware", "Tools", "Einstellungen", "Hilfe" },
                         form.Menu.MenuItems.Cast<MenuItem>().Select(m => m.Text));
@@ -98,7 +98,7 @@ namespace Daltalix.Tests
 
             using (frmMain form = NewMainForm())
             {
-                Answering(DialogResult.OK, () => form.Show());
+                TestSupport.Answering(DialogResult.OK, () => form.Show());
                 form.GetAvailablePlugins().PluginList.Add(
                     new PluginDescription("TestPlugin", "1.0", "", typeof(TestPlugin).Assembly.Location, false));
 
@@ -110,7 +110,7 @@ namespace Daltalix.Tests
                 Assert.Equal("Handed over", measurement.getCustomName());
                 Assert.Equal(file, measurement.getRecentSaveFile());
                 Assert.Equal(file, form.GetProperties().GetRecentlyOpenedFilesList()[0]);
-                Answering(DialogResult.No, () => form.Close());   // "save changes?" of the new measurement: no
+                TestSupport.Answering(DialogResult.No, () => form.Close());   // "save changes?" of the new measurement: no
             }
         }
 
@@ -123,8 +123,8 @@ namespace Daltalix.Tests
 
             using (frmMain form = NewMainForm())
             {
-                Answering(DialogResult.OK, () => form.Show());
-                List<string> boxes = Answering(DialogResult.OK,
+                TestSupport.Answering(DialogResult.OK, () => form.Show());
+                List<string> boxes = TestSupport.Answering(DialogResult.OK,
                     () => ((SingleInstancing.ISingleInstanceEnforcer)form).OnMessageReceived(new SingleInstancing.MessageEventArgs(file)));
 
                 Assert.Equal(new[] { "Error" }, boxes);
@@ -139,18 +139,18 @@ namespace Daltalix.Tests
             UseNewDirectories();
             using (frmMain form = NewMainForm())
             {
-                Answering(DialogResult.OK, () => form.Show());
+                TestSupport.Answering(DialogResult.OK, () => form.Show());
                 TestPlugin measurement = new TestPlugin(form);
                 measurement.register(form);   // as File > New does
 
                 // Tools: Create Report, Save As (active traces only), Export Height Scan Data
-                List<string> boxes = Answering(DialogResult.OK, () =>
+                List<string> boxes = TestSupport.Answering(DialogResult.OK, () =>
                 {
                     foreach (MenuItem item in form.Menu.MenuItems[3].MenuItems)
                         item.PerformClick();
                 });
                 Assert.Equal(new[] { "", "", "" }, boxes);   // errLicenceMissing, each time
-                Answering(DialogResult.No, () => form.Close());   // "save changes?": no
+                TestSupport.Answering(DialogResult.No, () => form.Close());   // "save changes?": no
             }
         }
 
@@ -188,42 +188,6 @@ namespace Daltalix.Tests
             string xml = Path.Combine(TestSupport.NewDirectory(), "settings.xml");
             Daltalix.Plugins.Utils.SaveToXml(xml, settings, typeof(GenericSettings));
             Zip.Encode(xml, file);
-        }
-
-        /// <summary>
-        /// As TestSupport.Answering, for boxes on any thread: the start's splash (itself a modal form, left alone) runs on
-        /// its own thread and shows the licence info box there while the main thread waits for it.
-        /// </summary>
-        private static List<string> Answering(DialogResult answer, Action action)
-        {
-            List<string> seen = new List<string>();
-            HashSet<Form> answered = new HashSet<Form>();
-            using (new System.Threading.Timer(delegate
-            {
-                try
-                {
-                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.IsHandleCreated && !(f is SplashLoad)).ToList())
-                    {
-                        lock (answered)
-                        {
-                            if (answered.Contains(form))
-                                continue;
-                            form.BeginInvoke((MethodInvoker)delegate { form.DialogResult = answer; });
-                            answered.Add(form);
-                            seen.Add(form.Text);
-                        }
-                    }
-                }
-                catch (InvalidOperationException)
-                {
-                    // the form list changed while being read: the next tick reads it again
-                }
-            }, null, 200, 200))
-            {
-                action();
-            }
-            lock (answered)
-                return seen;
         }
     }
 }

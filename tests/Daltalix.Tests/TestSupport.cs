@@ -32,27 +32,45 @@ namespace Daltalix.Tests
             Environment.SetEnvironmentVariable("DALTALIX_INSTRUMENTS", file);
         }
 
-        /// <summary>Runs the action; every modal box it opens is answered as given. Returns the boxes' titles.</summary>
+        /// <summary>
+        /// Runs the action; every modal box it opens, on any thread, is answered as given (the start's splash, itself
+        /// a modal form on its own thread, is left alone). Returns the boxes' titles.
+        /// </summary>
         public static List<string> Answering(DialogResult answer, Action action)
         {
             List<string> seen = new List<string>();
-            using (Timer timer = new Timer { Interval = 100 })
+            HashSet<Form> answered = new HashSet<Form>();
+            using (new System.Threading.Timer(delegate
             {
-                timer.Tick += delegate
+                try
                 {
-                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.IsHandleCreated && f.GetType().Name != "SplashLoad").ToList())
                     {
-                        seen.Add(form.Text);
-                        if (answer == DialogResult.OK && form.AcceptButton != null)
-                            form.AcceptButton.PerformClick();    // a file dialog takes its file name only from its Save/Open button
-                        else
-                            form.DialogResult = answer;
+                        lock (answered)
+                        {
+                            if (!answered.Add(form))
+                                continue;
+                            seen.Add(form.Text);
+                        }
+                        form.BeginInvoke((MethodInvoker)delegate
+                        {
+                            if (answer == DialogResult.OK && form.AcceptButton != null)
+                                form.AcceptButton.PerformClick();    // a file dialog takes its file name only from its Save/Open button
+                            else
+                                form.DialogResult = answer;
+                        });
                     }
-                };
-                timer.Start();
+                }
+                catch (InvalidOperationException)
+                {
+                    // the form list changed while being read: the next tick reads it again
+                }
+            }, null, 100, 100))
+            {
                 action();
             }
-            return seen;
+            lock (answered)
+                return seen;
         }
     }
 }
