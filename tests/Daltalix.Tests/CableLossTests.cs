@@ -25,24 +25,8 @@ namespace Daltalix.Tests
     /// </summary>
     public class CableLossTests
     {
-        /// <summary>The main window as the plug-in sees it: the driver pool of bin/drivers.</summary>
-        class App : IBaseApplication
-        {
-            static DeviceDriverPool drivers;
-            public DeviceDriverPool GetAvailableDrivers() { return drivers ?? (drivers = new DeviceDriverPool(TestSupport.Drivers)); }
-            public void registerPlugin(IMeasurement plugin) { }
-            public void unregisterPlugin(IMeasurement plugin) { }
-            public PluginsPool GetAvailablePlugins() { return null; }
-            public BaseApplicationProperties GetProperties() { return null; }
-            public string GetVersion() { return AppConstants.VERSION; }
-            public List<string> GetListOfNotAllowedMeasurementNames() { return new List<string>(); }
-            public string GetSerialNumber() { return string.Empty; }
-            public void UpdateUI() { }
-            public void SetMeasurementDataCopyObject(MeasurementDataCopyObject data) { }
-            public MeasurementDataCopyObject GetMeasurementDataCopyObject() { return null; }
-        }
 
-        static readonly App app = new App();
+        static readonly TestApp app = new TestApp();
 
         static PluginsPool Pool()
         {

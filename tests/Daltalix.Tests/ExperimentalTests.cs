@@ -26,29 +26,11 @@ namespace Daltalix.Tests
     {
         static readonly string Dll = Path.Combine(TestSupport.RepoBin, "measurement", "ExperimentalMeasurement",
             "Daltalix.Measurement.Plugins.ExperimentalMeasurement.dll");
-        static DeviceDriverPool drivers;
-
-        /// <summary>What the plug-in asks of the main window: the driver pool and the copy/paste store.</summary>
-        class App : IBaseApplication
-        {
-            MeasurementDataCopyObject copied;
-            public void registerPlugin(IMeasurement plugin) { }
-            public void unregisterPlugin(IMeasurement plugin) { }
-            public DeviceDriverPool GetAvailableDrivers() { return drivers ?? (drivers = new DeviceDriverPool(TestSupport.Drivers)); }
-            public PluginsPool GetAvailablePlugins() { return null; }
-            public BaseApplicationProperties GetProperties() { return null; }
-            public string GetVersion() { return AppConstants.VERSION; }
-            public List<string> GetListOfNotAllowedMeasurementNames() { return new List<string>(); }
-            public string GetSerialNumber() { return ""; }
-            public void UpdateUI() { }
-            public void SetMeasurementDataCopyObject(MeasurementDataCopyObject data) { copied = data; }
-            public MeasurementDataCopyObject GetMeasurementDataCopyObject() { return copied; }
-        }
 
         // a new measurement as File > New makes it: the pool's instance, registered with the main window
         static PluginBase NewMeasurement()
         {
-            App app = new App();
+            TestApp app = new TestApp();
             PluginBase plugin = (PluginBase)new PluginsPool().CreateMeasurementInstanceFromFile(Dll, app);
             plugin.register(app);
             return plugin;
@@ -143,7 +125,7 @@ namespace Daltalix.Tests
         {
             List<PluginDescription> found = null;
             TestSupport.Answering(DialogResult.OK, () =>
-                found = new PluginsPool(Path.Combine(TestSupport.RepoBin, "measurement"), new App()).PluginList);
+                found = new PluginsPool(Path.Combine(TestSupport.RepoBin, "measurement"), new TestApp()).PluginList);
             PluginDescription description = found.Single(d => d.Name == "ExperimentalMeasurement");
             Assert.StartsWith("1.1", description.Version);
             Assert.Equal(Loader.getLanguageResource().GetString("ExperimentalMeasurement_description"), description.Description);

@@ -20,22 +20,6 @@ namespace Daltalix.Tests
     /// <summary>The NSA_FAR plug-in (093) as the program loads and drives it: from bin/measurement/NSA_FAR.</summary>
     public class NsaFarTests
     {
-        /// <summary>The main window as the plug-in sees it: the driver pool of bin/drivers.</summary>
-        class App : IBaseApplication
-        {
-            static DeviceDriverPool drivers;
-            public DeviceDriverPool GetAvailableDrivers() { return drivers ?? (drivers = new DeviceDriverPool(TestSupport.Drivers)); }
-            public void registerPlugin(IMeasurement plugin) { }
-            public void unregisterPlugin(IMeasurement plugin) { }
-            public PluginsPool GetAvailablePlugins() { return null; }
-            public BaseApplicationProperties GetProperties() { return null; }
-            public string GetVersion() { return AppConstants.VERSION; }
-            public List<string> GetListOfNotAllowedMeasurementNames() { return new List<string>(); }
-            public string GetSerialNumber() { return string.Empty; }
-            public void UpdateUI() { }
-            public void SetMeasurementDataCopyObject(MeasurementDataCopyObject data) { }
-            public MeasurementDataCopyObject GetMeasurementDataCopyObject() { return null; }
-        }
 
         static readonly string Dll = Path.Combine(TestSupport.RepoBin, "measurement", "NSA_FAR", "Daltalix.Measurement.Plugins.NSA_FAR.dll");
         const string NsaMethod = "CISPR 16-1-4 (NSA method)", SiteReference = "CISPR 16-1-4 (Site Reference)";
@@ -43,7 +27,7 @@ namespace Daltalix.Tests
         /// <summary>File > New: the plug-in created from its file with the main window as parent, the standard chosen.</summary>
         static dynamic NewPlugin(string standard)
         {
-            dynamic plugin = new PluginsPool().CreateMeasurementInstanceFromFile(Dll, new App());
+            dynamic plugin = new PluginsPool().CreateMeasurementInstanceFromFile(Dll, new TestApp());
             Assert.NotNull(plugin);
             new SettingsGroupWrapper((System.Xml.XmlElement)plugin.Settings.MeasurementSettings.ScanNorm).GetParameter("Standard").Value = standard;
             return plugin;
@@ -100,7 +84,7 @@ namespace Daltalix.Tests
         static void Receiver(dynamic settings, string levels)
         {
             TestSupport.Instruments("[GPIB0::18::INSTR]\n*IDN? = Rohde&Schwarz,ESCI-3,100001/003,3.93\n*OPT? = B2\nTRAC? TRACE1 = float32: " + levels + "\n");
-            DeviceDriverPool pool = new App().GetAvailableDrivers();
+            DeviceDriverPool pool = new TestApp().GetAvailableDrivers();
             string name = (string)pool.DriverTable.Select("DEVICEMODEL = 'ESCI-3'")[0][DeviceDriverPool.DEVICENAME];
             System.Xml.XmlDocument description = new System.Xml.XmlDocument();
             description.LoadXml(pool.GetDriverInstance(name, "Receiver").GetDescription());
@@ -120,13 +104,13 @@ namespace Daltalix.Tests
         [Fact]
         public void PoolListsNsaFarAndCreatesItWithItsPositionsAndLayoutPictures()
         {
-            PluginsPool pool = new PluginsPool(Path.Combine(TestSupport.RepoBin, "measurement"), new App());
+            PluginsPool pool = new PluginsPool(Path.Combine(TestSupport.RepoBin, "measurement"), new TestApp());
 
             PluginDescription description = pool.PluginList.Single(p => p.Name == "NSA_FAR");
             Assert.StartsWith("1.2 ", description.Version);
             Assert.Equal(Loader.getLanguageResource().GetString("NSA_description"), description.Description);
             Assert.False(description.IsLicenceValid);       // no licence under Mono: Demo
-            dynamic plugin = pool.CreateMeasurementInstanceFromFile(description.Dllpath, new App());
+            dynamic plugin = pool.CreateMeasurementInstanceFromFile(description.Dllpath, new TestApp());
             Assert.Equal("NSA_FAR", plugin.getCustomName());
             DataTable positions = plugin.Settings.Data.Tables["Positions"];
             Assert.Equal(31, positions.Rows.Count);

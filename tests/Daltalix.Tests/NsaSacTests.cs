@@ -24,22 +24,6 @@ namespace Daltalix.Tests
     /// </summary>
     public class NsaSacTests
     {
-        /// <summary>The main window as the plug-in sees it: the driver pool of bin/drivers.</summary>
-        class App : IBaseApplication
-        {
-            static DeviceDriverPool drivers;
-            public DeviceDriverPool GetAvailableDrivers() { return drivers ?? (drivers = new DeviceDriverPool(TestSupport.Drivers)); }
-            public void registerPlugin(IMeasurement plugin) { }
-            public void unregisterPlugin(IMeasurement plugin) { }
-            public PluginsPool GetAvailablePlugins() { return null; }
-            public BaseApplicationProperties GetProperties() { return null; }
-            public string GetVersion() { return AppConstants.VERSION; }
-            public List<string> GetListOfNotAllowedMeasurementNames() { return new List<string>(); }
-            public string GetSerialNumber() { return string.Empty; }
-            public void UpdateUI() { }
-            public void SetMeasurementDataCopyObject(MeasurementDataCopyObject data) { }
-            public MeasurementDataCopyObject GetMeasurementDataCopyObject() { return null; }
-        }
 
         static readonly string Dll = Path.Combine(TestSupport.RepoBin, "measurement", "NSA_SAC", "Daltalix.Measurement.Plugins.NSA_SAC.dll");
         const string Cispr = "CISPR 16-1-4 (clause 5.7.1)", AnsiC635 = "ANSI C63.5 (GSCF)";
@@ -47,7 +31,7 @@ namespace Daltalix.Tests
         /// <summary>File > New: the plug-in created from its file with the main window as parent, the standard chosen.</summary>
         static dynamic NewPlugin(string standard)
         {
-            dynamic plugin = new PluginsPool().CreateMeasurementInstanceFromFile(Dll, new App());
+            dynamic plugin = new PluginsPool().CreateMeasurementInstanceFromFile(Dll, new TestApp());
             Assert.NotNull(plugin);
             new SettingsGroupWrapper((XmlElement)plugin.Settings.MeasurementSettings.ScanNorm).GetParameter("Standard").Value = standard;
             return plugin;
@@ -74,7 +58,7 @@ namespace Daltalix.Tests
         {
             TestSupport.Instruments("[GPIB0::18::INSTR]\n*IDN? = Rohde&Schwarz,ESCI-3,100001/003,3.93\n*OPT? = B2\nTRAC? TRACE1 = float32: " + levels + "\n"
                 + "[GPIB0::8::INSTR]\n1:*IDN? = ETS-Lindgren,EMCONTROL 7006-001,1.0\n1ACP? = 100\nalias 1ACP? = 1ASK {}\n1ADIR? = 0\n");
-            DeviceDriverPool pool = new App().GetAvailableDrivers();
+            DeviceDriverPool pool = new TestApp().GetAvailableDrivers();
             string receiverName = DriverOf(pool, "ESCI-3"), mastName = DriverOf(pool, "EMCONTROL 7006-001");
             DeviceSettings receiver = new DeviceSettings("Receiver", receiverName, Description(pool, receiverName, "Receiver"));
             receiver.Parameters = new SettingsFactory().getReceiverParams();
@@ -289,7 +273,7 @@ namespace Daltalix.Tests
 
             foreach (string saved in new[] { file, Paths.SESSION_DIR + "NSA_SAC.tpl" })
             {
-                dynamic opened = new PluginsPool().CreateMeasurementInstanceFromFile(Dll, new App());
+                dynamic opened = new PluginsPool().CreateMeasurementInstanceFromFile(Dll, new TestApp());
                 opened.LoadFromXml(saved);
                 dynamic settings = opened.Settings.MeasurementSettings;
                 Assert.Equal(Cispr, new SettingsGroupWrapper((XmlElement)settings.ScanNorm).GetParameter("Standard").Value);
@@ -302,12 +286,12 @@ namespace Daltalix.Tests
         [Fact]
         public void PoolListsNsaSacAndNewMeasurementShowsTheSettingsOfItsStandard()
         {
-            PluginsPool pool = new PluginsPool(Path.Combine(TestSupport.RepoBin, "measurement"), new App());
+            PluginsPool pool = new PluginsPool(Path.Combine(TestSupport.RepoBin, "measurement"), new TestApp());
 
             PluginDescription description = pool.PluginList.Single(p => p.Name == "NSA_SAC");
             Assert.StartsWith("1.2 ", description.Version);
             Assert.False(description.IsLicenceValid);       // no licence under Mono: Demo
-            dynamic plugin = pool.CreateMeasurementInstanceFromFile(description.Dllpath, new App());
+            dynamic plugin = pool.CreateMeasurementInstanceFromFile(description.Dllpath, new TestApp());
             Assert.Equal(21, ((DataTable)plugin.Settings.Data.Tables["Positions"]).Rows.Count);
             // the settings grid: the standard, the antenna factor files it uses, then the ranges, antennas, limit, attenuator
             object parameters = typeof(Daltalix.Measurement.Gui.pMeasurementSettings).GetField("pParameters", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)

@@ -3,6 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Daltalix.Common;
+using Daltalix.Hardware.Common;
+using Daltalix.Measurement.Common;
+using Daltalix.Plugins;
 
 // the tests share the process-wide instruments file, so they run one at a time
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -72,5 +76,23 @@ namespace Daltalix.Tests
             lock (answered)
                 return seen;
         }
+    }
+
+    /// <summary>The main window as a plug-in sees it: the driver pool of bin/drivers and the copy/paste store.</summary>
+    class TestApp : IBaseApplication
+    {
+        static DeviceDriverPool drivers;
+        MeasurementDataCopyObject copied;
+        public DeviceDriverPool GetAvailableDrivers() { return drivers ?? (drivers = new DeviceDriverPool(TestSupport.Drivers)); }
+        public void registerPlugin(IMeasurement plugin) { }
+        public void unregisterPlugin(IMeasurement plugin) { }
+        public PluginsPool GetAvailablePlugins() { return null; }
+        public BaseApplicationProperties GetProperties() { return null; }
+        public string GetVersion() { return AppConstants.VERSION; }
+        public List<string> GetListOfNotAllowedMeasurementNames() { return new List<string>(); }
+        public string GetSerialNumber() { return string.Empty; }
+        public void UpdateUI() { }
+        public void SetMeasurementDataCopyObject(MeasurementDataCopyObject data) { copied = data; }
+        public MeasurementDataCopyObject GetMeasurementDataCopyObject() { return copied; }
     }
 }
