@@ -110,6 +110,7 @@ namespace Daltalix
 
         protected override void OnMouseDown(MouseEventArgs e)
         {
+            base.OnMouseDown(e); // Mono's TabControl selects the clicked tab here
             if (this.SelectedIndex < 0) return; // no tab (a click on the empty control)
             this.tabPagePlugin = (TabPagePlugin)this.TabPages[this.SelectedIndex];
             this.tabPagePlugin.TabMouseDown();

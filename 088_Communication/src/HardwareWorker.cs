@@ -315,7 +315,7 @@ namespace Daltalix.Hardware.Communication
                         dev.Address = dev.Address.Replace("::", ":");
 
                     //don't add unknown Ethernet devices                 
-                    if (!((string)interfaceType == ETHERNET_INTERFACE && dev.Manufacturer == "Unknown"))
+                    if (!((string)interfaceType == ETHERNET_INTERFACE && dev.Manufacturer == "UNKNOWN"))
                         devlist.Add(dev);
                 }
             }

@@ -154,6 +154,33 @@ namespace Daltalix.Tests
             }
         }
 
+        [Fact]
+        public void APressOnATabHeaderMakesItsMeasurementTheActiveOneAndItsCrossClosesIt()
+        {
+            UseNewDirectories();
+            using (frmMain form = NewMainForm())
+            {
+                TestSupport.Answering(DialogResult.OK, () => form.Show());
+                TestPlugin first = new TestPlugin(form), second = new TestPlugin(form);
+                first.register(form);
+                second.register(form);   // File > New twice: the last tab is selected
+                TabControlEx tabs = (TabControlEx)typeof(frmMain).GetField("tabControl", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+                Action<int, int> press = (tab, x) => TestSupport.Answering(DialogResult.No, () =>   // "save changes?": no
+                {
+                    System.Drawing.Rectangle header = tabs.GetTabRect(tab);
+                    MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, header.X + x, 10, 0);
+                    foreach (string handler in new[] { "OnMouseDown", "OnMouseUp" })
+                        typeof(TabControlEx).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tabs, new object[] { e });
+                });
+
+                press(0, 10);   // on the header's text
+                Assert.Same(first, typeof(frmMain).GetMethod("GetActiveMeasurement", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, null));
+                press(1, tabs.GetTabRect(1).Width - 10);   // on the second tab's close cross
+                Assert.Same(first, Assert.Single(form.LoadedMeasurements));
+                TestSupport.Answering(DialogResult.No, () => form.Close());
+            }
+        }
+
         /// <summary>Points the program at a fresh user data folder, the built drivers and an empty plug-in folder.</summary>
         private static string UseNewDirectories()
         {

@@ -121,5 +121,20 @@ namespace Daltalix.Tests
             Assert.Equal("GPIB", generator.Interface);
             Assert.Equal("ESCI", found.Single(d => d.Address == "12").Model);
         }
+    
+
+        [Fact]
+        public void DetectionLeavesOutEthernetDevicesThatDoNotIdentifyThemselves()
+        {
+            TestSupport.Instruments("[TCPIP0::localhost::5025::SOCKET]\n[GPIB0::20::INSTR]\n");   // neither answers *IDN?
+
+            List<DeviceInfo> found;
+            using (frmDevicesNew dialog = new frmDevicesNew())
+                found = dialog.DetectDevices();
+
+            DeviceInfo silent = Assert.Single(found);   // the GPIB one stays listed
+            Assert.Equal("GPIB", silent.Interface);
+            Assert.Equal("UNKNOWN", silent.Manufacturer);
+        }
     }
 }

@@ -122,6 +122,13 @@ namespace Daltalix.Tests
         }
 
         [Fact]
+        public void ImportIsNotOfferedWithoutTheAdvancedLicence()
+        {
+            dynamic plugin = NewPlugin(NsaMethod);
+            Assert.Equal(Actions.ACTIONNOTSUPPORTED_RESPONSE, (string)plugin.requestAction(Actions.ImportMeasurement(), true).Name);
+        }
+
+        [Fact]
         public void DirectThenSitePositionGiveTheNsaAndDeviationWorkedByHand()
         {
             dynamic plugin = NewPlugin(NsaMethod);

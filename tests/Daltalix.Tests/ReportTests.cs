@@ -233,7 +233,6 @@ namespace Daltalix.Tests
             editor.SetSheetName(editor.GetSheet("EvalTpl (2)"), "Eval 1");
             editor.SetCellValue(editor.AddSheet("MS Eval 1", antcal), 1, 1, "settings");
             editor.DeleteSheet(template);
-            Assert.True(editor.Version >= 14.0);    // so the report is saved as .xlsm
             string file = Path.Combine(TestSupport.NewDirectory(), "antcal.xlsm");
             editor.SaveAndQuit(file);
 

@@ -213,6 +213,7 @@ namespace Daltalix
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void bCancel_Click(object sender, EventArgs e)
         {
+            this.DialogResult = DialogResult.Cancel; // ends the modal loop as the Cancel button does: Mono re-enables the owner then
             this.Dispose();
         }
 

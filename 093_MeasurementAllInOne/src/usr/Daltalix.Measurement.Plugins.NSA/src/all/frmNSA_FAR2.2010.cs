@@ -305,7 +305,7 @@ namespace Daltalix.Measurement.Plugins.NSA_FAR
                 if (!probe) UpdateAdvancedModePossibilities();
                 return Actions.SupportedResponse();
             }
-            if (action.Name.Equals("IMPORTMEASUREMENT"))
+            if (action.Name.Equals("IMPORTMEASUREMENT") && IsInAdvancedMode())
             {
                 if (!probe) ImportFromFile(null);
                 return Actions.SupportedResponse();
