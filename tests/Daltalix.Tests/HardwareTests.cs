@@ -121,7 +121,6 @@ namespace Daltalix.Tests
             Assert.Equal("GPIB", generator.Interface);
             Assert.Equal("ESCI", found.Single(d => d.Address == "12").Model);
         }
-    
 
         [Fact]
         public void DetectionLeavesOutEthernetDevicesThatDoNotIdentifyThemselves()
