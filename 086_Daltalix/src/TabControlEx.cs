@@ -138,6 +138,7 @@ namespace Daltalix
                 if (this.tabPagePlugin.TabRemoving())
                 {
                     this.TabPages.Remove(this.tabPagePlugin);
+                    int selected = this.SelectedIndex; this.SelectedIndex = -1; this.SelectedIndex = selected; // Mono shows the tab moved into the selected place only when it is selected anew
                     this.tabPagePlugin.TabRemoved();
                 }
 

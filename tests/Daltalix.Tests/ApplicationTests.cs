@@ -175,8 +175,9 @@ namespace Daltalix.Tests
 
                 press(0, 10);   // on the header's text
                 Assert.Same(first, typeof(frmMain).GetMethod("GetActiveMeasurement", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, null));
-                press(1, tabs.GetTabRect(1).Width - 10);   // on the second tab's close cross
-                Assert.Same(first, Assert.Single(form.LoadedMeasurements));
+                press(0, tabs.GetTabRect(0).Width - 10);   // on its close cross
+                Assert.Same(second, Assert.Single(form.LoadedMeasurements));
+                Assert.True(tabs.SelectedTab.Visible);   // the tab moved into its place is shown
                 TestSupport.Answering(DialogResult.No, () => form.Close());
             }
         }
