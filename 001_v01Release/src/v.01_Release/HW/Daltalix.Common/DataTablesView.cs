@@ -25,6 +25,7 @@ namespace Daltalix.Common
 		{
 			lock(lockObject)
 			{
+				Rows[row][col] = value;
 				if(lookUpTable.ContainsKey(row) && lookUpTable[row].ContainsKey(col) && lookUpTable[row][col] != null)
 				{
 					lookUpTable[row][col].SetValue(value);
