@@ -57,7 +57,11 @@ namespace Daltalix.Common
 			{
 				if(eventsQueue.Count > 0)
 				{
-					EventArgs eventArgument = eventsQueue.Dequeue();
+					EventArgs eventArgument;
+					lock(parent)
+					{
+						eventArgument = eventsQueue.Dequeue();
+					}
 
 					OnHandleEventMethod(parent, eventArgument);
 				}
