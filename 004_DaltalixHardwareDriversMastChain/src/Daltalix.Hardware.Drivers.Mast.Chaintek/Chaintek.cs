@@ -192,12 +192,12 @@ namespace Daltalix.Hardware.Drivers.Mast.Chaintek
                 mastMovementStarted = true;
                 WriteSafe(direction);
                 
-                if(!nowaitforstop)
+                ThreadStart stopAtTarget = () =>
                 {
                     bool mastreachedheight = false;
                     do
                     {
-                        int cp = ReadMastHeight();
+                        int cp = ReadMastHeightThreadSafe();
                  
                         if (direction == "UP")
                         {
@@ -217,8 +217,12 @@ namespace Daltalix.Hardware.Drivers.Mast.Chaintek
                     do
                     {
                         Thread.Sleep(200);
-                    } while (isMastMoving());
-                }
+                    } while (isMastMovingThreadSafe());
+                };
+                if (nowaitforstop)
+                    new Thread(() => { try { stopAtTarget(); } catch (Exception e) { Console.WriteLine("Chaintek: " + e.Message); } }) { IsBackground = true }.Start();
+                else
+                    stopAtTarget();
             }
         }
         protected override bool isMastMoving()
