@@ -11,6 +11,10 @@ namespace Daltalix.Hardware.Drivers.Mast.DAREMast
     {
         int height = 0;
         bool mastMoving = false;
+        int mastTargetHeight = 0;
+        int lastPolledHeight = Int32.MinValue;
+        bool noWaitMove = false;
+        volatile bool interrupted = false;
         private static readonly Dictionary<string, string> ERROR_CODES = new Dictionary<string,string>();
 
         static DAREMast()
@@ -183,7 +187,11 @@ namespace Daltalix.Hardware.Drivers.Mast.DAREMast
         protected override void moveToHeight(int targetHeight,bool nowaitforstop)
         {
             float cmHeight = targetHeight / 100.0f;
+            interrupted = false;
             WriteSafe("POSITION " + cmHeight.ToString(System.Globalization.CultureInfo.InvariantCulture) + "m\n");
+            mastTargetHeight = targetHeight;
+            lastPolledHeight = Int32.MinValue;
+            noWaitMove = nowaitforstop;
             mastMoving = true;
             if (nowaitforstop == false)
             {
@@ -194,7 +202,7 @@ namespace Daltalix.Hardware.Drivers.Mast.DAREMast
                 {
                     System.Threading.Thread.Sleep(1500);
                     mastHeight = ReadMastHeight();
-                    if (oldMastHeight == oldMastHeight2 && oldMastHeight2 == mastHeight)
+                    if (!interrupted && oldMastHeight == oldMastHeight2 && oldMastHeight2 == mastHeight)
                     {
                         //now retry command
                         WriteSafe("POSITION " + cmHeight.ToString(System.Globalization.CultureInfo.InvariantCulture) + "m\n");
@@ -203,13 +211,20 @@ namespace Daltalix.Hardware.Drivers.Mast.DAREMast
                     }
                     oldMastHeight2 = oldMastHeight;
                     oldMastHeight = mastHeight;
-                } while (mastHeight != targetHeight);
+                } while (mastHeight != targetHeight && !interrupted);
+                mastMoving = false;
             }
-            mastMoving = false;
         }
 
         protected override bool isMastMoving()
         {
+            if (mastMoving && noWaitMove)
+            {
+                int currentHeight = ReadMastHeight();
+                if (currentHeight == mastTargetHeight || currentHeight == lastPolledHeight)
+                    mastMoving = false;
+                lastPolledHeight = currentHeight;
+            }
             return mastMoving;
         }
 
@@ -221,6 +236,7 @@ namespace Daltalix.Hardware.Drivers.Mast.DAREMast
 
         public override void Interrupt()
         {
+            interrupted = true;
             WriteSafe("STOP\n");
         }
 
