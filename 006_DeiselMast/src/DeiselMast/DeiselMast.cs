@@ -205,10 +205,16 @@ public class DeiselMast : MastDriver
 
     }
 
-    bool mastMoving; 
+    volatile bool mastMoving; 
+    private volatile bool interrupted;
+    private int mastTarget, lastPolled;
     protected override void moveToHeight(int targetHeight, bool nowaitforstop)
     {
         int readHeight = 0;
+
+        interrupted = false;
+        mastTarget = targetHeight;
+        lastPolled = Int32.MinValue;
 
         //Execute Commands
         WriteSafe("LD " + targetHeight + " CM NP BU GO");
@@ -223,6 +229,9 @@ public class DeiselMast : MastDriver
             {
                 System.Threading.Thread.Sleep(1500);
 
+                if (interrupted)
+                    break;
+
                 readHeight = ReadMastHeight();
 
                 if (lastlastposition == lastpositon && lastpositon == readHeight)
@@ -236,13 +245,19 @@ public class DeiselMast : MastDriver
                 lastpositon = lastlastposition;
                 lastlastposition = readHeight;
             } while (readHeight != targetHeight);
+            mastMoving = false;
         }
-        mastMoving = false; 
 
     }
 
     protected override bool isMastMoving()
     {
+        if (mastMoving)
+        {
+            int current = ReadMastHeight();
+            mastMoving = current != mastTarget && current != lastPolled;
+            lastPolled = current;
+        }
         return mastMoving; 
     }
 
@@ -261,7 +276,9 @@ public class DeiselMast : MastDriver
 
     public override void Interrupt()
     {
+        interrupted = true;
         WriteSafe("ST");
+        mastMoving = false;
         Console.WriteLine("DeiselMast: Measurement Interrupted!");
     }
     #endregion
