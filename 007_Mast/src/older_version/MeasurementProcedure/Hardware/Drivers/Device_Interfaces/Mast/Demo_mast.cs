@@ -168,7 +168,7 @@ namespace Daltalix.Hardware.Drivers.Mast.Demo
 
                 SettingsParameterWrapper paramSpeed = commands.GetParameter("Speed");
                 if (paramSpeed != null)
-                    mastSpeed = (int)(object)paramSpeed.Value;
+                    mastSpeed = Convert.ToInt32(paramSpeed.Value);
              }
         }
 
