@@ -11,6 +11,7 @@ namespace Daltalix.Hardware.Drivers.Mast.Innco3000
 	{    
 		private int height;
 		private bool mastMoving;
+		private volatile bool interrupted;
 
 		private static readonly Dictionary<string,string> ERROR_CODES;
 		static Innco3000()
@@ -182,6 +183,7 @@ namespace Daltalix.Hardware.Drivers.Mast.Innco3000
 		protected override void moveToHeight( int targetHeight, bool nowaitforstop )
 		{
 			string command = "LD " + targetHeight + " CM NP GO";
+			interrupted = false;
 			QueryCommand( command ); // NP No Pulse, no trigger pulse
 
 			this.mastMoving = true;
@@ -194,7 +196,8 @@ namespace Daltalix.Hardware.Drivers.Mast.Innco3000
 					cur = ReadMastHeight();
 					if (prev == prev_prev && prev_prev == cur)
 					{
-						QueryCommand( command ); // NP No Pulse, no trigger pulse
+						if (!interrupted)
+							QueryCommand( command ); // NP No Pulse, no trigger pulse
 	                    System.Threading.Thread.Sleep(300);
 						break;
 					}
@@ -223,6 +226,7 @@ namespace Daltalix.Hardware.Drivers.Mast.Innco3000
 
 		public override void Interrupt()
 		{
+			interrupted = true;
 			QueryCommand("ST"); // stop
 			Console.WriteLine("Innco3000: Measurement Interrupted!");
 		}
