@@ -262,7 +262,7 @@ namespace Daltalix.Hardware.Drivers.Mast.MaturoNCD
             WriteSafe("LD " + lowerHeight + " CM LL");
             WriteSafe("LD " + upperHeight + " CM UL");
             WriteSafe("LD " + speed + " SP");
-            MoveMast(Convert.ToInt16(lowerHeight), false);
+            MoveMast(Convert.ToInt16(lowerHeight) + offset, false);
         }
 
         protected override void StartMeasurement(DeviceDescriptionWrapper commands)
