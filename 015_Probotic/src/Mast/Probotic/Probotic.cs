@@ -263,6 +263,7 @@ namespace Daltalix.Hardware.Drivers.Mast.Probotic
                 }
 
                 prev = current;
+                Thread.Sleep(200);
             }
         }
 
@@ -278,6 +279,7 @@ namespace Daltalix.Hardware.Drivers.Mast.Probotic
                 }
 
                 prev = current;
+                Thread.Sleep(200);
             }
         }
 
