@@ -11,6 +11,8 @@ namespace Daltalix.Hardware.Drivers.Mast.TDK
     {
         private Int32 height = 0;
         private Boolean mastMoving = false;
+        private Int32 moveTarget = 0;
+        private Int32 lastPolled = Int32.MinValue;
 
         public TDK()
         {
@@ -197,6 +199,8 @@ namespace Daltalix.Hardware.Drivers.Mast.TDK
         protected override void moveToHeight(Int32 targetHeight, Boolean nowaitforstop)
         {
             Write1("ATPS+"+targetHeight+".0");
+            moveTarget = targetHeight;
+            lastPolled = Int32.MinValue;
             mastMoving = true;
             if (!nowaitforstop)
             {
@@ -221,12 +225,21 @@ namespace Daltalix.Hardware.Drivers.Mast.TDK
                         lastReadHeight1 = readHeight;
                     }
                 } while (readHeight != targetHeight);
+                mastMoving = false;
             }
-            mastMoving = false;
         }
 
         protected override Boolean isMastMoving()
         {
+            if (mastMoving)
+            {
+                Int32 current = this.ReadMastHeight();
+                if (current == moveTarget || current == lastPolled)
+                {
+                    mastMoving = false;
+                }
+                lastPolled = current;
+            }
             return mastMoving;
         }
 
