@@ -259,7 +259,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.AdvantestR3770
                 }
 
                 //get number of datapoints
-                int numPoints = (int)((stopToWrite - startToWrite) / stepToWrite + 1);
+                int numPoints = (int)((stopToWrite - startToWrite) / stepToWrite + 1 + 0.0000001);
 
                 //write start and stop frequency
                 Write("PSW1:FREQ" + (i + 1) + " " + Utility.DoubleToString(startToWrite) + "MHZ" + ", " + Utility.DoubleToString(stopToWrite) + "MHZ");
@@ -298,7 +298,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.AdvantestR3770
             int numPointsDev = 0;
             for (int i = 0; i < multiRangeStart.Count; i++)
             {
-                numPointsDev += (int)((multiRangeStop[i] - multiRangeStart[i]) / multiRangeStep[i]);
+                numPointsDev += (int)((multiRangeStop[i] - multiRangeStart[i]) / multiRangeStep[i] + 0.0000001);
             }
             numPointsDev += 1;
 
@@ -355,8 +355,10 @@ namespace Daltalix.Hardware.Drivers.Receiver.AdvantestR3770
                     xValueTemp += pointsize;
                 }
 
-                for (double xValue = xValueTemp; xValue <= xStop; xValue += pointsize)
+                int segPoints = (int)((xStop - xStart) / pointsize + 0.0000001) + (segment > 0 ? 0 : 1);
+                for (int p = 0; p < segPoints; p++)
                 {
+                    double xValue = xValueTemp + p * pointsize;
                     tmpCmd.AddDataPoint(xValue, valueArray[valueIndex]);
                     valueIndex++;
                 }
