@@ -295,7 +295,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.ENA_5061B_Impedance_Analyzer
                 }
 
 
-                int numberOfPoints = (int)((stopFreq - startFreq) / stepFreq + 1);
+                int numberOfPoints = (int)((stopFreq - startFreq) / stepFreq + 1 + 0.0000001);
                 sb.Append("," + 
                     String.Format(provider, "{0:E}", startFreq) + "," +
                     String.Format(provider, "{0:E}", stopFreq) +","+
