@@ -201,7 +201,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.ESCS_Analyzer_Series
                 case "ESS":
                     Utils.SetFrequencyRange(descWrapper, "10kHz", "1GHz");
                     break;
-                case "ESPCS":
+                case "ESPC":
                     Utils.SetFrequencyRange(descWrapper, "10Hz", "2.5GHz");
                     break;
                 case "ESCS":
