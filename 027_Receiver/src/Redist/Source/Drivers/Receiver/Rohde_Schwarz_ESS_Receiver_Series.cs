@@ -275,14 +275,14 @@ namespace Daltalix.Hardware.Drivers.Receiver.ESI_EMI_Receiver_Series
                         Write("SCAN:REC:P ON");                      // Preamplifier switched on
                     else
                         Write("SCAN:REC:P OFF");         // Preamplifier switched off
-                    sLevel = Utils.ReadParameterValue(parameters, "InputAttenuator", 0, true, 1);
+                    sLevel = Utils.ReadParameterValue(parameters, "InputAttenuator", i, true, 1);
                     if (sLevel == "Auto")
                         Write("SCAN:REC:A:A ON");
                     else
                         Write("SCAN:REC:A " + sLevel);                   // Input Attenuator
                     Write("SCAN:REC:A:M LOWNOISE");              // attenuation mode low noise
 
-                    sLevel = Utils.ReadParameterValue(parameters, "SweepTime", 0, true, 1);
+                    sLevel = Utils.ReadParameterValue(parameters, "SweepTime", i, true, 1);
                     Write("SCAN:REC:M:T " + sLevel);       // measuring time for auto sweeptime
                     sLevel = Utils.ReadParameterValue(parameters, "Detector");
                     Write("SCAN:REC:DET " + sLevel);                // detector
