@@ -456,8 +456,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.ESI_EMI_Receiver_Series
                             break;
                         }
                         // add the step
-                        index += step;
-                        index = Math.Round(index * 1000) / 1000; // avoid rounding errors
+                        index = (double)(new decimal(index) + new decimal(step)); // avoid rounding errors
                     }
                     if (smoothing)
                     {
