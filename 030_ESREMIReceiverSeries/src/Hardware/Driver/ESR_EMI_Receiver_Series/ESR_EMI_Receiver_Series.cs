@@ -411,12 +411,15 @@ namespace Daltalix.Hardware.Drivers.Receiver.ESR_EMI_Receiver_Series
 							double fstop = stop[i];
 							double fstep = step[i];
 							double freq = fstart;
+							int k = 0;
+							int pointsCount = (int)((fstop - fstart) / fstep + 0.0000001) + 1;
 							if (i>0) 
 							{
-								freq = freq + fstep;
+								k = 1;
+								freq = fstart + k * fstep;
 							}
 
-							while (freq <= fstop) 
+							while (k < pointsCount) 
 							{
 								double f = freq;
 								double level = Utility.RoundNicely(dataAmplitude[index]);
@@ -430,7 +433,8 @@ namespace Daltalix.Hardware.Drivers.Receiver.ESR_EMI_Receiver_Series
 								{
 									break;
 								}	
-								freq = freq + fstep;
+								k++;
+								freq = fstart + k * fstep;
 							}
 						}
 						
