@@ -296,7 +296,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.FSH_Network_Analyzer
                 double actualStart = Utility.StringToDouble(QueryCommand("SENSE:FREQUENCY:STAR?")) / 1e6;
                 double actualStop = Utility.StringToDouble(QueryCommand("SENSE:FREQUENCY:STOP?")) / 1e6;               
 
-                if (wideStart != actualStart && wideStop != actualStop)
+                if (Math.Abs(wideStart - actualStart) > 0.000001 || Math.Abs(wideStop - actualStop) > 0.000001)
                 {
                     throw new DeviceErrorException("Current settings are not compatible with set frequency range.");
                 }
