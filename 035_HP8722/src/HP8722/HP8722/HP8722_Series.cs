@@ -290,7 +290,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.HP8722_Series
                     break;
 
                 case "S22":
-                    WriteSafe(sparameter + unit, false);
+                    WriteSafe(sparameter + "; " + unit, false);
                     WriteSafe("SCAL1;", false);
                     WriteSafe("REFP0;", false);
                     break;
@@ -393,7 +393,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.HP8722_Series
             int totnumpoints = 0;
             for (int i = 0; i < startVals.Count; i++)
             {
-                totnumpoints += (int)((stopVals[i] - startVals[i]) / stepVals[i]);
+                totnumpoints += (int)((stopVals[i] - startVals[i]) / stepVals[i] + 0.0000001);
             }
             totnumpoints += 1;
 
@@ -433,18 +433,16 @@ namespace Daltalix.Hardware.Drivers.Receiver.HP8722_Series
                 if (i > 0)
                     iterVal += stepVal;
 
-                while (iterVal <= stopVal)
+                int numpoints = (int)((stopVal - startVal) / stepVal + 0.0000001) + (i > 0 ? 0 : 1);
+                for (int p = 0; p < numpoints; p++)
                 {
                    
-                    double x = iterVal;
+                    double x = iterVal + p * stepVal;
                     float y = floatArray[totnumpointscount];
                     float y2 = floatArray[totnumpointscount+1];
                     commands2.AddDataPoint(x, y);
 
                     totnumpointscount += 2;
-                    if (stopVal == iterVal)
-                        break;
-                    iterVal += stepVal;
                 }
             }
             MeasurementDataSendAsync(new DriverEventArgs(commands2.WrappedElement));
