@@ -148,7 +148,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.NRVD_Powermeter
             {
                 MatchCollection matches = regex.Matches(sensor);
                 if (matches.Count > 0)
-                    sensor = matches[0].Value.Substring(5).TrimEnd(new char[] { '/', ' ' });
+                    sensor = matches[0].Value.Substring(5).TrimEnd(new char[] { '/', ' ' }).Split(' ')[0];
             }
           
             string powerrange = "";
