@@ -420,7 +420,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.PNA_Series
             int numPoints = 0;
             for (int i = 0; i < startFreq.Count; i++)
             {
-                numPoints += (int)((stopFreq[i] - startFreq[i]) / step[i]);
+                numPoints += (int)(((stopFreq[i] - startFreq[i]) / step[i]) + 0.5);
             }
             numPoints++;
 
