@@ -325,6 +325,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.ZVL_Series
             int iterator = 0;
             int z = 0;
             DeviceDescriptionWrapper tempWrapper = parameters;
+            int initialDataPointCount = tempWrapper.DataPoints.Count;
 
             foreach (var start in startValues)
             {
@@ -350,6 +351,11 @@ namespace Daltalix.Hardware.Drivers.Receiver.ZVL_Series
 
                     if (absolutePt == 0 && ++zeroSampleRetries <= 3)
                     {
+                        while (tempWrapper.DataPoints.Count > initialDataPointCount)
+                        {
+                            tempWrapper.DataPoints[tempWrapper.DataPoints.Count - 1].RemoveFromParent();
+                            tempWrapper.DataPoints.RemoveAt(tempWrapper.DataPoints.Count - 1);
+                        }
                         StartMeasurement(parameters);
                         return;
                     }
