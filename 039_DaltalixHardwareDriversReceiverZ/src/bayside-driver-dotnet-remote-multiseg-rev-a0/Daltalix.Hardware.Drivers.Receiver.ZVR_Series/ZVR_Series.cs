@@ -187,7 +187,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.ZVR_Series
             string modelName = devIDNInfo.Model;
             if (devIDNInfo.Model.Contains("-"))
             {
-                modelName = devIDNInfo.Model.Substring(0, devIDNInfo.Model.IndexOf("-", 0, 8));
+                modelName = devIDNInfo.Model.Substring(0, devIDNInfo.Model.IndexOf("-", 0, Math.Min(8, devIDNInfo.Model.Length)));
             }
 
             switch (modelName)
@@ -263,7 +263,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.ZVR_Series
                 //select the sweep time
                 string sweepTime = Common.Utils.ReadParameterValue(parameters, "SweepTime", i, true, 1);
 
-                int numFreqs = (int)(((stop - start) / step) + 1);
+                int numFreqs = (int)(Math.Round((stop - start) / step) + 1);
 
                 segInsCommand.Remove(0, segInsCommand.Length);
                 segInsCommand.Append("SENSE:SEGM:INS" + (i + 1) + " ");
