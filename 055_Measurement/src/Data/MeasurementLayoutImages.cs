@@ -152,6 +152,10 @@ namespace Daltalix.Measurement.GUI
                     this.defaultPictureIndex = -1;
                 }
             }
+            else if ((num > -1) && (num < this.defaultPictureIndex))
+            {
+                this.defaultPictureIndex--;
+            }
         }
     }
 
