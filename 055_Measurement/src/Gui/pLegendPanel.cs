@@ -117,7 +117,11 @@ namespace Daltalix.Measurement.Gui
             for (int i = 0; i < seletedRows.Length; i++)
             {
                 RowInfo r = seletedRows[i];
-                ChartDataInfo inf = (ChartDataInfo)ChartDataInfos[r.Index];
+                ChartDataInfo inf = GetInfoAtRow(r.Index);
+                if (inf == null)
+                {
+                    continue;
+                }
                 _posID = (string)inf.PosID;
                 if (!colorT.ContainsKey(inf.PosID))
                 {
@@ -171,6 +175,23 @@ namespace Daltalix.Measurement.Gui
         }
         Color GetRandomColor()
         { return Color.FromArgb(m_myRandom.Next((1800000000), Int32.MaxValue)); }
+
+        private ChartDataInfo GetInfoAtRow(int row)
+        {
+            int counter = 0;
+            foreach (object o in ChartDataInfos)
+            {
+                if (o is ChartDataInfo)
+                {
+                    if (counter == row)
+                    {
+                        return (ChartDataInfo)o;
+                    }
+                    counter++;
+                }
+            }
+            return null;
+        }
 
         public void DrawLegend(ArrayList plots, pChartBase chartForm)
         {
