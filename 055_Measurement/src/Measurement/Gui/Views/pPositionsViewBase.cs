@@ -206,7 +206,7 @@ namespace Daltalix.Measurement.Gui
                 && (renameMenuItem != null))
             {
                 renameMenuItem.Enabled = false;
-                if ((!PluginRoot.MeasurementRunning)
+                if ((PluginRoot != null) && (!PluginRoot.MeasurementRunning)
                     && (current.StartsWith("Measurement")))
                 {
                     renameMenuItem.Enabled = true;
