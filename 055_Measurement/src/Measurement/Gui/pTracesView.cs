@@ -302,7 +302,7 @@ namespace Daltalix.Measurement.Gui
             }
             else
             {
-                m_MeasurementGridStatus.CurrentTracesTableRow = 1;
+                m_MeasurementGridStatus.CurrentTracesTableRow = -1;
             }
 
             m_MeasurementGridStatus.CurrentTraceNumber = m_MeasurementGridStatus.CurrentTracesTableRow + 1;
