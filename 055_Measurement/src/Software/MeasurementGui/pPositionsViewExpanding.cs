@@ -284,7 +284,7 @@ namespace Daltalix.Measurement.Gui
                     {
                         finishedState = -1;
                     }
-                    else if (finishedCount == GetPositionIDs().Count)
+                    else if (finishedCount == GetPositionIDs(locationId).Count)
                     {
                         finishedState = 1;
                     }
