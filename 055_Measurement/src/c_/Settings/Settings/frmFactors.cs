@@ -186,7 +186,7 @@ namespace Daltalix.Measurement.Gui
                                 vRows.Add(vRow);
                             }
 
-                            for (int i = 1; i < vTableIndex - vRow.Count; i++)
+                            while (vRow.Count < vTableIndex)
                                 vRow.Add(0);
 
                             vRow.Add(vDataRow[vResultColumns[vResultId].ToString()]);
@@ -200,8 +200,11 @@ namespace Daltalix.Measurement.Gui
                 int vRowCount = vRows.Count;
                 pGrid.Redim(vRowCount + 1, vCols);
 
-                for (int c = 0; c < vCols; c++)
-                    pGrid[0, c] = new SourceGrid2.Cells.Real.Cell(((ArrayList)vRows[0])[c], null, vHeaderDataCell);
+                if (vRowCount > 0)
+                {
+                    for (int c = 0; c < vCols; c++)
+                        pGrid[0, c] = new SourceGrid2.Cells.Real.Cell(((ArrayList)vRows[0])[c], null, vHeaderDataCell);
+                }
 
                 for (int r = 1; r < vRowCount; r++)
                 {
