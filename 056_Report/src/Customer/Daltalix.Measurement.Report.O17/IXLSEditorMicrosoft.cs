@@ -80,9 +80,8 @@ namespace Daltalix.Measurement.Report
                 {
                     Log.Info("MS library version: " + ExcelApp.Version);
                     ExcelApp.ActiveWorkbook.SaveAs(fileName, XlFileFormat.xlOpenXMLWorkbookMacroEnabled, Type.Missing, Type.Missing, Type.Missing, Type.Missing, XlSaveAsAccessMode.xlNoChange, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
-
-                    ((_Application)ExcelApp).Quit();
                 }
+                ((_Application)ExcelApp).Quit();
             }
         }
 
@@ -93,8 +92,8 @@ namespace Daltalix.Measurement.Report
                 if (ExcelApp.ActiveWorkbook != null)
                 {
                     ExcelApp.ActiveWorkbook.Close(false, null, Type.Missing);
-                    ((_Application)ExcelApp).Quit();
                 }
+                ((_Application)ExcelApp).Quit();
             }
         }
 
