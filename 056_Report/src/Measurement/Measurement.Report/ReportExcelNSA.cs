@@ -43,7 +43,7 @@ namespace Daltalix.Measurement.Report
             {
                 reportFinished = false;
                 this.pluginSettings = pluginSettings;
-                Stream templateStream = System.Reflection.Assembly.GetCallingAssembly().GetManifestResourceStream(assemblyFileName);
+                Stream templateStream = GetType().Assembly.GetManifestResourceStream(assemblyFileName);
                 FileOperations.WriteStreamToFile(templateStream, templatePath);
                 editor.OpenFile(templatePath);
 				vdirectWorkSheet            = editor.GetSheet(VDIRECT_SHEET);
