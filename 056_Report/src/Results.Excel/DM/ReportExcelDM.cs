@@ -115,6 +115,8 @@ namespace Daltalix.Measurement.Report
 
             foreach (DataRow wpRow in wpData.Rows)
             {
+                if ((string)wpRow["id"] == "dir")
+                    continue;
                 string posId = (string)wpRow["id"] + poIdSuffix;
                 try
                 {
