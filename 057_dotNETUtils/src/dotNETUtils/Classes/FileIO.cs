@@ -22,7 +22,8 @@ namespace dotNETUtils
 
             foreach (ZipStorer.ZipFileEntry entry in dir)
             {
-                rootDir = Path.Combine(targetDir, entry.FilenameInZip);
+                rootDir = Path.GetFullPath(Path.Combine(targetDir, entry.FilenameInZip));
+                if (!rootDir.StartsWith(Path.GetFullPath(targetDir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase)) continue;
                 if (String.IsNullOrEmpty(Path.GetFileName(entry.FilenameInZip))) // no file name - is directory
                 {
                     Directory.CreateDirectory(rootDir);
