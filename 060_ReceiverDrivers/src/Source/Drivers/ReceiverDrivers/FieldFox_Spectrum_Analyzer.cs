@@ -186,7 +186,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.FieldFox_Spectrum_Analyzer
             }
             if (!haveSpectrumAnalyzer)
             {
-                new System.Exception("Spectrum Analyzer mode not supported.");    
+                throw new System.Exception("Spectrum Analyzer mode not supported.");    
             }
             if (!preservePreamp)
             {
