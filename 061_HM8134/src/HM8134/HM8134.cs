@@ -142,7 +142,7 @@ namespace Daltalix.Hardware.Drivers.Transmitter.HM8134
             WriteSafe(@"*RST");
 
             // Очищает таблицу ошибок.
-            QueryCommand(":SYST:ERR");
+            QueryCommand(":SYST:ERR?");
 
             // Задает единицы мощности в dBm
             WriteSafe(@":POW:UNIT DBM");
