@@ -170,6 +170,10 @@ namespace Daltalix.Hardware.Drivers.Mast.InncoMast
         }
 
         protected override void moveToHeight(int targetHeight, bool nowaitforstop) {
+            interrupted = false;
+            moveTarget = targetHeight;
+            noWaitMove = nowaitforstop;
+            lastPolled = int.MinValue;
             WriteSafe("ATD" + targetHeight);
             mastMoving = true;
 
@@ -183,21 +187,33 @@ namespace Daltalix.Hardware.Drivers.Mast.InncoMast
                     Thread.Sleep(500);
                     tempHeight3 = ReadMastHeight();
                     if ((tempHeight2 == tempHeight1) && (tempHeight1 == tempHeight3)) {
-                        WriteSafe("ATD" + targetHeight);
-                        Thread.Sleep(200);
+                        if (!interrupted) {
+                            WriteSafe("ATD" + targetHeight);
+                            Thread.Sleep(200);
+                        }
                         break;
                     }
                     tempHeight1 = tempHeight2;
                     tempHeight2 = tempHeight3;
                 } while (tempHeight3 != targetHeight);
             }
-            mastMoving = false;
+            mastMoving = nowaitforstop;
         }
 
-        bool mastMoving = false;
+        volatile bool mastMoving = false;
+        volatile bool interrupted = false;
+        volatile bool noWaitMove = false;
+        volatile int moveTarget = 0;
+        int lastPolled = int.MinValue;
         int height = 0;
 
         protected override bool isMastMoving() {
+            if (mastMoving && noWaitMove) {
+                int measured = interrupted ? moveTarget : ReadMastHeight();
+                if (measured == moveTarget || measured == lastPolled)
+                    mastMoving = false;
+                lastPolled = measured;
+            }
             return mastMoving;
         }
 
@@ -206,6 +222,7 @@ namespace Daltalix.Hardware.Drivers.Mast.InncoMast
         }
 
         public override void Interrupt() {
+            interrupted = true;
             WriteSafe("ST");
             Console.WriteLine("RikenMast: Measurement Interrupted!");
         }
