@@ -407,19 +407,17 @@ namespace ESL_Receiver_Series
                         fr += step;
                     }
 
-                    while (fr <= fstop) 
+                    int pts = (int)((fstop - fstart) / step + 0.0000001) + 1;
+
+                    for (int k = (i > 0) ? 1 : 0; k < pts; k++) 
                     {
+                        fr = fstart + k * step;
                         double f_curr = fr;
                         double y_curr = Utility.RoundNicely(f[h]);
 
                         measurements.AddDataPoint(f_curr, y_curr);                        
 
                         h += 1;
-
-                        if (fr == fstop) 
-                            break;
-
-                        fr += step;
                     }
                 }
                 MeasurementDataSendAsync(new DriverEventArgs(measurements.WrappedElement));
