@@ -383,17 +383,17 @@ namespace Daltalix.Hardware.Drivers.Receiver.ESCI_EMI_Receiver_Series
 
                 for (int j = 0; j < start.Count; j++)
                 {
-                    double freqStart = start[j];
-                    double freqStop = stop[j];
-                    double freqStep = frequencyStep[j];
+                    decimal freqStart = (decimal)start[j];
+                    decimal freqStop = (decimal)stop[j];
+                    decimal freqStep = (decimal)frequencyStep[j];
 
-                    double freq = freqStart;
+                    decimal freq = freqStart;
 
                     if (j > 0) freq += freqStep;
 
                     while (freq <= freqStop)
                     {
-                        Double freqVal = freq;
+                        Double freqVal = (double)freq;
                         Double pointVal = Utility.RoundNicely(dataPoints[dataCnt]);
 
                         descWrapper.AddDataPoint(freqVal, pointVal);
