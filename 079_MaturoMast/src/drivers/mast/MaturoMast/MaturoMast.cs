@@ -147,7 +147,7 @@ namespace Daltalix.Hardware.Drivers.Mast.MaturoMast
             WriteSafe("LD " + upperHeight + " CM UL");
             WriteSafe("LD " + speed + " CM SP");
 
-            MoveMast(Convert.ToInt16(lowerHeight), false);
+            MoveMast(Convert.ToInt16(lowerHeight) + offset, false);
         } 
 
         protected override void StartMeasurement(DeviceDescriptionWrapper commands)
