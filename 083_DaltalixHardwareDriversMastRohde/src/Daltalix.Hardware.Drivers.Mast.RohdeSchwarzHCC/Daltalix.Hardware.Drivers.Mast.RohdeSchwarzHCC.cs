@@ -12,6 +12,8 @@ namespace Daltalix.Hardware.Drivers.Mast.RohdeSchwarzHCC
 
         private Int32 height;
         private Boolean mastMoving;
+        private Int32 mastTarget;
+        private Int32 lastPolled;
         private static List<String> speedTable;
 
         static RohdeSchwarzHCC()
@@ -190,6 +192,8 @@ namespace Daltalix.Hardware.Drivers.Mast.RohdeSchwarzHCC
             String HeightStr = Utility.DoubleToString((double)((float)targetHeight / 100));
 
             WriteSafe(@"POS:IMM "+ HeightStr + " M");
+            mastTarget = targetHeight;
+            lastPolled = Int32.MinValue;
             mastMoving = true;
 
             if (!nowaitforstop)
@@ -210,13 +214,21 @@ namespace Daltalix.Hardware.Drivers.Mast.RohdeSchwarzHCC
                     old = prev;
                     prev = measuredheight;
                 }while (measuredheight != targetHeight);
+                mastMoving = false;
             }
-
-            mastMoving = false;
         }
 
         protected override Boolean isMastMoving()
         {
+            if (mastMoving)
+            {
+                Int32 measured = ReadMastHeight();
+                if (measured == mastTarget || measured == lastPolled)
+                {
+                    mastMoving = false;
+                }
+                lastPolled = measured;
+            }
             return mastMoving;
         }
 
