@@ -148,7 +148,7 @@ namespace SingleInstance
                     {
                         message = ObjectSerialize(e);
                         handle = GCHandle.Alloc(message, GCHandleType.Pinned);
-                        data.DwData = 0;
+                        data.DwData = IntPtr.Zero;
                         data.CbData = message.Length;
                         data.LpData = handle.AddrOfPinnedObject();
                     }
@@ -291,7 +291,7 @@ namespace SingleInstance
             [StructLayout(LayoutKind.Sequential)]
             public struct CopyDataStruct
             {
-                public int DwData;
+                public IntPtr DwData;
                 public int CbData;
                 public IntPtr LpData;
             }
