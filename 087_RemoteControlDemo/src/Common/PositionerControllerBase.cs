@@ -14,7 +14,8 @@ namespace Daltalix.Hardware.Common
 			if (switchState != orientationSwitch)
 			{
 				orientationSwitch = switchState;
-				return 6 - lastPosition + 1;
+				lastPosition = 6 - lastPosition + 1;
+				return lastPosition;
 			}
 			return lastPosition;
 		}
