@@ -19,7 +19,7 @@ namespace Daltalix.Hardware.Common
 
         protected void WaitIfMastIsBusy(bool isMastBusy)
         {
-            while (isMastBusy) Thread.Sleep(1000);
+            while (this.isMastBusy) Thread.Sleep(1000);
         }
 
         public ICommunication getComm()
@@ -130,7 +130,7 @@ namespace Daltalix.Hardware.Common
         {
             if (isHighPrecisionMast())
             {
-                return ReadMastHeightPrecise();
+                return ReadMastHeightPreciseThreadSafe();
             }
             else
             {
