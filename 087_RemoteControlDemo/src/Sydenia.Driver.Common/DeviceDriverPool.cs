@@ -305,7 +305,8 @@ namespace Daltalix.Hardware.Common
 					{
 						sb.AppendFormat("{0}{1}", intf, ';');
 					}
-					sb.Remove(sb.Length - 1, 1);
+					if(sb.Length > 0)
+						sb.Remove(sb.Length - 1, 1);
 					return sb.ToString();
 				}
 				else
