@@ -187,7 +187,10 @@ namespace VisaInstrumentDriver
 			m_SRQError = null;
 
 			if (!(sender is NationalInstruments.VisaNS.GpibSession))
+			{
+				m_SRQ.Set();
 				return;
+			}
 
 			try
 			{
@@ -214,19 +217,20 @@ namespace VisaInstrumentDriver
 
         private string Write(string data, bool wait)
         {
+            bool waitForSrq;
             lock (this.m_synch)
             {
                 if (!deviceOpen)
                     return data;
+                waitForSrq = srqEnabled && wait;
+                if (waitForSrq)
+                    m_SRQ.Reset();
                 session.Write(data);
-                if (srqEnabled)
-                {
-                    m_SRQ = new System.Threading.AutoResetEvent(false);
-                    m_SRQ.WaitOne();
-                }
                 if (wait)
                     lastCommand = data;
             }
+            if (waitForSrq)
+                m_SRQ.WaitOne();
             return data;
 
         }
@@ -334,6 +338,7 @@ namespace VisaInstrumentDriver
 			m_synch = new object();
 			lastCommand = string.Empty;
 			srqTimeout = 10;
+			m_SRQ = new System.Threading.AutoResetEvent(false);
             SRQfilter = 0xBC;
 			terminationCharacter = 13;
 		}
