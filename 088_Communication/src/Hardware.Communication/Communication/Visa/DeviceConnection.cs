@@ -237,16 +237,22 @@ namespace Elvadex.Hardware.Visa
       {
          lock (_syncObject)
          {
-            ReleaseLocks();
-            IsConnected = false;
-            if (handle != 0)
+            try
             {
-               Visa32.ViNativeMethods.Close(handle);
-               if (_debug)
+               ReleaseLocks();
+            }
+            finally
+            {
+               IsConnected = false;
+               if (handle != 0)
                {
-                  Console.WriteLine("Connection " + handle + " closed");
+                  Visa32.ViNativeMethods.Close(handle);
+                  if (_debug)
+                  {
+                     Console.WriteLine("Connection " + handle + " closed");
+                  }
+                  handle = 0;
                }
-               handle = 0;
             }
          }
       }
@@ -346,7 +352,7 @@ namespace Elvadex.Hardware.Visa
          lock (_syncObject)
          {
             int state;
-            HandleStatus(Visa32.ViNativeMethods.GetAttribute(SessionHandle, 1073676673, out state));
+            HandleStatus(Visa32.ViNativeMethods.GetAttribute(handle, 1073676673, out state));
             return state;
          }
       }
@@ -563,7 +569,7 @@ namespace Elvadex.Hardware.Visa
                   while (count == size)
                   {
                      HandleStatus(Visa32.ViNativeMethods.Read(handle, buffer, size, out count));
-                     builder.Append(ToAsciiString(buffer));
+                     builder.Append(ToAsciiString(buffer.Take((int)count).ToArray()));
                   }
                   result = builder.ToString();
                }
@@ -595,7 +601,15 @@ namespace Elvadex.Hardware.Visa
             byte[] array = new byte[length];
             lock (_syncObject)
             {
-               Visa32.ViNativeMethods.Read(handle, array, (uint)length, out num);
+               int status = Visa32.ViNativeMethods.Read(handle, array, (uint)length, out num);
+               if (status < 0)
+               {
+                  HandleStatus(status);
+               }
+            }
+            if (num < (uint)length)
+            {
+               Array.Resize(ref array, (int)num);
             }
             return array;
          }
