@@ -59,7 +59,7 @@ namespace Daltalix.Hardware.Communication
 
             if (ctype.Equals(Comunication.Interfaces.Serial))
             {
-                _Device.OpenConnection(address,type);
+                return _Device.OpenConnection(address,type);
             }
             else
             {
