@@ -148,11 +148,11 @@ namespace Daltalix.Hardware.Communication
             msgSize = 1024;
             buf = new byte[msgSize];
             HandleStatus(Visa32.viRead(hVisa, buf, msgSize, out retCount));
-            data = new StringBuilder(VisaSession.ToAsciiString(buf));
+            data = new StringBuilder(Encoding.ASCII.GetString(buf, 0, (int)retCount));
             while (retCount == msgSize)
             {
                 HandleStatus(Visa32.viRead(hVisa, buf, msgSize, out retCount));
-                data.Append(VisaSession.ToAsciiString(buf));
+                data.Append(Encoding.ASCII.GetString(buf, 0, (int)retCount));
             }
             return data.ToString();
         }
@@ -162,7 +162,9 @@ namespace Daltalix.Hardware.Communication
             uint returnCount;
             CheckVisa();
             byte[] responseBytes = new byte[length];
-            Visa32.viRead(hVisa, responseBytes, (uint)length, out returnCount);
+            int status = Visa32.viRead(hVisa, responseBytes, (uint)length, out returnCount);
+            if (status < 0) HandleStatus(status);
+            if (returnCount < (uint)length) Array.Resize(ref responseBytes, (int)returnCount);
             return responseBytes;
         }
 
