@@ -77,7 +77,7 @@ namespace Daltalix.Hardware.Communication
                         {
                             System.Management.ManagementObject m3 = (System.Management.ManagementObject)m2.Current;
 
-                            string deviceManufacturer = (string)m3.GetPropertyValue("Manufacturer");
+                            string deviceManufacturer = (string)m3.GetPropertyValue("Manufacturer") ?? string.Empty;
                             deviceManufacturer = deviceManufacturer.Replace(" ", "");
 
                             string name = (string)m3.GetPropertyValue("Name");
