@@ -73,9 +73,12 @@ namespace Daltalix.Hardware.Communication
                     else
                     {
                         DeviceInfo currentDeviceInfo = ParseIDNString(idnResp);
-                        SetInterfaceAndAddress(currentDeviceInfo, instrString);
+                        if (currentDeviceInfo != null)
+                        {
+                            SetInterfaceAndAddress(currentDeviceInfo, instrString);
 
-                        resList.Add(currentDeviceInfo);
+                            resList.Add(currentDeviceInfo);
+                        }
                     }
                 }
 
