@@ -99,7 +99,7 @@ namespace Daltalix.Hardware.Communication
                 #region Constants
 
                 public const int VI_ATTR_TERMCHAR = 0x3FFF0018;
-                public const int VI_ATTR_TERMCHAR_EN = 0x0FFF0038;
+                public const int VI_ATTR_TERMCHAR_EN = 0x3FFF0038;
                 public const int VI_ATTR_TMO_VALUE = 0x3FFF001A;
 
                 public const int VI_EVENT_SERVICE_REQ = 0x3FFF200B;
@@ -169,7 +169,7 @@ namespace Daltalix.Hardware.Communication
                         if (statusCode != 0)
                         {
                                 string s = "UNKNOWM ERROR CODE " + statusCode;
-                                byte[] buffer = new byte[100];
+                                byte[] buffer = new byte[256];
                                 if (Visa32.Visa32Dll.viStatusDesc(SessionHandle, statusCode, buffer) == 0)
                                         s = ToAsciiString(buffer);
                                 throw new IOException("Operation finished with error " + statusCode + ": " + s);
