@@ -21,6 +21,9 @@ namespace Daltalix.Hardware.Communication
 
         private int srqTimeout = 10;
 
+        [ThreadStatic]
+        private static bool inSrqHandler;
+
         private int stbFilter = 188;
 
         public Boolean TerminationCharacterEnabled
@@ -200,6 +203,7 @@ namespace Daltalix.Hardware.Communication
         private void session_ServiceRequest(object sender, NationalInstruments.VisaNS.MessageBasedSessionEventArgs e)
         {
             threadEx = null;
+            inSrqHandler = true;
 
             if (sender is NationalInstruments.VisaNS.GpibSession)
             {
@@ -221,9 +225,10 @@ namespace Daltalix.Hardware.Communication
 			    {
 				    threadEx = ex;
 			    }
-
-			    ((System.Threading.EventWaitHandle)waitEvent).Set();
             }
+
+            inSrqHandler = false;
+            ((System.Threading.EventWaitHandle)waitEvent).Set();
         }
 
 
@@ -234,13 +239,27 @@ namespace Daltalix.Hardware.Communication
                 if (!termCharEnabled)
                     return message;
 
-                if (srqEnabled)
+                System.Threading.WaitHandle srqEvent = null;
+                if (srqEnabled && !inSrqHandler)
+                {
                     waitEvent = new System.Threading.AutoResetEvent(false);
+                    srqEvent = (System.Threading.WaitHandle)waitEvent;
+                }
 
                 ((NationalInstruments.VisaNS.MessageBasedSession)session).Write(message);
 
-                if (srqEnabled)
-                    ((System.Threading.WaitHandle)waitEvent).WaitOne();
+                if (srqEvent != null)
+                {
+                    System.Threading.Monitor.Exit(readMutex);
+                    try
+                    {
+                        srqEvent.WaitOne(TimeSpan.FromSeconds(srqTimeout));
+                    }
+                    finally
+                    {
+                        System.Threading.Monitor.Enter(readMutex);
+                    }
+                }
 
                 if (storeCommand)
                     deviceDescriptor = message;
