@@ -151,6 +151,10 @@ namespace Elvadex.Hardware.Visa
             {
                 intf = Interfaces.USB;
             }
+            else if (connectionString.StartsWith(Interfaces.ASRL.ToString()))
+            {
+                intf = Interfaces.ASRL;
+            }
             else
                 throw new ArgumentException("Unknown _interface " + connectionString);
 
