@@ -461,7 +461,7 @@ namespace FallbackDrivers
             ExecuteCommand("*ESR?", false);
             int reg = ReadInt();
 
-            if ((reg & 1) > 0) return; //All is ok
+            if ((reg & 1) > 0 && (reg & 60) == 0) return; //All is ok
 
             Log.Error("ReadEventStatus: " + reg);
 
