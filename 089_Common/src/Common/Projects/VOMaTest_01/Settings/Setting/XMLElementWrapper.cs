@@ -82,9 +82,9 @@ namespace Daltalix.Measurement.Settings
             try
             {
                 if ((name != null) && (xmlElement.HasChildNodes))
-                    foreach (XmlElement child in xmlElement.ChildNodes)
-                        if (child.LocalName.Equals(name))
-                            return child;
+                    foreach (XmlNode child in xmlElement.ChildNodes)
+                        if ((child is XmlElement) && child.LocalName.Equals(name))
+                            return (XmlElement)child;
             }
             catch (Exception e)
             {
