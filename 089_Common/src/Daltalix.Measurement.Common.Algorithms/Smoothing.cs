@@ -48,7 +48,7 @@ namespace Daltalix.Measurement.Common.Algorithms
                         double separation = data.XData[i] - data.XData[i - 1];
 
                         // Have we got a change in separation?
-                        if (separation == smoothingData.freqIncrement)
+                        if (Math.Abs(separation - smoothingData.freqIncrement) <= Math.Abs(data.XData[i]) * 1e-9)
                         {
                             smoothingData.stopFrequency = data.XData[i];
                             smoothingData.YData.Add(data.YData[i]);
