@@ -280,6 +280,7 @@ namespace Daltalix.Measurement.Settings
             {
                 param.RemoveFromParent();
                 WrappedParameters.Remove(name);
+                WrappedEditableParameters.Remove(param);
                 return true;
             }
             else
