@@ -48,6 +48,11 @@ namespace Daltalix.Measurement.Settings
 			temp_val = Math.Round(val, decimalPlaces);
 			val_string = temp_val.ToString(CultureInfo.InvariantCulture);
 			point_index = val_string.IndexOf('.');
+			if(point_index == -1 && decimalPlaces > 0 && !double.IsNaN(temp_val) && !double.IsInfinity(temp_val) && val_string.IndexOf('E') == -1)
+			{
+				val_string += ".";
+				point_index = val_string.IndexOf('.');
+			}
 			while((val_string.Length - point_index - 1) < decimalPlaces)
 			{
 				if(point_index == -1)
