@@ -69,9 +69,11 @@ namespace Daltalix.Measurement.Settings
             // Create the wrapped parameters
             if (xmlElement.HasChildNodes)
             {
-                foreach (XmlElement xmlParam in xmlElement.ChildNodes)
+                foreach (XmlNode childNode in xmlElement.ChildNodes)
                 {
-                    AddNewParameterToLists(xmlParam);
+                    XmlElement xmlParam = childNode as XmlElement;
+                    if (xmlParam != null)
+                        AddNewParameterToLists(xmlParam);
                 }
             }
         }
