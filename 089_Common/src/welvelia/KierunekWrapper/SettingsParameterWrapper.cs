@@ -62,6 +62,8 @@ namespace Daltalix.Measurement.Settings
 
                         unitAttr.Value = unit;
 
+                        this.unit = unit;
+
                         element.Attributes.Append(unitAttr);
 
                         removeSpaces = true;
@@ -389,7 +391,7 @@ namespace Daltalix.Measurement.Settings
 
             if (valuesElem != null)
             {
-                valueItem = value.ToString();
+                valueItem = Daltalix.Common.Utility.FixDecimalSeparatorInTheString(value.ToString());
 
                 foreach (XmlElement item in valuesElem.ChildNodes)
                 {
