@@ -171,7 +171,7 @@ namespace Daltalix.Measurement.MsmntLogic
                         {
                             foreach (DataRow row in heightScanTable.Rows)
                             {
-                                if (row[column] == column.DefaultValue)
+                                if (object.Equals(row[column], column.DefaultValue))
                                 {
                                     heightScanTable.Columns.Remove(column);
                                     //throw away the table if fewer than two data columns remain
