@@ -52,10 +52,14 @@ namespace Daltalix.Measurement.MsmntLogic {
 
                         string filter = "x = " + Daltalix.Common.Utility.DoubleToString(frequency);
                         DataRow[] rows = theo.Select(filter);
-                        if (rows.Length == 0)
-                            throw new Exception("Frequency not present in theoretical NSA table");
-
-                        rows[0][postype] = NSA;
+                        if (rows.Length == 0) {
+                            DataRow row = theo.NewRow();
+                            row["x"] = frequency;
+                            row[postype] = NSA;
+                            theo.Rows.Add(row);
+                        }
+                        else
+                            rows[0][postype] = NSA;
                     }
                 }
                 else {
