@@ -461,7 +461,7 @@ namespace Daltalix.Measurement.MsmntLogic {
 
             foreach (DataRow row in t.Rows) {
                 double x = (double)row["x"];
-                double y = (double)row[traceNumber];
+                double y = (double)row[traceNumber.ToString()];
                 copy.Add(x, y);
             }
             return copy;
