@@ -83,11 +83,6 @@ namespace Daltalix.Measurement.MsmntLogic
             if (e.Status == MeasurementStatus.Completed)
             {
                 ++positionsMeasured;
-
-                if (positionsMeasured == 6)
-                {
-                    this.msmntWorker.StartMeasurement("");
-                }
             }
 
             if (e.Status != MeasurementStatus.Completed || positionIDs.Count == 0)
