@@ -310,6 +310,10 @@ namespace Daltalix.Measurement.Plugins.CableLoss
                         range.X = range.X < upperValue ? upperValue : range.X;
                         range.Y = range.Y > lowerValue ? lowerValue : range.Y;
                         }
+                    else if (freq < freqStart)
+                        {
+                        continue;
+                        }
                     else
                         {
                         if (index > 0)
