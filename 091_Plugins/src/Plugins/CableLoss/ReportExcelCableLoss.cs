@@ -44,7 +44,7 @@ namespace Daltalix.Measurement.Plugins.CableLoss
             if (meassetts.ProtectiveAttenuator.getCustomName() != "None")
             {
                 WriteFactorDataInvariant(meassetts.ProtectiveAttenuator, protectiveattenuatorWorkSheet, typeof(ProtectiveAttenuatorWrapper));
-                editor.SetCellValue(workSheet, 1, 2, Daltalix.Common.Utility.LocalizeString("Value", resourceManager));
+                editor.SetCellValue(protectiveattenuatorWorkSheet, 1, 2, Daltalix.Common.Utility.LocalizeString("Value", resourceManager));
             }
             else
             {
