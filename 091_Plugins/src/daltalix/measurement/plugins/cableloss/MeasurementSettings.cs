@@ -144,7 +144,7 @@ namespace Daltalix.Measurement.Plugins.CableLoss
                 if (ProtectiveAttenuator == null)
                 {
                     Daltalix.Common.Messages.Error(rmLang.GetString("errPafNotSet"));
-                    return true;
+                    return false;
                 }
                 if (!sv.CheckMeasurementDataVsFR(ProtectiveAttenuator, FrequencyRange, "errPafNotSet", "errFRvsPaf"))
                 {
@@ -261,11 +261,11 @@ namespace Daltalix.Measurement.Plugins.CableLoss
         public void LockFields(bool value)
         {
             mLocked = value;
-            new SettingsGroupWrapper(mFrequencyRange).SetLockedAttribute(value);
-            mProtectiveAttenuator.Settings.Locked = value;
-            mFrequencyStep.Locked = value;
-            mTransmitter.Locked = value;
-            mReceiver.Locked = value;
+            new SettingsGroupWrapper(FrequencyRange).SetLockedAttribute(value);
+            ProtectiveAttenuator.Settings.Locked = value;
+            FrequencyStep.Locked = value;
+            Transmitter.Locked = value;
+            Receiver.Locked = value;
         }
     }
 }
