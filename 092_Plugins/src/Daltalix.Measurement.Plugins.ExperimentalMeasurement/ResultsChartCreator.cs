@@ -308,9 +308,9 @@ namespace Daltalix.Measurement.Plugins.ExperimentalMeasurement
                         limits.X = limits.X < ul ? ul : limits.X;
                         limits.Y = limits.Y > ll ? ll : limits.Y;
                     }
-                    else
+                    else if (freq > fst)
                     {
-                        if (num > 0)
+                        if (num > indx)
                         {
                             indx = num - 1;
                         }
