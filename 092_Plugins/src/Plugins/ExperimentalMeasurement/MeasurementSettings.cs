@@ -241,7 +241,7 @@ namespace Daltalix.Measurement.Plugins.ExperimentalMeasurement
                 if (this.ProtectiveAttenuator == null)
                 {
                     Messages.Error(resourceMgr.GetString("errPafNotSet"));
-                    return true;
+                    return false;
                 }
                 if (!settingsValidator.CheckMeasurementDataVsFR(this.ProtectiveAttenuator, this.FrequencyRange, "errPafNotSet", "errFRvsPaf"))
                 {
@@ -272,7 +272,7 @@ namespace Daltalix.Measurement.Plugins.ExperimentalMeasurement
                 pluginUI.ShowDialog();
                 if (pluginUI.Settings == null)
                     return false;
-                if ((slave != null) && slave(pluginUI.Settings))
+                if ((slave == null) || slave(pluginUI.Settings))
                 {
                     plugin.SetEqualTo(pluginUI.Settings);
                     if (UpdateUINotifier != null) this.UpdateUINotifier(this);
@@ -323,6 +323,7 @@ namespace Daltalix.Measurement.Plugins.ExperimentalMeasurement
             {
                 this.paSettings = source.paSettings;
                 this.frSettings = source.frSettings;
+                this.wfrefSettings = source.wfrefSettings;
                 this.paramFreqSettings = source.paramFreqSettings;
                 this.reafFactors = source.reafFactors;
                 this.cablelossFactors = source.cablelossFactors;
@@ -364,15 +365,15 @@ namespace Daltalix.Measurement.Plugins.ExperimentalMeasurement
         {
             this.mLocked = value;
 
-            new SettingsGroupWrapper(this.frSettings).SetLockedAttribute(value);
+            new SettingsGroupWrapper(this.FrequencyRange).SetLockedAttribute(value);
 
             new SettingsGroupWrapper(this.ReceiveAntenna).SetLockedAttribute(value);
 
-            this.paSettings.Settings.Locked = value;
-            this.paramFreqSettings.Locked = value;
-            this.txSettings.Locked = value;
-            this.rxSettings.Locked = value;
-            this.mastSettings.Locked = value;
+            this.ProtectiveAttenuator.Settings.Locked = value;
+            this.FrequencyStep.Locked = value;
+            this.Transmitter.Locked = value;
+            this.Receiver.Locked = value;
+            this.Mast.Locked = value;
         }
 
         #endregion Private Methods
