@@ -113,6 +113,7 @@ namespace Daltalix.Measurement.Plugins.ExperimentalMeasurement
             {
                 Messages.Error(e.Message);
                 Log.Error(e.StackTrace, e);
+                throw;
             }
         }
         public override void RemoveResultsData(string positionID, List<int> traceNumbers)
