@@ -63,7 +63,7 @@ namespace Daltalix.Measurement.Plugins.NSA_FAR
             SettingsGroupWrapper standardInfo = new SettingsGroupWrapper(measurementSettings.ScanNorm);
             measurementStandard = standardInfo.GetParameter("Standard").Value.ToString();
 
-            if (positionID == "dir")
+            if (positionID != "dir")
             {
                 InitAntennaFactors();
                 directMeasurementData = new MeasurementPositionWrapper("dir", data);
