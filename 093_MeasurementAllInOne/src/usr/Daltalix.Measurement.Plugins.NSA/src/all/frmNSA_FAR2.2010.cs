@@ -345,21 +345,26 @@ namespace Daltalix.Measurement.Plugins.NSA_FAR
             setRecentSaveFile(string.Empty);
 
             bool wasLocked = false;
-            if (Settings.MeasurementSettings.Locked)
+            try
             {
-                wasLocked = true;
-                Settings.MeasurementSettings.LockFields(false);
+                if (Settings.MeasurementSettings.Locked)
+                {
+                    wasLocked = true;
+                    Settings.MeasurementSettings.LockFields(false);
+                }
+
+                Daltalix.Plugins.Utils.SaveToXml(Paths.SESSION_DIR + getName() + ".tpl", Settings, typeof(PluginSettings));
             }
-
-            Daltalix.Plugins.Utils.SaveToXml(Paths.SESSION_DIR + getName() + ".tpl", Settings, typeof(PluginSettings));
-
-            if (wasLocked)
+            finally
             {
-                Settings.MeasurementSettings.LockFields(true);
-            }
+                if (wasLocked)
+                {
+                    Settings.MeasurementSettings.LockFields(true);
+                }
 
-            Settings.Data = data;
-            setRecentSaveFile(recentSaveFile);
+                Settings.Data = data;
+                setRecentSaveFile(recentSaveFile);
+            }
 
             if (!IsLicenceValid()) return 1;
 
