@@ -343,6 +343,7 @@ namespace Daltalix.Measurement.Plugins.NSA_SAC
                     {
                         Messages.Error(ex.Message);
                         Log.Error(ex.StackTrace, ex);
+                        OnMeasurementCompleted(new MeasurementCompletedEventArgs(currentPositionID, MeasurementStatus.Error, null));
                     }
                 }
                 else
