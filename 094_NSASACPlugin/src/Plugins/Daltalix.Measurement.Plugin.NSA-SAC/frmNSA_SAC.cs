@@ -517,21 +517,28 @@ namespace Daltalix.Measurement.Plugins.NSA_SAC
             StoreGUIPanelsPositions();
             XDataSet data = (XDataSet)Settings.Data;
             string recentSaveFile = getRecentSaveFile();
-            Settings.Data = (XDataSet)Settings.CreateDefaultDataSet();
-            setRecentSaveFile(String.Empty);
             locked = false;
-            if (Settings.MeasurementSettings.Locked)
+            try
             {
-                locked = true;
-                Settings.MeasurementSettings.LockFields(false);
+                Settings.Data = (XDataSet)Settings.CreateDefaultDataSet();
+                setRecentSaveFile(String.Empty);
+                locked = false;
+                if (Settings.MeasurementSettings.Locked)
+                {
+                    locked = true;
+                    Settings.MeasurementSettings.LockFields(false);
+                }
+                Utils.SaveToXml(Paths.SESSION_DIR + this.getName() + ".tpl", Settings, typeof(PluginSettings));
             }
-            Utils.SaveToXml(Paths.SESSION_DIR + this.getName() + ".tpl", Settings, typeof(PluginSettings));
-            if (locked)
+            finally
             {
-                Settings.MeasurementSettings.LockFields(true);
+                if (locked)
+                {
+                    Settings.MeasurementSettings.LockFields(true);
+                }
+                Settings.Data = data;
+                setRecentSaveFile(recentSaveFile);
             }
-            Settings.Data = data;
-            setRecentSaveFile(recentSaveFile);
             if (!IsLicenceValid())
                 return 1;
             Utils.SaveToXml(file, Settings, typeof(PluginSettings));
