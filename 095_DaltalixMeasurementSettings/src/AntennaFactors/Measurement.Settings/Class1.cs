@@ -204,7 +204,7 @@ namespace Daltalix.Measurement.Settings
                             double value2 = msmntData[i - 1];
                             if (dtaFrootOne < value1 && value1 <= dtaFrootTwo && dtaFrootOne <= value2 && value2 < dtaFrootTwo)
                             {
-                                if ((value1 - value2) == dtaStep)
+                                if (Math.Abs((value1 - value2) - dtaStep) <= Math.Abs(dtaStep) * 1e-9)
                                 {
                                     stepValidated = true;
                                 }
