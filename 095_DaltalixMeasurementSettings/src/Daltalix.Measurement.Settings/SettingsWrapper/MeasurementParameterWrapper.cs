@@ -33,7 +33,7 @@ namespace Daltalix.Measurement.Settings
                 }
                 catch (Exception err)
                 {
-                    Log.Error("dsadsad", err);
+                    Log.Error("Failed to read measurement parameter '" + valueElementName + "'", err);
                 }
             }
             else
