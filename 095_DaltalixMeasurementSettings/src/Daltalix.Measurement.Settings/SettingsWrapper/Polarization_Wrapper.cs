@@ -38,7 +38,12 @@ namespace Daltalix.Measurement.Settings
         public byte Value
         {
             get { return _value;}
-            set { _parameterValue.Value = value; }
+            set
+            {
+                _value = value;
+                _valueString = value == (byte)PolarizationUnit.Horizontal ? "Horizontal" : "Vertical";
+                _parameterValue.Value = _valueString;
+            }
         }
 
         public string ValueString
