@@ -36,6 +36,8 @@ namespace Daltalix.Measurement.Settings
                     {
                         _measpoints = ((System.Data.DataTable)dataset.Tables[posID]);
                         _defaulttraceno = PositionTraceWrapper.GetDefaultTraceNumber(posID, _defPosMetaData);
+                        if (traceNo == -1)
+                            _xvalindex = _defaulttraceno;
                     }
                 }
             }
