@@ -159,7 +159,7 @@ namespace Daltalix.Measurement.Settings
 						pos["position"] = textcolumns[i];
 					pos["finished"] = true;
 					positionstable.Rows.Add(pos);
-					CreateRowInTracesTable(traces, textcolumns[i], units[0], units[1]);
+					CreateRowInTracesTable(traces, textcolumns[i], units[0], units[i]);
 					dataset.Tables.Add(CreateMeasurementDataTable(textcolumns[i]));
 				}
 			}
@@ -217,7 +217,7 @@ namespace Daltalix.Measurement.Settings
 					{
 						pos["id"] = textcolumns[i];
 						pos["finished"] = true;
-						CreateRowInTracesTable(traces, textcolumns[i], units[0], units[1]);
+						CreateRowInTracesTable(traces, textcolumns[i], units[0], units[i]);
 						dataset.Tables.Add(CreateMeasurementDataTable(textcolumns[i]));
 					}
 				}
@@ -240,7 +240,7 @@ namespace Daltalix.Measurement.Settings
 						DataTable t = dataset.Tables[(string)row["id"]];
 						DataRow r = t.NewRow();
 						r["x"] = GetValue(columns[0]);
-						r["1"] = GetValue(columns[k++]);
+						r["1"] = GetValue(columns[Array.IndexOf(textcolumns, (string)row["id"])]);
 						t.Rows.Add(r);
 					}
 				}
@@ -307,7 +307,7 @@ namespace Daltalix.Measurement.Settings
 											vp.C = (double)diff;
 											vp.UnitC = unit;
 										}
-										else if (rowsdone == tab.Rows.Count)
+										if (rowsdone == tab.Rows.Count)
 										{
 											vp.B = actual;
 											vp.UnitB = unit;
