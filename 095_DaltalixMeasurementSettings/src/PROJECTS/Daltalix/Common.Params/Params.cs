@@ -391,9 +391,9 @@ namespace Daltalix.Measurement.Settings
             stop = con.ConvertToBasicUnit(pair.B, pair.UnitB);
             item = con.ConvertToBasicUnit(pair.C, pair.UnitC);
 
-            start_string = start.ToString(CultureInfo.CurrentCulture.NumberFormat);
-            stop_string = stop.ToString(CultureInfo.CurrentCulture.NumberFormat);
-            item_string = item.ToString(CultureInfo.CurrentCulture.NumberFormat);
+            start_string = start.ToString(CultureInfo.InvariantCulture.NumberFormat);
+            stop_string = stop.ToString(CultureInfo.InvariantCulture.NumberFormat);
+            item_string = item.ToString(CultureInfo.InvariantCulture.NumberFormat);
             string condition = FREQSTART_COL + " <= " + start_string + " AND " 
                 + FREQSTOP_COL + " >= " + stop_string + " AND " 
                 + col_name + " = " + item_string;
