@@ -32,7 +32,7 @@ namespace Daltalix.Measurement.Settings
 
         public bool CheckFrequencyRange(FrequencyRangeWrapper fr)
         {
-            SettingsParameterWrapper parameterRange = (SettingsParameterWrapper)descriptionWrapper.GetParameter("FrequencyRange");
+            SettingsParameterWrapper parameterRange = descriptionWrapper != null ? (SettingsParameterWrapper)descriptionWrapper.GetParameter("FrequencyRange") : null;
             Double rangeStart;
             Double rangeStop;
             if (parameterRange != null)
