@@ -427,17 +427,18 @@ namespace Daltalix.Measurement.Settings
         public void OnEditEnded(PositionCancelEventArgs e)
         {
             double set = double.NaN;
+            object value = null;
             try
             {
                 Position position = e.Position;
 
-                object value = e.Cell.GetValue(position);
+                value = e.Cell.GetValue(position);
                 set = unit.ConvertToBasicUnit(value, null);
             }
             catch (Exception ex)
             {
                 Daltalix.Common.Messages.Error(ex.Message);
-                e.Cell.StartEdit(e.Position, set.ToString());
+                e.Cell.StartEdit(e.Position, Convert.ToString(value));
             }
         }
 
