@@ -103,8 +103,19 @@ namespace Daltalix.Measurement.Specific.AntennaCalibration.antennas
 				
 				if (this.antennas[antennaType].Count > 0)
 				{
-					Antenna antenna = this.antennas[antennaType][0];
+					Antenna source = this.antennas[antennaType][0];
+					Antenna antenna = new Antenna();
+					antenna.AntennaType = source.AntennaType;
 					antenna.Model = antennaModel;
+					antenna.Sn = source.Sn;
+					antenna.Polarization = source.Polarization;
+					antenna.StartFrequency = source.StartFrequency;
+					antenna.StopFrequency = source.StopFrequency;
+					antenna.Impedance = source.Impedance;
+					antenna.UncertaintyAF = source.UncertaintyAF;
+					antenna.UncertaintyVSWR = source.UncertaintyVSWR;
+					antenna.UncertaintyBalun = source.UncertaintyBalun;
+					antenna.UncertaintyBundle.AddRange(source.UncertaintyBundle);
 					return antenna;
 				}
 			}
