@@ -195,6 +195,8 @@ namespace Daltalix.Measurement.Specific.AntennaCalibration.settingsclasses
 				this.parameters = source.parameters;
 				this.heightSettings = source.heightSettings;
 				this.frequencyRange = source.frequencyRange;
+				this.measurementDistance = source.measurementDistance;
+				this.auxiliaryAntennaSetup = source.auxiliaryAntennaSetup;
 			}
 		}
 
@@ -217,6 +219,9 @@ namespace Daltalix.Measurement.Specific.AntennaCalibration.settingsclasses
 			else
 				o.frequencyRange = null;
 
+			o.measurementDistance = this.measurementDistance != null ? (XmlElement)this.measurementDistance.Clone() : null;
+			o.auxiliaryAntennaSetup = this.auxiliaryAntennaSetup != null ? (XmlElement)this.auxiliaryAntennaSetup.Clone() : null;
+
 			return o;
 		}		
 
@@ -224,10 +229,10 @@ namespace Daltalix.Measurement.Specific.AntennaCalibration.settingsclasses
 		{
 			locked = value;
 
-			SettingsGroupWrapper sg = new SettingsGroupWrapper(frequencyRange);
+			SettingsGroupWrapper sg = new SettingsGroupWrapper(FrequencyRange);
 			sg.SetLockedAttribute(value);
 
-			parameters.Locked = value;
+			FrequencyStep.Locked = value;
 		}
 	}
 }
