@@ -110,6 +110,7 @@ namespace Daltalix.Measurement.Specific.AntennaCalibration.settingsclasses
 			{ 
                 afMeasurementSettings = value;
                 AfMeasurementSettings.FrequencyStep = FrequencyStep;
+                updateActiveMeasuremntType(activeMeasurementType);
 			}
 		}
 
@@ -127,6 +128,7 @@ namespace Daltalix.Measurement.Specific.AntennaCalibration.settingsclasses
 			{
                 vswrMeasurementSettings = value;
                 VswrMeasurementSettings.FrequencyStep = FrequencyStep;
+                updateActiveMeasuremntType(activeMeasurementType);
 			}
 		}
 		
@@ -375,6 +377,7 @@ namespace Daltalix.Measurement.Specific.AntennaCalibration.settingsclasses
 				if (ProtectiveAttenuator == null)
 				{
 					Daltalix.Common.Messages.Error(resourceManager.GetString("errPafNotSet"));
+					return false;
 				}
 				else if (!checker.CheckMeasurementDataVsFR(ProtectiveAttenuator, FrequencyRange, "errPafNotSet",
 				                                           "errFRvsPaf"))
@@ -579,9 +582,9 @@ namespace Daltalix.Measurement.Specific.AntennaCalibration.settingsclasses
             AntennasSettings.Locked = value;
             AfMeasurementSettings.Locked = value;
             VswrMeasurementSettings.Locked = value;
-            transmitter.Locked = value;
-            receiver.Locked = value;
-            mast.Locked = value;
+            Transmitter.Locked = value;
+            Receiver.Locked = value;
+            Mast.Locked = value;
             ProtectiveAttenuator.Settings.Locked = value;
         }
 
