@@ -93,8 +93,8 @@ namespace Daltalix.Measurement.Specific.AntennaCalibration.settingsclasses
         {
             bool locked = value;
             this.lockedSettings = locked;
-            new SettingsGroupWrapper(this.elementFrequencyRange).SetLockedAttribute(locked);
-            this.frequencyStep.Locked = locked;
+            new SettingsGroupWrapper(this.FrequencyRange).SetLockedAttribute(locked);
+            this.FrequencyStep.Locked = locked;
         }
 
         public BaseMeasurementSettings()
