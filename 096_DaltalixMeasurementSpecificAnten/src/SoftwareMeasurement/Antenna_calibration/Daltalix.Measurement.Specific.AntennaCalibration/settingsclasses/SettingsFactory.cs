@@ -145,17 +145,17 @@ namespace Daltalix.Measurement.Specific.AntennaCalibration.settingsclasses
 
         public XmlElement getA1Settings(AntcalDefinitionsWrapper antennas)
         {
-            return getAntennaSettings("A1");
+            return getAntennaSettings(antennas, "A1");
         }
 
         public XmlElement getA2Settings(AntcalDefinitionsWrapper antennas)
         {
-            return getAntennaSettings("A2");
+            return getAntennaSettings(antennas, "A2");
         }
 
         public XmlElement getA3Settings(AntcalDefinitionsWrapper antennas)
         {
-            return getAntennaSettings("A3");
+            return getAntennaSettings(antennas, "A3");
         }
 
         public XmlElement getAntennaSettings(AntcalDefinitionsWrapper antennas, string settingsName)
