@@ -83,12 +83,15 @@ namespace Daltalix.Measurement.Specific.AntennaCalibration
 
             ClearChart();
 
-            Chart.GraphPane.CurveList.Add(curve);
+            if (curve != null)
+                Chart.GraphPane.CurveList.Add(curve);
 
-            Utility.addAxixMargin(ref maxData, ref minData);
+            double max = maxData;
+            double min = minData;
+            Utility.addAxixMargin(ref max, ref min);
 
-            Chart.GraphPane.YAxis.Scale.Max = maxData;
-            Chart.GraphPane.YAxis.Scale.Min = minData;
+            Chart.GraphPane.YAxis.Scale.Max = max;
+            Chart.GraphPane.YAxis.Scale.Min = min;
 
             SetYAxisTitle(resourceManager.GetString("Uncertainty") + " [" + yAxisTitle + "]");
 
