@@ -111,6 +111,7 @@ namespace Daltalix.Measurement.Specific.AntennaCalibration.settingsclasses
                 afMeasurementSettings = source.afMeasurementSettings;
                 vswrMeasurementSettings = source.vswrMeasurementSettings;
                 balunMeasurementSettings = source.balunMeasurementSettings;
+                evalMeasurementSettings = source.evalMeasurementSettings;
                 updateActiveMeasuremntType(source.activeMeasurementType);
                 transmitter = source.transmitter;
                 receiver = source.receiver;
@@ -123,7 +124,10 @@ namespace Daltalix.Measurement.Specific.AntennaCalibration.settingsclasses
             MeasurementSettingsAVBE ms = new MeasurementSettingsAVBE();
             ms.afMeasurementSettings = (AFMeasurementSettings)afMeasurementSettings.Clone();
             ms.vswrMeasurementSettings = (VSWRMeasurementSettings)vswrMeasurementSettings.Clone();
-            ms.balunMeasurementSettings = (BalunMeasurementSettings)balunMeasurementSettings.Clone();
+            ms.balunMeasurementSettings = (BalunMeasurementSettings)BalunMeasurementSettings.Clone();
+            ms.EvalMeasurementSettings.SetEqualTo((AFMeasurementSettings)EvalMeasurementSettings.Clone());
+            foreach (string id in EvalMeasurementSettings.SettingsList.Keys)
+                ms.EvalMeasurementSettings.SettingsList.Add(id, (AFMeasurementSettings)EvalMeasurementSettings.SettingsList[id].Clone());
             ms.updateActiveMeasuremntType(activeMeasurementType);
 
             if (transmitter != null)
