@@ -159,8 +159,8 @@ namespace Daltalix.Measurement.Specific.AntennaCalibration.settingsclasses
         public void LockFields(bool value)
         {
             locked = value;
-            new SettingsGroupWrapper(frequency_range).SetLockedAttribute(value);
-            frequency_step.Locked = value;
+            new SettingsGroupWrapper(FrequencyRange).SetLockedAttribute(value);
+            FrequencyStep.Locked = value;
         }
 
         
