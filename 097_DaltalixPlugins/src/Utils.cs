@@ -66,6 +66,7 @@ namespace Daltalix.Plugins
                 }
             }
 
+            File.Delete(tmpSave);
             return result;
         }
 
