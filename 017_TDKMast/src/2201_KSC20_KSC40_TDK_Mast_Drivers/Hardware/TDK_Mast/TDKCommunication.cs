@@ -13,6 +13,7 @@ namespace Daltalix.Hardware.Drivers.Mast.TDK
         private Boolean mastMoving = false;
         private Int32 moveTarget = 0;
         private Int32 lastPolled = Int32.MinValue;
+        private volatile Boolean interrupted = false;
 
         public TDK()
         {
@@ -198,6 +199,7 @@ namespace Daltalix.Hardware.Drivers.Mast.TDK
 
         protected override void moveToHeight(Int32 targetHeight, Boolean nowaitforstop)
         {
+            interrupted = false;
             Write1("ATPS+"+targetHeight+".0");
             moveTarget = targetHeight;
             lastPolled = Int32.MinValue;
@@ -213,7 +215,7 @@ namespace Daltalix.Hardware.Drivers.Mast.TDK
                     System.Threading.Thread.Sleep(1500);
                     readHeight = this.ReadMastHeight();
                     
-                    if (lastReadHeight1 == lastReadHeight2 && lastReadHeight2 == readHeight)
+                    if (!interrupted && lastReadHeight1 == lastReadHeight2 && lastReadHeight2 == readHeight)
                     {
                         Write1("ATPS+" + targetHeight + ".0");
                         System.Threading.Thread.Sleep(1500);
@@ -224,7 +226,7 @@ namespace Daltalix.Hardware.Drivers.Mast.TDK
                         lastReadHeight2 = lastReadHeight1;
                         lastReadHeight1 = readHeight;
                     }
-                } while (readHeight != targetHeight);
+                } while (readHeight != targetHeight && !interrupted);
                 mastMoving = false;
             }
         }
@@ -256,6 +258,7 @@ namespace Daltalix.Hardware.Drivers.Mast.TDK
 
         override public void Interrupt()
         {
+            interrupted = true;
             Write1("SA");
         }
 
