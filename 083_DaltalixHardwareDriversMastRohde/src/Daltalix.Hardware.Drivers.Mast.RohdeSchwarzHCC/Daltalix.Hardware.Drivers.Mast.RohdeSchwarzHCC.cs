@@ -14,6 +14,7 @@ namespace Daltalix.Hardware.Drivers.Mast.RohdeSchwarzHCC
         private Boolean mastMoving;
         private Int32 mastTarget;
         private Int32 lastPolled;
+        private volatile Boolean interrupted;
         private static List<String> speedTable;
 
         static RohdeSchwarzHCC()
@@ -191,6 +192,7 @@ namespace Daltalix.Hardware.Drivers.Mast.RohdeSchwarzHCC
         {
             String HeightStr = Utility.DoubleToString((double)((float)targetHeight / 100));
 
+            interrupted = false;
             WriteSafe(@"POS:IMM "+ HeightStr + " M");
             mastTarget = targetHeight;
             lastPolled = Int32.MinValue;
@@ -205,7 +207,7 @@ namespace Daltalix.Hardware.Drivers.Mast.RohdeSchwarzHCC
                 {
                     Thread.Sleep(1500);
                     measuredheight = ReadMastHeight();
-                    if ((prev == old) && (old == measuredheight))
+                    if (!interrupted && (prev == old) && (old == measuredheight))
                     {
                         WriteSafe(@"POS:IMM " + HeightStr + " M");
                         Thread.Sleep(1500);
@@ -213,7 +215,7 @@ namespace Daltalix.Hardware.Drivers.Mast.RohdeSchwarzHCC
                     }
                     old = prev;
                     prev = measuredheight;
-                }while (measuredheight != targetHeight);
+                }while (measuredheight != targetHeight && !interrupted);
                 mastMoving = false;
             }
         }
@@ -240,6 +242,7 @@ namespace Daltalix.Hardware.Drivers.Mast.RohdeSchwarzHCC
 
         public override void Interrupt()
         {
+            interrupted = true;
             WriteSafe("ABOR");
             Console.WriteLine("R&S HCC: Measurement Interrupted!");
         }
