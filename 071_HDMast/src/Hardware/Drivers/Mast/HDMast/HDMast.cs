@@ -12,7 +12,9 @@ namespace Daltalix.Hardware.Drivers.Mast.HDMast
     public class HDMast : MastDriver
     {
         private int height;
-        private bool mastMoving;
+        private volatile bool mastMoving;
+        private volatile bool interrupted;
+        private int mastTarget, lastPolled;
 
         public HDMast()
         {
@@ -171,6 +173,9 @@ namespace Daltalix.Hardware.Drivers.Mast.HDMast
 
         protected override void moveToHeight(int targetHeight, bool nowaitforstop)
         {            
+            interrupted = false;
+            mastTarget = targetHeight;
+            lastPolled = int.MinValue;
             WriteSafe("LD " + targetHeight + " CM NP BU GO");
             mastMoving = true;
             if (!nowaitforstop)
@@ -181,6 +186,9 @@ namespace Daltalix.Hardware.Drivers.Mast.HDMast
                 do
                 {
                     System.Threading.Thread.Sleep(1500);
+
+                    if (interrupted)
+                        break;
 
                     currHeight = ReadMastHeight();
                     if (lastlastHeight == lastHeight && lastHeight == currHeight)
@@ -196,12 +204,18 @@ namespace Daltalix.Hardware.Drivers.Mast.HDMast
                     lastlastHeight = lastHeight;
                     lastHeight = currHeight;
                 } while (currHeight != targetHeight);
+                mastMoving = false;
             }
-            mastMoving = false;
         }
 
         protected override bool isMastMoving()
         {
+            if (mastMoving)
+            {
+                int current = ReadMastHeight();
+                mastMoving = current != mastTarget && current != lastPolled;
+                lastPolled = current;
+            }
             return mastMoving; 
         }
 
@@ -222,7 +236,9 @@ namespace Daltalix.Hardware.Drivers.Mast.HDMast
         /// </summary>
         public override void Interrupt()
         {
+            interrupted = true;
             WriteSafe("ST");            
+            mastMoving = false;
             System.Console.WriteLine("InncoMast: Measurement Interrupted!");
         }
     }
