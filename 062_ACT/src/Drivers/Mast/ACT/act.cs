@@ -158,6 +158,9 @@ namespace Daltalix.Hardware.Drivers.Mast.ACT {
         }
 
         protected override void moveToHeight(int targetHeight, bool nowaitforstop) {
+            interrupted = false;
+            mastTarget = targetHeight;
+            lastPolled = int.MinValue;
             WriteSafe("AMV," + targetHeight);
             mastMoving = true;
 
@@ -168,20 +171,25 @@ namespace Daltalix.Hardware.Drivers.Mast.ACT {
                 do {
                     Thread.Sleep(1500);
                     newHeight = ReadMastHeight();
-                    if (oldHeight1 == oldHeight2 && oldHeight2 == newHeight) {
+                    if (!interrupted && oldHeight1 == oldHeight2 && oldHeight2 == newHeight) {
                         WriteSafe("AMV," + targetHeight);
                         Thread.Sleep(1500);
                         break;
                     }
                     oldHeight2 = oldHeight1;
                     oldHeight1 = newHeight;
-                } while (newHeight != targetHeight);
+                } while (newHeight != targetHeight && !interrupted);
+                mastMoving = false;
             }
-
-            mastMoving = false;
         }
 
         protected override bool isMastMoving() {
+            if (mastMoving) {
+                int current = ReadMastHeight();
+                if (current == mastTarget || current == lastPolled)
+                    mastMoving = false;
+                lastPolled = current;
+            }
             return mastMoving;
         }
 
@@ -191,10 +199,13 @@ namespace Daltalix.Hardware.Drivers.Mast.ACT {
         }
 
         public override void Interrupt() {
+            interrupted = true;
             WriteSafe("AST");
         }
         
         private int height;
-        private bool mastMoving;
+        private volatile bool mastMoving;
+        private volatile bool interrupted;
+        private int mastTarget, lastPolled;
     }
 }
