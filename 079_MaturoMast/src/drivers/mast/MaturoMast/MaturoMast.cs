@@ -13,7 +13,9 @@ namespace Daltalix.Hardware.Drivers.Mast.MaturoMast
 
         private int offset;
 
-        private Boolean mastMoving;
+        private volatile Boolean mastMoving;
+        private volatile Boolean interrupted;
+        private int mastTarget, lastPolled;
 
         private const String CURRENT_HEIGHT_XML = "CurrentHeight";
 
@@ -185,6 +187,9 @@ namespace Daltalix.Hardware.Drivers.Mast.MaturoMast
         protected override void moveToHeight(int targetHeight, Boolean nowaitforstop)
         {
             targetHeight -= offset;
+            interrupted = false;
+            mastTarget = targetHeight;
+            lastPolled = int.MinValue;
             WriteSafe("LD " + targetHeight + " CM NP BU GO");
 
             mastMoving = true;
@@ -201,7 +206,7 @@ namespace Daltalix.Hardware.Drivers.Mast.MaturoMast
 
                     heightnow = ReadMastHeight0();
 
-                    if ((heightactual == heightbefore) && (heightbefore == heightnow))
+                    if (!interrupted && (heightactual == heightbefore) && (heightbefore == heightnow))
                     {
                         WriteSafe("LD " + targetHeight + " CM NP BU GO");
                         Thread.Sleep(1500);
@@ -213,14 +218,20 @@ namespace Daltalix.Hardware.Drivers.Mast.MaturoMast
                         heightbefore = heightnow;
                     }
 
-                } while (heightnow != targetHeight);
+                } while (heightnow != targetHeight && !interrupted);
+                mastMoving = false;
             }
-
-            mastMoving = false;
         }
 
         protected override bool isMastMoving()
         {
+            if (mastMoving)
+            {
+                int current = ReadMastHeight0();
+                if ((current == mastTarget) || (current == lastPolled))
+                    mastMoving = false;
+                lastPolled = current;
+            }
             return mastMoving;
         }
 
@@ -245,6 +256,7 @@ namespace Daltalix.Hardware.Drivers.Mast.MaturoMast
 
         public override void Interrupt()
         {
+            interrupted = true;
             WriteSafe("ST"); //stops mast
         }
 
