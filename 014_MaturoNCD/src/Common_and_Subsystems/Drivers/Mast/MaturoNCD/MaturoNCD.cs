@@ -11,7 +11,9 @@ namespace Daltalix.Hardware.Drivers.Mast.MaturoNCD
     {
         private int height;
         private int offset;
-        private bool mastMoving;
+        private volatile bool mastMoving;
+        private volatile bool interrupted;
+        private int mastTarget, lastPolled;
 
         private const string CURRENT_HEIGHT_XML = "CurrentHeight";
         private const string FCU_MAST_ID = "BAM4.5-P/999";
@@ -298,6 +300,9 @@ namespace Daltalix.Hardware.Drivers.Mast.MaturoNCD
         protected override void moveToHeight(int targetHeight, bool nowaitforstop)
         {
             targetHeight -= offset;
+            interrupted = false;
+            mastTarget = targetHeight;
+            lastPolled = int.MinValue;
             WriteSafe("LD " + targetHeight + " CM NP GO");
 
             System.Threading.Thread.Sleep(500);
@@ -312,7 +317,7 @@ namespace Daltalix.Hardware.Drivers.Mast.MaturoNCD
                 {
                     System.Threading.Thread.Sleep(1500);
                     newHeight = ReadMastHeight0();
-                    if ((currentHeight == previousHeight) &&
+                    if (!interrupted && (currentHeight == previousHeight) &&
                         (previousHeight == newHeight))
                     {
                         WriteSafe("LD " + targetHeight + " CM NP GO");
@@ -323,13 +328,20 @@ namespace Daltalix.Hardware.Drivers.Mast.MaturoNCD
                     previousHeight = currentHeight;
                     currentHeight = newHeight;
                 }
-                while (newHeight != targetHeight);
+                while (newHeight != targetHeight && !interrupted);
+                mastMoving = false;
             }
-            mastMoving = false;
         }
 
         protected override bool isMastMoving()
         {
+            if (mastMoving)
+            {
+                int current = ReadMastHeight0();
+                if ((current == mastTarget) || (current == lastPolled))
+                    mastMoving = false;
+                lastPolled = current;
+            }
             return mastMoving;
         }
 
@@ -349,6 +361,7 @@ namespace Daltalix.Hardware.Drivers.Mast.MaturoNCD
 
         public override void Interrupt()
         {
+            interrupted = true;
             WriteSafe("ST");
         }
      }
