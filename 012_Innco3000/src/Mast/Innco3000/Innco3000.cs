@@ -12,6 +12,7 @@ namespace Daltalix.Hardware.Drivers.Mast.Innco3000
 		private int height;
 		private bool mastMoving;
 		private volatile bool interrupted;
+		private int mastTarget, lastPolled;
 
 		private static readonly Dictionary<string,string> ERROR_CODES;
 		static Innco3000()
@@ -184,6 +185,8 @@ namespace Daltalix.Hardware.Drivers.Mast.Innco3000
 		{
 			string command = "LD " + targetHeight + " CM NP GO";
 			interrupted = false;
+			mastTarget = targetHeight;
+			lastPolled = Int32.MinValue;
 			QueryCommand( command ); // NP No Pulse, no trigger pulse
 
 			this.mastMoving = true;
@@ -203,13 +206,19 @@ namespace Daltalix.Hardware.Drivers.Mast.Innco3000
 					}
 					prev_prev = prev;
 					prev = cur;
-				} while (cur != targetHeight);
+				} while (cur != targetHeight && !interrupted);
+				this.mastMoving = false;
 			}
-			this.mastMoving = false;
 		}
 
 		protected override bool isMastMoving()
 		{
+			if (mastMoving) {
+				int cur = ReadMastHeight();
+				if (cur == mastTarget || cur == lastPolled)
+					mastMoving = false;
+				lastPolled = cur;
+			}
 			return mastMoving;
 		}
 
