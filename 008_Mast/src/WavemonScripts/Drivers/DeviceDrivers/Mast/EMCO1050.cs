@@ -193,13 +193,13 @@ namespace Daltalix.Hardware.Drivers.Mast.EMCO1050
             {
                 mastMovementStarted = true;
                 WriteSafe(command);
-                if (nowaitforstop == false)
+                ThreadStart stopAtTarget = () =>
                 {
                     bool movementlimit = false;
                     do
                     {
                         int height;
-                        height = ReadMastHeight();
+                        height = ReadMastHeightThreadSafe();
 
                         if (command == "UP")
                         {
@@ -226,8 +226,12 @@ namespace Daltalix.Hardware.Drivers.Mast.EMCO1050
                     do
                     {
                         Thread.Sleep(200); // wait for a while
-                    } while (isMastMoving());
-                }
+                    } while (isMastMovingThreadSafe());
+                };
+                if (nowaitforstop)
+                    new Thread(() => { try { stopAtTarget(); } catch (Exception e) { Console.WriteLine("EMCO1050: " + e.Message); } }) { IsBackground = true }.Start();
+                else
+                    stopAtTarget();
             }
 
         }
