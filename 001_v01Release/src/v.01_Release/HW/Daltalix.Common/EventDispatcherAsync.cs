@@ -27,7 +27,11 @@ namespace Daltalix.Common
 			{
 				if(eventsQueue.Count > 0)
 				{
-					EventArgs eventArgument = eventsQueue.Dequeue();
+					EventArgs eventArgument;
+					lock(parent)
+					{
+						eventArgument = eventsQueue.Dequeue();
+					}
 					//In order to dispatch the event in the SynchronisationContext
 					//in the main thread (GUI thread), the EventDispatcher have to be
 					//started in the main thread (GUI thread) and then the events should
