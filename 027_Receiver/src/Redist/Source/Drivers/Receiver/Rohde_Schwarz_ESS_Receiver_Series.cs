@@ -212,7 +212,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.ESI_EMI_Receiver_Series
                 case "ESVS10": Utils.SetFrequencyRange(descWrapper, "20MHz", "1GHz"); break;
                 case "ESVS30": Utils.SetFrequencyRange(descWrapper, "20MHz", "1GHz"); break;
                 case "ESS": Utils.SetFrequencyRange(descWrapper, "10kHz", "1GHz"); break;
-                case "ESPCS": Utils.SetFrequencyRange(descWrapper, "10Hz", "2.5GHz"); break;
+                case "ESPC": Utils.SetFrequencyRange(descWrapper, "10Hz", "2.5GHz"); break;
                 case "ESCS": Utils.SetFrequencyRange(descWrapper, "9kHz", "2.75GHz"); break;
                 default: break;
             }
