@@ -207,7 +207,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.ZVB_Series
 			string model = devIDNInfo.Model;
 			if (devIDNInfo.Model.Contains("-"))
 			{
-				model = devIDNInfo.Model.Substring(0, devIDNInfo.Model.IndexOf("-", 0, 8));
+				model = devIDNInfo.Model.Substring(0, devIDNInfo.Model.IndexOf("-", 0, Math.Min(8, devIDNInfo.Model.Length)));
 			}
 
 			switch (model)
