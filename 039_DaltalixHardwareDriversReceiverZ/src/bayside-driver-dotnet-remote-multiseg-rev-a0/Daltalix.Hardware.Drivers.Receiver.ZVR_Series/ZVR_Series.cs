@@ -356,7 +356,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.ZVR_Series
                     if (freq == stop)
                         break;
 
-                    freq += step;
+                    freq = (double)((decimal)freq + (decimal)step);
                 }
             }
 
