@@ -371,7 +371,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.FSH_Network_Analyzer
                         {
                             break;
                         }
-                        freqVal = freqVal + dStep;
+                        freqVal = (double)((decimal)freqVal + (decimal)dStep);
                     }
                 }
 
