@@ -219,7 +219,7 @@ namespace Daltalix.Measurement.Gui
             if (copyTracesMenuItem != null)
             {
                 copyTracesMenuItem.Enabled = false;
-                if ((!PluginRoot.MeasurementRunning)
+                if ((PluginRoot != null) && (!PluginRoot.MeasurementRunning)
                     && (Daltalix.Measurement.Settings.Data.GetTraceNumbersForPosition(data, current).Count > 0))
                 {
                     copyTracesMenuItem.Enabled = true;
@@ -228,7 +228,7 @@ namespace Daltalix.Measurement.Gui
             if (pasteTracesMenuItem != null)
             {
                 pasteTracesMenuItem.Enabled = false;
-                if (!PluginRoot.MeasurementRunning)
+                if ((PluginRoot != null) && (!PluginRoot.MeasurementRunning))
                 {
                     pasteTracesMenuItem.Enabled = PluginRoot.GetDataToCopy() != null;
                 }
