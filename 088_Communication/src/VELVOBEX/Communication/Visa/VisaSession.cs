@@ -8,6 +8,7 @@ namespace Elvadex.Hardware.Visa
     {
         private const int VI_ATTR_TMO_VALUE = 1073676314;
         private const int VI_SUCCESS_TERM_CHAR = 1073676293;
+        private const int VI_SUCCESS_MAX_CNT = 1073676294;
         private const int VI_SUCCESS_NESTED_SHARED = 1073676441;
         private const int VI_SUCCESS_NESTED_EXCLUSIVE = 1073676442;
         private const int VI_ERROR_RSRC_LOCKED = -1073807345;
@@ -61,7 +62,8 @@ namespace Elvadex.Hardware.Visa
             {
                 if (statusCode == VI_SUCCESS_NESTED_EXCLUSIVE ||
                     statusCode == VI_SUCCESS_NESTED_SHARED ||
-                    statusCode == VI_SUCCESS_TERM_CHAR)
+                    statusCode == VI_SUCCESS_TERM_CHAR ||
+                    statusCode == VI_SUCCESS_MAX_CNT)
                     return;
                 if (statusCode == VI_ERROR_RSRC_LOCKED)
                     throw new IOException("Resource: " + _connectionString + " is locked by another process.");
