@@ -69,7 +69,7 @@ namespace Elvadex.Hardware.Visa
                     throw new IOException("Resource: " + _connectionString + " is locked by another process.");
 
                 string statusString;
-                var description = new byte[100];
+                var description = new byte[256];
                 if (Visa32.ViNativeMethods.StatusDesc(this.SessionHandle, statusCode, description) == 0)
                     statusString = ToAsciiString(description);
                 else
@@ -199,7 +199,7 @@ namespace Elvadex.Hardware.Visa
             if (iface != Interfaces.ASRL && iface != Interfaces.USB)
                 connections = connections + "INSTR";
 
-            var buffer = new byte[100];
+            var buffer = new byte[256];
             uint fl;
             int count;
 
@@ -215,7 +215,7 @@ namespace Elvadex.Hardware.Visa
                     return found;
                 if (i + 1 != count)
                 {
-                    buffer = new byte[100];
+                    buffer = new byte[256];
                     HandleStatus(Visa32.ViNativeMethods.FindNext(fl, buffer));
                 }
             }
