@@ -14,7 +14,7 @@ namespace Daltalix.Hardware.Communication
 
             uint foundFindList;
             int retByKey;
-            byte[] instrDescription = new byte[100];
+            byte[] instrDescription = new byte[256];
             int retValue = visa32.viFindRsrc(SessionHandle, "GPIB?*", out foundFindList, out retByKey, instrDescription);
 
             //searching
@@ -48,7 +48,7 @@ namespace Daltalix.Hardware.Communication
             //found particular resource strings
             uint foundFindList;
             int retByKey;
-            byte[] instrDescription = new byte[100];
+            byte[] instrDescription = new byte[256];
             string cmdString = "*IDN?\n";
 
             int retValue = visa32.viFindRsrc(SessionHandle, searchPattern, out foundFindList, out retByKey, instrDescription);
@@ -179,9 +179,9 @@ namespace Daltalix.Hardware.Communication
         {
             short viInterfaceType;
             short viInterfaceBoardNumber;
-            byte[] viResourceClass = new byte[100];
-            byte[] viResourceName = new byte[100];
-            byte[] viAliasIfExists = new byte[100];
+            byte[] viResourceClass = new byte[256];
+            byte[] viResourceName = new byte[256];
+            byte[] viAliasIfExists = new byte[256];
 
             visa32.viParseRsrc(SessionHandle,
                 rscName,

@@ -216,7 +216,7 @@ namespace Daltalix.Hardware.Communication
                         string expr = iface + "?*";
                         if (iface == Comunication.Interfaces.GPIB)
                                 expr += "INSTR";
-                        byte[] desc = new byte[100];
+                        byte[] desc = new byte[256];
                         uint findList;
                         int retcnt;
 
