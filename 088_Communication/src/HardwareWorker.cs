@@ -114,7 +114,7 @@ namespace Daltalix.Hardware.Communication
 
                     if (DeviceID.Equals("PCI\\"))
                     {
-                        string deviceManufacturer = (string)obj.GetPropertyValue("Manufacturer");
+                        string deviceManufacturer = (string)obj.GetPropertyValue("Manufacturer") ?? string.Empty;
                         deviceManufacturer = deviceManufacturer.Replace(" ", "");
                         string name = (string)obj.GetPropertyValue("Name");
 
@@ -144,7 +144,7 @@ namespace Daltalix.Hardware.Communication
 
                     if (DeviceID.Equals("PCMCIA\\"))
                     {
-                        string deviceManufacturer = (string)obj.GetPropertyValue("Manufacturer");
+                        string deviceManufacturer = (string)obj.GetPropertyValue("Manufacturer") ?? string.Empty;
                         deviceManufacturer = deviceManufacturer.Replace(" ", "");
                         string name = (string)obj.GetPropertyValue("Name");
 
