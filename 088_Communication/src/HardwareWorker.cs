@@ -340,6 +340,8 @@ namespace Daltalix.Hardware.Communication
                     if (idnResponse != null && !idnResponse.TrimStart(null).ToUpper().StartsWith("ERROR"))
                     {
                         DeviceInfo dev = ParseIDNString(idnResponse);
+                        if (dev == null)
+                            continue;
                         dev.Slot = i.ToString();
                         dev.Interface = (string)interfaceType;
                         dev.Address = ((DeviceResource)instr).DeviceAddress;
