@@ -128,6 +128,8 @@ namespace Daltalix.Hardware.Communication
                         )
                     {
                         DeviceInfo currentDeviceInfo = ParseIDNString(cmdResponse);
+                        if (currentDeviceInfo == null)
+                            continue;
                         currentDeviceInfo.Slot = slot.ToString();
                         SetInterfaceAndAddress(currentDeviceInfo, comDevice);
                         resList.Add(currentDeviceInfo);
