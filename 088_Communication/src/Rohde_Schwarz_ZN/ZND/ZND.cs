@@ -336,7 +336,7 @@ namespace Daltalix.Hardware.Communication
 			WriteWorker("*ESR?", false);
 			s = ReadInt();
 
-			if ((s&1)>0)
+			if ((s&1)>0 && (s&60)==0)
 				return;
 
 			if ((s&4)>0)

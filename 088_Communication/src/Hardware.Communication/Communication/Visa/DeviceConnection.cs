@@ -783,7 +783,7 @@ namespace Elvadex.Hardware.Visa
       {
          Write("*ESR?", storeLastCommand: false);
          int o = ReadInt();
-         if ((o & 1) > 0)
+         if ((o & 1) > 0 && (o & 60) == 0)
          {
             return;
          }

@@ -276,7 +276,7 @@ namespace VisaInstrumentDriver
 			this.ReadString();
 			this.Write("*ESR?", false);
 			eventSTB = ReadInt();
-			if ((eventSTB & (1 << 0)) > 0)
+			if ((eventSTB & (1 << 0)) > 0 && (eventSTB & 60) == 0)
 				return;
 
 			if ((eventSTB & (1 << 2)) > 0)
