@@ -374,9 +374,9 @@ namespace Daltalix.Measurement.Settings
             if ((valueType != null) && (!valueType.Equals(typeof(bool).FullName)) && (!Utility.IsPredefinedXMLParameterValue(value.ToString())))
             {
                 val = ConvertToBasicUnit(value);
-                foreach (XmlElement ch in valuesNode.ChildNodes)
+                foreach (XmlNode ch in valuesNode.ChildNodes)
                 {
-                    if (Utility.IsPredefinedXMLParameterValue(ch.InnerText))
+                    if (!(ch is XmlElement) || Utility.IsPredefinedXMLParameterValue(ch.InnerText))
                     {
                         continue;
                     }
@@ -389,9 +389,9 @@ namespace Daltalix.Measurement.Settings
                 return false;
             }
 
-            foreach (XmlElement ch in valuesNode.ChildNodes)
+            foreach (XmlNode ch in valuesNode.ChildNodes)
             {
-                if (ch.InnerText.Equals(value))
+                if ((ch is XmlElement) && ch.InnerText.Equals(value))
                 {
                     return true;
                 }
