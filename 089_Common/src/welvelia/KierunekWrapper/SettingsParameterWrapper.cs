@@ -130,9 +130,10 @@ namespace Daltalix.Measurement.Settings
                     else
                         this.isCustomizable = false;
 
-                    foreach (XmlElement item in valuesElem.ChildNodes)
+                    foreach (XmlNode item in valuesElem.ChildNodes)
                     {
-                        valueList.Add(item.InnerText);
+                        if (item is XmlElement)
+                            valueList.Add(item.InnerText);
                     }
                 }
             }
@@ -393,9 +394,9 @@ namespace Daltalix.Measurement.Settings
             {
                 valueItem = Daltalix.Common.Utility.FixDecimalSeparatorInTheString(value.ToString());
 
-                foreach (XmlElement item in valuesElem.ChildNodes)
+                foreach (XmlNode item in valuesElem.ChildNodes)
                 {
-                    if (item.InnerText == valueItem)
+                    if ((item is XmlElement) && item.InnerText == valueItem)
                     {
                         valuesElem.RemoveChild(item);
                         valueList.Remove(valueItem);
