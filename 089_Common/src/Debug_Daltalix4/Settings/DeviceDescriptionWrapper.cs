@@ -59,9 +59,10 @@ namespace Daltalix.Measurement.Settings
             WrappedDataPoints = new List<SettingsParameterWrapper>();
             if (deviceDescription.HasChildNodes)
             {
-                foreach(XmlElement item in deviceDescription.ChildNodes)
+                foreach(XmlNode item in deviceDescription.ChildNodes)
                 {
-                    AddParamGroup(item);
+                    if (item is XmlElement)
+                        AddParamGroup((XmlElement)item);
                 }
             }
         }
