@@ -100,7 +100,7 @@ namespace Daltalix.Measurement.Gui
                         // Don't send "ForceInit".
                         if (elem.Name == "Parameters")
                         {
-                            foreach (XmlElement par in elem.ChildNodes)
+                            foreach (XmlNode par in elem.ChildNodes)
                             {
                                 if (par.Name == "ForceInit") { elem.RemoveChild(par); }
                             }
