@@ -97,6 +97,7 @@ namespace Daltalix.Measurement.Plugins.CableLoss
             {
                 Messages.Error(ex.Message);
                 Log.Error(ex.StackTrace, ex);
+                throw;
             }
         }
 
