@@ -146,6 +146,7 @@ namespace Daltalix.Measurement.Plugins.NSA_FAR
             {
                 Messages.Error(e.Message);
                 Log.Error(e.StackTrace, e);
+                OnMeasurementCompleted(new MeasurementCompletedEventArgs(currentPositionID, MeasurementStatus.Failed, null));
             }
         }
 
