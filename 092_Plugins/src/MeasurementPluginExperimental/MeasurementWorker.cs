@@ -125,6 +125,7 @@ namespace Daltalix.Measurement.Plugins.ExperimentalMeasurement
             {
                 Messages.Error(exc.Message);
                 Log.Error(exc.StackTrace, exc);
+                throw;
             }
         }
 
