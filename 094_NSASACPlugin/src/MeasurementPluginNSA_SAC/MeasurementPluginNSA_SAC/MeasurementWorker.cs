@@ -58,7 +58,7 @@ namespace Daltalix.Measurement.Plugins.NSA_SAC
             settingsGroup = new SettingsGroupWrapper((XmlElement)this.measurementSettings.ScanNorm);
             this.measurementStandard = ((SettingsParameterWrapper)settingsGroup.GetParameter("Standard")).Value.ToString();
 
-            if (positionID == "dir")
+            if (positionID != "dir")
             {
                 this.CreateFactors();
                 this.directMeasurementData = new MeasurementPositionWrapper("dir", this.data);
