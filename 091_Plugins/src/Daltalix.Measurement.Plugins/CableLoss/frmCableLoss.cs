@@ -422,16 +422,21 @@ namespace Daltalix.Measurement.Plugins.CableLoss
                 Settings.MeasurementSettings.LockFields(false);
             }
 
-            Daltalix.Plugins.Utils.SaveToXml(Paths.SESSION_DIR + getName() + ".tpl", Settings, typeof(PluginSettings));
-
-            if (isDone)
+            try
             {
-                Settings.MeasurementSettings.LockFields(true);
+                Daltalix.Plugins.Utils.SaveToXml(Paths.SESSION_DIR + getName() + ".tpl", Settings, typeof(PluginSettings));
             }
+            finally
+            {
+                if (isDone)
+                {
+                    Settings.MeasurementSettings.LockFields(true);
+                }
 
-            Settings.Data = tmpData;
-            setRecentSaveFile(name);
-            Settings.MeasurementGridStatus = status;
+                Settings.Data = tmpData;
+                setRecentSaveFile(name);
+                Settings.MeasurementGridStatus = status;
+            }
 
             if (!IsLicenceValid())
             {
