@@ -509,16 +509,22 @@ namespace Daltalix.Measurement.Plugins.NSA_SAC
                 wasLocked = true;
                 Settings.MeasurementSettings.LockFields(false);
             }
-            Daltalix.Plugins.Utils.SaveToXml(Daltalix.Common.Paths.SESSION_DIR +
-                        this.getName() + ".tpl",
-                            this.Settings,
-                            typeof(PluginSettings));
-            if (wasLocked)
+            try
             {
-                Settings.MeasurementSettings.LockFields(true);
+                Daltalix.Plugins.Utils.SaveToXml(Daltalix.Common.Paths.SESSION_DIR +
+                            this.getName() + ".tpl",
+                                this.Settings,
+                                typeof(PluginSettings));
             }
-            Settings.Data = tempDataSet;
-            setRecentSaveFile(currentOpenedFile);
+            finally
+            {
+                if (wasLocked)
+                {
+                    Settings.MeasurementSettings.LockFields(true);
+                }
+                Settings.Data = tempDataSet;
+                setRecentSaveFile(currentOpenedFile);
+            }
 
             if (!IsLicenceValid())
             {
