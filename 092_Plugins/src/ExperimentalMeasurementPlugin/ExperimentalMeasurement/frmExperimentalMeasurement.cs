@@ -523,14 +523,19 @@ namespace Daltalix.Measurement.Plugins.ExperimentalMeasurement
                 Settings.MeasurementSettings.LockFields(false);
             }
 
-            Daltalix.Plugins.Utils.SaveToXml(Paths.SESSION_DIR + getName() + ".tpl", Settings, typeof(PluginSettings));
+            try
+            {
+                Daltalix.Plugins.Utils.SaveToXml(Paths.SESSION_DIR + getName() + ".tpl", Settings, typeof(PluginSettings));
+            }
+            finally
+            {
+                if (locked)
+                    Settings.MeasurementSettings.LockFields(true);
 
-            if (locked)
-                Settings.MeasurementSettings.LockFields(true);
-
-            Settings.Data = oldData;
-            setRecentSaveFile(recentSaveFile);
-            Settings.MeasurementGridStatus = gridStatus;
+                Settings.Data = oldData;
+                setRecentSaveFile(recentSaveFile);
+                Settings.MeasurementGridStatus = gridStatus;
+            }
 
             if (!IsLicenceValid())
                 return 1;
