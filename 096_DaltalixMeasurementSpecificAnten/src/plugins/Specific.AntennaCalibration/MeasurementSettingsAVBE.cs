@@ -42,6 +42,7 @@ namespace Daltalix.Measurement.Specific.AntennaCalibration.settingsclasses
             { 
                 balunMeasurementSettings = value;
                 BalunMeasurementSettings.FrequencyStep = FrequencyStep;
+                updateActiveMeasuremntType(activeMeasurementType);
             }
         }
 
@@ -57,6 +58,7 @@ namespace Daltalix.Measurement.Specific.AntennaCalibration.settingsclasses
             {
                 evalMeasurementSettings = value;
                 EvalMeasurementSettings.FrequencyStep = FrequencyStep;
+                updateActiveMeasuremntType(activeMeasurementType);
             }
         }
 
