@@ -25,6 +25,7 @@ namespace Daltalix.Measurement.Base
                 if (ProtectiveAttenuator == null) 
                 {
                     Messages.Error(resourceManager.GetString("errPafNotSet"));
+                    return false;
                 }
                 else
                 {// check PAF vs FR
