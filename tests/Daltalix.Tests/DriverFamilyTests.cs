@@ -100,6 +100,19 @@ namespace Daltalix.Tests
             request.AddParameter("HeightScan", -1, typeof(double), "cm");
             Assert.Equal("250", driver.request(request).GetParameter("HeightScan").Value.ToString());
             Assert.Equal("250", Query("GPIB0::7::INSTR", "1ACP?"));
+
+            // sent off without waiting (the continuous height scan), a mast is moving until it stands, here short
+            // of its target
+            Instruments("[GPIB0::5::INSTR]", "CP = 100", "CP? = 100");
+            driver = Open("RPC-150H RIKEN Mast", "Mast", "GPIB", "5");
+            command = Description(driver);
+            command.GetParameter("LowerHeight").Value = "100";
+            command.GetParameter("HeightScan").Value = "200";
+            command.AddParameter("NoWait", bool.TrueString);
+            Run(driver, command, stop: false);
+            request = new DeviceDescriptionWrapper();
+            request.AddParameter("Moving", false);
+            Assert.Equal(new[] { "True", "False" }, new[] { 1, 2 }.Select(poll => driver.request(request).GetParameter("Moving").Value.ToString()));
         }
 
         [Fact]
