@@ -43,6 +43,12 @@ namespace Daltalix.Tests
 
             Assert.Equal(new[] { "30 20.5", "40 21.5", "50 22.5", "60 23.5" }, Run(driver, command));
             Assert.Equal("0.12MHz", Query("GPIB0::19::INSTR", "SENSE:SCAN2:BAND:RES?"));
+
+            // a step that is no binary fraction (0.1 MHz) gives every point of the range, up to its stop
+            command = ListFrequency(driver, "1", "1.3", "0.1", "Rbw", "0.12", "SweepTime", "0.001");
+            Assert.Equal(new[] { "1 20.5", "1.1 21.5", "1.2 22.5", "1.3 23.5" }, Run(driver, command));
+            command = ListFrequency(driver, "30", "50", "7", "Rbw", "0.12", "SweepTime", "0.001");
+            Assert.Equal(new[] { "30 20.5", "37 21.5", "44 22.5" }, Run(driver, command));
         }
 
         [Fact]
