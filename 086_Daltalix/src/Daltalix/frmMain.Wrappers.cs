@@ -15,7 +15,7 @@ using Messages = Daltalix.Common.Messages;
 namespace Daltalix
 {
     // The helper layer the other pieces of frmMain call: each wrapper maps onto the existing member it is named for
-    // (the surviving half of this layer is in frmMain.3.cs).
+    // (the surviving half of this layer is in frmMain.MenuUpdates.cs).
     public partial class frmMain : Form, IBaseApplication, ISingleInstanceEnforcer
     {
         // the Print item of an older menu; this menu has none, and LoadApplication hides it
