@@ -378,7 +378,7 @@ namespace Daltalix.Measurement.Settings
                 {
                     DataTable table = data.Tables[tableName];
 
-                    // Issue-48 Correction of wrong Defaulttrace value
+                    // Correction of wrong Defaulttrace value
                     bool deletedTraceIsDefault = false;
 
                     string filter;
@@ -392,7 +392,7 @@ namespace Daltalix.Measurement.Settings
                         if (rows.Length > 0)
                         {
                             DataRow row = rows[0];
-                            // Issue-48 Correction of wrong Defaulttrace value
+                            // Correction of wrong Defaulttrace value
                             deletedTraceIsDefault |= (bool)row[RESULTS_TABLE_DEFAULT_COLUMN];
 
                             table.Rows.Remove(row);
@@ -409,7 +409,7 @@ namespace Daltalix.Measurement.Settings
                         {
                             row[RESULTS_TABLE_NUMBER_COLUMN] = traceNumber++;
                         }
-                        // Issue-48
+                        // Correction of wrong Defaulttrace value
                         if (deletedTraceIsDefault)
                         {
                             DataRow row = rows[rows.Length - 1];
