@@ -132,6 +132,10 @@ namespace Daltalix.Tests
             Antenna d1 = definitions.GetAntenna("Dipole", "D-1"), d2 = definitions.GetAntenna("Dipole", "D-2");
             Assert.Equal(new object[] { "17", "Linear", 100.0, 400.0, "-" }, new object[] { d1.Sn, d1.Polarization, d1.StartFrequency, d1.StopFrequency, d1.Impedance });
             Assert.Equal(new object[] { "18", 100.0, "50 Ohm" }, new object[] { d2.Sn, d2.StartFrequency, d2.Impedance });
+            // a model typed in that the spreadsheet lacks gets the first antenna's data under its own name; the listed models stay
+            Antenna typed = definitions.GetAntenna("Dipole", "D-9");
+            Assert.Equal(new object[] { "D-9", "17", 400.0 }, new object[] { typed.Model, typed.Sn, typed.StopFrequency });
+            Assert.Equal(new[] { "D-1", "D-2" }, definitions.AntennaModels("Dipole"));
             // the uncertainty is a step function of the listed frequencies, undefined outside them
             Assert.Equal(new object[] { 0.8, 0.8, 0.6, 0.7, double.NaN }, new object[] { d1.UncertaintyAF.GetUncertaintyValue(100),
                 d1.UncertaintyAF.GetUncertaintyValue(150), d1.UncertaintyAF.GetUncertaintyValue(200), d1.UncertaintyAF.GetUncertaintyValue(400),
@@ -161,6 +165,8 @@ namespace Daltalix.Tests
             Assert.Equal(new object[] { "GROUNDPLANE VERTICAL", 1.12 }, new object[] { u.Name, u.GetUncertaintyValue(500) });
             Assert.Equal("Pol: Vertical Dist: 1000 - 1000cm Height: 100 - 400cm Proc: APC_Groundplane", u.GetParametersString());
             Assert.Null(lp.getUncertainty(100, 400, 500, "Vertical", "APC_Groundplane"));
+            // a model typed in gets the listed antenna's uncertainty bundle and leaves that antenna its name
+            Assert.Equal(new object[] { 6, "LP-1" }, new object[] { apc.GetAntenna("Log-Periodic", "LP-9").UncertaintyBundle.Count, lp.Model });
         }
 
         [Fact]
@@ -233,6 +239,9 @@ namespace Daltalix.Tests
             // the balun is measured up to 300 MHz only
             Assert.Equal(new[] { 1000.0, 300.0 }, new[] { new FrequencyRangeWrapper(read.AfMeasurementSettings.FrequencyRange).Stop,
                 new FrequencyRangeWrapper(read.BalunMeasurementSettings.FrequencyRange).Stop });
+            // a clone keeps the evaluation settings of each position
+            MeasurementSettingsAVBE clone = (MeasurementSettingsAVBE)settings.Clone();
+            Assert.Equal(300.0, new MeasurementDistanceWrapper(clone.EvalMeasurementSettings.SettingsList["MeasurementEval1"].MeasurementDistance).Distance);
         }
 
         private class Calibration : AntcalPluginGUI

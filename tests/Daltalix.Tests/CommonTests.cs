@@ -3,6 +3,8 @@ using System.Globalization;
 using System.Threading;
 using System.Xml;
 using Daltalix.Common;
+using Daltalix.Measurement.Common;
+using Daltalix.Measurement.Common.Algorithms;
 using Daltalix.Measurement.Settings;
 using Xunit;
 
@@ -64,6 +66,16 @@ namespace Daltalix.Tests
             Assert.Equal(30.0, start.ConvertedValue, 9);
             Assert.Single(read.DataPoints);
             Assert.Equal(-12.5, read.DataPoints[0].Y, 9);
+        }
+
+        [Fact]
+        public void SmoothingAveragesTheNeighboursOfATraceOfEvenSteps()
+        {
+            // a 30 .. 31 MHz trace in 0.1 MHz steps (not all bit-equal) is smoothed as one span: 50 % averages 5 points
+            TraceCopyObject trace = new TraceCopyObject();
+            for (int i = 0; i <= 10; i++)
+                trace.Add(30 + i * 0.1, i == 5 ? 1.0 : 0.0);
+            Assert.Equal(0.2, Smoothing.compute(trace, 50).YData[5], 9);
         }
     }
 }
