@@ -285,39 +285,47 @@ namespace Daltalix.Tests
         [Fact]
         public void AutomatedRunMeasuresThePositionsOneAfterTheOther()
         {
-            Worker worker = NewWorker();
-            SingleFrequency(worker);
-            worker.Data.Tables["Positions"].Rows.Add("P2", "Position 2", false);
-            AutomatedMeasurementPerformer performer = new AutomatedMeasurementPerformer(worker);
-            List<string> started = new List<string>();
-            List<MeasurementCompletedEventArgs> completed = new List<MeasurementCompletedEventArgs>();
-            performer.MeasurementStarted += (s, e) => started.Add(e.PositionID);
-            performer.MeasurementCompleted += (s, e) => completed.Add(e);
-            SynchronizationContext previous = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-            try
+            // two positions given in reverse order; and seven, where no second measurement is started after the sixth
+            foreach (int count in new[] { 2, 7 })
             {
-                TestSupport.Answering(DialogResult.OK, () =>
+                Worker worker = NewWorker();
+                SingleFrequency(worker);
+                string[] positions = Enumerable.Range(1, count).Select(p => "P" + p).ToArray();
+                foreach (string position in positions.Skip(1))
+                    worker.Data.Tables["Positions"].Rows.Add(position, "Position " + position.Substring(1), false);
+                AutomatedMeasurementPerformer performer = new AutomatedMeasurementPerformer(worker);
+                List<string> started = new List<string>(), boxes = null;
+                List<MeasurementCompletedEventArgs> completed = new List<MeasurementCompletedEventArgs>();
+                performer.MeasurementStarted += (s, e) => started.Add(e.PositionID);
+                performer.MeasurementCompleted += (s, e) => completed.Add(e);
+                SynchronizationContext previous = SynchronizationContext.Current;
+                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+                try
                 {
-                    performer.StartMeasurement(new System.Collections.ArrayList { "P2", "P1" });
-                    DateTime end = DateTime.Now.AddSeconds(60);
-                    while (completed.Count == 0 && DateTime.Now < end)
+                    boxes = TestSupport.Answering(DialogResult.OK, () =>
                     {
-                        Application.DoEvents();
-                        Thread.Sleep(5);
-                    }
-                });
-            }
-            finally
-            {
-                SynchronizationContext.SetSynchronizationContext(previous);
-            }
+                        performer.StartMeasurement(new System.Collections.ArrayList(Enumerable.Reverse(positions).ToArray()));
+                        DateTime end = DateTime.Now.AddSeconds(60);
+                        while (completed.Count == 0 && DateTime.Now < end)
+                        {
+                            Application.DoEvents();
+                            Thread.Sleep(5);
+                        }
+                    });
+                }
+                finally
+                {
+                    SynchronizationContext.SetSynchronizationContext(previous);
+                }
 
-            Assert.Equal(new[] { "P1", "P2" }, started);
-            Assert.Equal("P2", Assert.Single(completed).PositionID);
-            Assert.False(worker.ShowCommentInputDialog);
-            foreach (string position in started)
-                Assert.Equal(new double[] { 30, 31, 32 }, Column(worker.Data.Tables[position], "x"));
+                Assert.Equal(positions, started);
+                // the Demo receiver's values were asked once for each position
+                Assert.Equal(positions.Select(p => "Position " + p.Substring(1)), boxes);
+                Assert.Equal(positions.Last(), Assert.Single(completed).PositionID);
+                Assert.False(worker.ShowCommentInputDialog);
+                foreach (string position in started)
+                    Assert.Equal(new double[] { 30, 31, 32 }, Column(worker.Data.Tables[position], "x"));
+            }
         }
 
         [Fact]
@@ -380,6 +388,10 @@ namespace Daltalix.Tests
             DataRow row = data.Tables["Theoretical"].Rows.Cast<DataRow>().Single();
             Assert.Equal(100.0, row["x"]);
             Assert.Equal(-0.6950, (double)row["Vl"], 4);
+            // a new position type at a frequency not yet in the table gets a row of its own
+            double hh = NSAComputationsSAC.ComputeNSATheo(data, "Hh", 200, 3, 1, 1, 4, 2, 1);
+            Assert.Equal(NSAComputationsSAC.ComputeNSATheo(null, "Hh", 200, 3, 1, 1, 4, 2, 1), hh);
+            Assert.Equal(hh, (double)data.Tables["Theoretical"].Select("x = 200").Single()["Hh"]);
 
             // FAR: no ground plane, free space: 32 − 20·lg(100/3) = 32 − 30.4576 = 1.5424 dB
             DataSet far = new DataSet();
