@@ -145,6 +145,9 @@ namespace Daltalix.Tests
             Assert.Equal(new[] { "dir", "Measurement" },
                 plugin.getData().Tables["Positions"].Rows.Cast<DataRow>().Select(r => (string)r["id"]));
             Assert.Equal(Actions.SupportedResponse().OuterXml, plugin.requestAction(Actions.Report(), true).OuterXml);
+            // the main window can lock a new measurement's settings before any panel or run touched them all
+            ((PluginBase)plugin).GetGenericSettings().SetSettingsLock(true);
+            Assert.True((bool)Get(MeasurementSettings((PluginBase)plugin), "Locked"));
         }
 
         [Fact]
@@ -175,6 +178,11 @@ namespace Daltalix.Tests
             Assert.Equal("Measurement_r", result["id"]);
             Assert.Equal(1, result["reference"]);
             Assert.True((bool)Get(MeasurementSettings(plugin), "Locked"));
+            // the traces list's title row is no trace: Set as active there leaves each measured trace the active one
+            pTracesView traces = plugin.Controls.Find("pTracesView", true).OfType<pTracesView>().Single();
+            ((SourceGrid2.GridVirtual)traces.Controls.Find("gridTraces", true).Single()).SetFocusCell(new SourceGrid2.Position(0, 0));
+            ((MenuItem)Field(traces, typeof(pTracesView), "ActivateMenuItem")).PerformClick();
+            Assert.All(data.Tables["Traces"].Rows.Cast<DataRow>(), trace => Assert.True((bool)trace["default"]));
         }
 
         [Fact]
@@ -219,6 +227,12 @@ namespace Daltalix.Tests
             BasicMeasurementGUILayout plugin = MeasuredCable();
             ReportExcel report = (ReportExcel)Activator.CreateInstance(
                 plugin.GetType().Assembly.GetType("Daltalix.Measurement.Plugins.CableLoss.ReportExcelCableLoss"));
+            // with a protective attenuator chosen the settings sheet still holds the frequency range
+            GenericPlugin attenuator = (GenericPlugin)Get(MeasurementSettings(plugin), "ProtectiveAttenuator");
+            string pa = Path.Combine(TestSupport.NewDirectory(), "pa.txt");
+            File.WriteAllText(pa, "f[MHz]\tCL[dB]\n10\t20\n12\t20\n");
+            attenuator.Settings.Data = new MeasurementImporter(new PAParser()).ImportMeasurementResultsDataSet(pa);
+            attenuator.setCustomName("pa");
             report.Create(plugin.GetGenericSettings());
             // what SaveAndClose does with the file name the user chose
             string xls = Path.Combine(TestSupport.NewDirectory(), "report.xls");
@@ -235,6 +249,7 @@ namespace Daltalix.Tests
             }
             Assert.Equal(-10.0, Convert.ToDouble(read.GetCellValue(read.GetSheet("V direct"), 2, 2)));
             Assert.Equal(-13.25, Convert.ToDouble(read.GetCellValue(read.GetSheet("V cable"), 2, 2)));
+            Assert.Equal("10MHz - 12MHz", read.GetCellValue(read.GetSheet("Measurement Settings"), 1, 2));
         }
     }
 }
