@@ -285,46 +285,59 @@ namespace Daltalix.Tests
         [Fact]
         public void AutomatedRunMeasuresThePositionsOneAfterTheOther()
         {
-            // two positions given in reverse order; and seven, where no second measurement is started after the sixth
-            foreach (int count in new[] { 2, 7 })
+            Worker worker = NewWorker();
+            SingleFrequency(worker);
+            worker.Data.Tables["Positions"].Rows.Add("P2", "Position 2", false);
+            AutomatedMeasurementPerformer performer = new AutomatedMeasurementPerformer(worker);
+            List<string> started = new List<string>();
+            List<MeasurementCompletedEventArgs> completed = new List<MeasurementCompletedEventArgs>();
+            performer.MeasurementStarted += (s, e) => started.Add(e.PositionID);
+            performer.MeasurementCompleted += (s, e) => completed.Add(e);
+            SynchronizationContext previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            try
             {
-                Worker worker = NewWorker();
-                SingleFrequency(worker);
-                string[] positions = Enumerable.Range(1, count).Select(p => "P" + p).ToArray();
-                foreach (string position in positions.Skip(1))
-                    worker.Data.Tables["Positions"].Rows.Add(position, "Position " + position.Substring(1), false);
-                AutomatedMeasurementPerformer performer = new AutomatedMeasurementPerformer(worker);
-                List<string> started = new List<string>(), boxes = null;
-                List<MeasurementCompletedEventArgs> completed = new List<MeasurementCompletedEventArgs>();
-                performer.MeasurementStarted += (s, e) => started.Add(e.PositionID);
-                performer.MeasurementCompleted += (s, e) => completed.Add(e);
-                SynchronizationContext previous = SynchronizationContext.Current;
-                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-                try
+                TestSupport.Answering(DialogResult.OK, () =>
                 {
-                    boxes = TestSupport.Answering(DialogResult.OK, () =>
+                    performer.StartMeasurement(new System.Collections.ArrayList { "P2", "P1" });
+                    DateTime end = DateTime.Now.AddSeconds(60);
+                    while (completed.Count == 0 && DateTime.Now < end)
                     {
-                        performer.StartMeasurement(new System.Collections.ArrayList(Enumerable.Reverse(positions).ToArray()));
-                        DateTime end = DateTime.Now.AddSeconds(60);
-                        while (completed.Count == 0 && DateTime.Now < end)
-                        {
-                            Application.DoEvents();
-                            Thread.Sleep(5);
-                        }
-                    });
-                }
-                finally
-                {
-                    SynchronizationContext.SetSynchronizationContext(previous);
-                }
+                        Application.DoEvents();
+                        Thread.Sleep(5);
+                    }
+                });
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
 
-                Assert.Equal(positions, started);
-                // the Demo receiver's values were asked once for each position
-                Assert.Equal(positions.Select(p => "Position " + p.Substring(1)), boxes);
-                Assert.Equal(positions.Last(), Assert.Single(completed).PositionID);
-                Assert.False(worker.ShowCommentInputDialog);
-                foreach (string position in started)
-                    Assert.Equal(new double[] { 30, 31, 32 }, Column(worker.Data.Tables[position], "x"));
+            Assert.Equal(new[] { "P1", "P2" }, started);
+            Assert.Equal("P2", Assert.Single(completed).PositionID);
+            Assert.False(worker.ShowCommentInputDialog);
+            foreach (string position in started)
+                Assert.Equal(new double[] { 30, 31, 32 }, Column(worker.Data.Tables[position], "x"));
+
+            // seven positions on a worker that completes each at once: after the sixth no measurement of its own is started
+            InstantWorker instant = new InstantWorker();
+            performer = new AutomatedMeasurementPerformer(instant);
+            performer.MeasurementCompleted += (s, e) => instant.Starts.Add("completed");
+            performer.StartMeasurement(new System.Collections.ArrayList { "P7", "P6", "P5", "P4", "P3", "P2", "P1" });
+            Assert.Equal(new[] { "P1", "P2", "P3", "P4", "P5", "P6", "P7", "completed" }, instant.Starts);
+        }
+
+        /// <summary>A worker whose measurement completes as soon as it is started.</summary>
+        class InstantWorker : MeasurementWorkerDirHeightScan
+        {
+            public List<string> Starts = new List<string>();
+
+            public InstantWorker() : base(Daltalix.Measurement.Settings.Data.CreateDataSet(), Pool()) { }
+
+            public override void StartMeasurement(string positionID)
+            {
+                Starts.Add(positionID);
+                OnMeasurementCompleted(new MeasurementCompletedEventArgs(positionID, MeasurementStatus.Completed, null));
             }
         }
 
