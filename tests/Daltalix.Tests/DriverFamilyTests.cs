@@ -121,8 +121,8 @@ namespace Daltalix.Tests
             Assert.Equal(new[] { "True", "False" }, new[] { 1, 2 }.Select(poll => driver.request(request).GetParameter("Moving").Value.ToString()));
 
             // a mast standing above its lower height (an offset of 50 cm) is driven to the lower height on Init
-            Instruments("[GPIB0::8::INSTR]", "*IDN? = Maturo,NCD_1,1", "CP = 100", "alias CP = LD {} CM NP GO");
-            driver = Open("NCD MATURO Mast", "Mast", "GPIB", "8");
+            Instruments("[GPIB0::9::INSTR]", "*IDN? = Maturo,NCD_1,1", "CP = 100", "alias CP = LD {} CM NP GO");
+            driver = Open("NCD MATURO Mast", "Mast", "GPIB", "9");
             command = Description(driver);
             command.GetParameter("CurrentHeight").Value = "150";
             command.GetParameter("LowerHeight").Value = "100";
