@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Runtime.Serialization;
 using System.Threading;
 using System.Windows.Forms;
 using Daltalix.Common;
@@ -82,6 +83,13 @@ namespace Daltalix.Tests
                     Assert.Equal(recent, form.Menu.MenuItems[0].MenuItems.Cast<MenuItem>().Last().Text);
                     form.Close();
                 }
+
+                // a session file that holds a type which none of the program's files holds is refused, not created
+                string foreign = Path.Combine(data, "session", "appprops.dat"), other = Path.Combine(data, "other.dat");
+                Serialize.Save(new Version(1, 2), foreign);
+                dotNETUtils.FileIO.writeObjectToFile(new Version(1, 2), other);
+                Assert.Throws<SerializationException>(() => Serialize.Load(foreign));
+                Assert.Throws<SerializationException>(() => dotNETUtils.FileIO.readObjectFromFile(other));
             }
             finally
             {
@@ -101,6 +109,13 @@ namespace Daltalix.Tests
                 TestSupport.Answering(DialogResult.OK, () => form.Show());
                 form.GetAvailablePlugins().PluginList.Add(
                     new PluginDescription("TestPlugin", "1.0", "", typeof(TestPlugin).Assembly.Location, false));
+
+                // a later start hands the file name over serialized; a message holding another type is refused
+                MethodInfo serialize = typeof(SingleInstance.SingleInstanceApplication).GetMethod("ObjectSerialize", BindingFlags.NonPublic | BindingFlags.Static);
+                MethodInfo deserialize = typeof(SingleInstance.SingleInstanceApplication).GetMethod("ObjectDeserialize", BindingFlags.NonPublic | BindingFlags.Static);
+                Assert.Equal(file, deserialize.Invoke(null, new[] { serialize.Invoke(null, new object[] { file }) }));
+                Assert.IsType<SerializationException>(Assert.Throws<TargetInvocationException>(
+                    () => deserialize.Invoke(null, new[] { serialize.Invoke(null, new object[] { new Version(1, 2) }) })).InnerException);
 
                 // what SingleInstanceApplication hands to the running window when a later start names a file
                 new MessageContext { Owner = form, message = file }.ShowMessage();

@@ -51,6 +51,7 @@ namespace dotNETUtils
         {
             Stream s = File.Open(file, FileMode.Open);
             BinaryFormatter bf = new BinaryFormatter();
+            bf.Binder = new KnownTypesBinder();
             Object o = bf.Deserialize(s);
             s.Close();
             return o;

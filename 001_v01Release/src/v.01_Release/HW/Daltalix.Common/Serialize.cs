@@ -24,6 +24,7 @@ namespace Daltalix.Common
 
 			//Construct a BinaryFormatter and use it to deserialize the data from the stream.
 			BinaryFormatter bf = new BinaryFormatter();
+			bf.Binder = new dotNETUtils.KnownTypesBinder();
 			object loadedData = bf.Deserialize(fs); 
 
 			fs.Close();

@@ -200,6 +200,7 @@ namespace SingleInstance
             using (MemoryStream stream = new MemoryStream((byte[])e))
             {
                 BinaryFormatter bf = new BinaryFormatter();
+                bf.Binder = new dotNETUtils.KnownTypesBinder();
                 return bf.Deserialize(stream);
             }
         }
