@@ -723,6 +723,26 @@ namespace Elvadex.Hardware.Visa
       }
 
       /// <summary>
+      /// Wait until the status byte reports an event of the STB filter (or the SRQ timeout passes) and process it
+      /// </summary>
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      public void WaitForSRQ()
+      {
+         DateTime deadline = DateTime.Now.AddSeconds(SRQTimeout);
+         int stb = ReadSTB();
+         while ((stb & STBFilter) <= 0)
+         {
+            if (deadline.CompareTo(DateTime.Now) < 0)
+            {
+               throw new IOException("Device response timeout");
+            }
+            Thread.Sleep(10);
+            stb = ReadSTB();
+         }
+         ProcessStatusByte(stb);
+      }
+
+      /// <summary>
       /// Internal response to failure
       /// </summary>
       [MethodImpl(MethodImplOptions.NoInlining)]

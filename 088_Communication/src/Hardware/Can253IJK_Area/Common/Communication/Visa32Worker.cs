@@ -179,6 +179,10 @@ namespace Daltalix.Hardware.Communication
             {
                 this._Device.WaitForSRQ();
             }
+            else
+            {
+                this._visaDevice.WaitForSRQ();
+            }
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
