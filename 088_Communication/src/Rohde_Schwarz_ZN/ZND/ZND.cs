@@ -332,7 +332,6 @@ namespace Daltalix.Hardware.Communication
 		private void CheckMAV()
 		{
 			int s;
-			ReadString();
 			WriteWorker("*ESR?", false);
 			s = ReadInt();
 

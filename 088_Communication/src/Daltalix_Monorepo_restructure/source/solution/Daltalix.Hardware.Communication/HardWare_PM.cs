@@ -273,7 +273,6 @@ namespace VisaInstrumentDriver
 		{
 			int eventSTB;
 
-			this.ReadString();
 			this.Write("*ESR?", false);
 			eventSTB = ReadInt();
 			if ((eventSTB & (1 << 0)) > 0 && (eventSTB & 60) == 0)
