@@ -90,6 +90,14 @@ namespace Daltalix.Tests
 
             Assert.Equal(new[] { "10MHz", "-5dBm", "OFF" },
                 new[] { "SOURCE:FREQUENCY?", "SOURCE:VOLTAGE?", "OUTP:STAT?" }.Select(q => Query("GPIB0::10::INSTR", q)));
+
+            // in List mode it sends the points of the ranges, each with the level of its range, and switches RF on
+            Instruments("[GPIB0::14::INSTR]", "*IDN? = Northwind-Instruments,SCPI,1,1.0", "FREQ? MIN = 1000000",
+                "FREQ? MAX = 40000000000", "POWER? MIN = -30", "POWER? MAX = 25");
+            driver = Open("SCPI NORTHWIND INSTRUMENTS Transmitter", "Transmitter", "GPIB", "14");
+            Run(driver, ListFrequency(driver, "30,50", "50,60", "10,5", "PowerLevel", "-10,-20"), stop: false);
+            Assert.Equal(new[] { "30MHz,40MHz,50MHz,55MHz,60MHz", "-10dBm,-10dBm,-10dBm,-20dBm,-20dBm", "LIST", "ON" },
+                new[] { "LIST:FREQ?", "LIST:POW?", "FREQ:MODE?", "OUTP:STAT?" }.Select(q => Query("GPIB0::14::INSTR", q)));
         }
 
         [Fact]
@@ -187,7 +195,7 @@ namespace Daltalix.Tests
             columns.AddRange(extra);
             for (int i = 0; i < columns.Count; i += 2)
             {
-                SettingsParameterWrapper column = new SettingsParameterWrapper(columns[i], 0f, typeof(double), new XmlDocument(), columns[i] == "SweepTime" ? "s" : "MHz");
+                SettingsParameterWrapper column = new SettingsParameterWrapper(columns[i], 0f, typeof(double), new XmlDocument(), columns[i] == "SweepTime" ? "s" : columns[i] == "PowerLevel" ? "dBm" : "MHz");
                 foreach (string value in columns[i + 1].Split(',')) column.AddValueToList(value);
                 column.AddValueToList("ParameterFile");
                 column.Value = "ParameterFile";

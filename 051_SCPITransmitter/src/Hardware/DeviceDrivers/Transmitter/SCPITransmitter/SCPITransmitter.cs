@@ -169,6 +169,28 @@ namespace SCPITransmitter
                 WriteSafe("OUTP:STAT ON;");
 
             }
+            if (commands.GetParameter("ListFrequency") != null)
+            {
+                // the points of all ranges, as a list receiver sweeps them; each with the power of its range
+                List<double> starts = commands.GetParameter("Start").ValuesInBasicUnit;
+                List<double> stops = commands.GetParameter("Stop").ValuesInBasicUnit;
+                List<double> steps = commands.GetParameter("FrequencyStep").ValuesInBasicUnit;
+                List<string> frequencies = new List<string>();
+                List<string> powers = new List<string>();
+                for (int i = 0; i < starts.Count; i++)
+                {
+                    int points = (int)((stops[i] - starts[i]) / steps[i] + 0.0000001) + 1;
+                    for (int k = (i > 0) ? 1 : 0; k < points; k++)
+                    {
+                        frequencies.Add(((decimal)starts[i] + k * (decimal)steps[i]).ToString(System.Globalization.CultureInfo.InvariantCulture) + "MHz");
+                        powers.Add(Utils.ReadParameterValue(commands, "PowerLevel", i, true, 1.0));
+                    }
+                }
+                WriteSafe("LIST:FREQ " + string.Join(",", frequencies) + ";");
+                WriteSafe("LIST:POW " + string.Join(",", powers) + ";");
+                WriteSafe("FREQ:MODE LIST;");
+                WriteSafe("OUTP:STAT ON;");
+            }
             if (commands.GetParameter("RF") != null)
             {
                 WriteSafe("OUTP:STAT OFF;");
